@@ -699,6 +699,7 @@ namespace Brirero.Parcel.RalvaZa
                     _TransactionLog += "INFO -->      Alert " + (k + 1).ToString() + ": Code=" + alert[k].Code + " Description=" + alert[k].Description + Environment.NewLine;
                     _AlertString += "Alert " + (k + 1).ToString() + ": " + alert[k].Code + " (" + alert[k].Description + ")" + Environment.NewLine;
                 }
+                _HasAlert = true;
             }
 
             // Only the first disclaimer entry is kept. An empty first entry leaves Disclaimer

@@ -407,7 +407,7 @@ namespace Brirero.Parcel.RalvaZa
                 _ResultString = "Success";
                 if (_AutoGenerateHTML)
                 {
-                    _HTMLReport = TrackingToHTML(TrackingResponse,_LogoFile,defaultContextString);
+                    _HTMLReport = TrackingToHTML(TrackingResponse,_LogoFile,_LastTransactionID);
                 }
                 return true;
             }
@@ -722,7 +722,7 @@ namespace Brirero.Parcel.RalvaZa
                 dict.Add("ActivityStatusType", activity.Status.Type);
                 dict.Add("ActivityStatusCode", activity.Status.Code);
                 dict.Add("ActivityStatusDesc", activity.Status.Description);
-                if (activity.Status.Code == "MP" || activity.ActivityLocation != null)
+                if (activity.Status.Code != "MP" && activity.ActivityLocation != null)
                 {
                     if (activity.ActivityLocation.Address != null)
                     {
@@ -882,7 +882,7 @@ namespace Brirero.Parcel.RalvaZa
                     // unreadable logo file still yields a complete report.
                     if (img.Length > 0)
                     {
-                        string ext = Path.GetExtension(logoFile).ToLowerInvariant();
+                        string ext = Path.GetExtension(logoFile).TrimStart('.').ToLowerInvariant();
                         result.AppendFormat(@"<img id=""header"" class=""logoHeader"" alt=""Embedded Image"" src=""data:image/{0};base64,{1}"" />",ext,img);
                     }
                     else
