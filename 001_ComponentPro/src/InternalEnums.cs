@@ -1,4 +1,4 @@
-internal enum ProxyType : int {
+internal enum ProxyTypeEx : int {
     Socks4 = 1,
     Socks4a = 2,
     Socks5 = 3,
@@ -72,7 +72,7 @@ internal enum HandshakeStage : int {
     Completed = 2,
 }
 
-internal enum KeyAlgorithm : int {
+internal enum KeyAlgorithmEx : int {
     Rsa = 1,
     Dsa = 2,
     EcDsa = 6,
@@ -91,7 +91,7 @@ internal enum ChannelFlags : int {
     Closed = 32768,
 }
 
-internal enum TransferState : int {
+internal enum TransferStateEx : int {
     Idle = 0,
     Running = 1,
     Canceled = 2,
@@ -109,12 +109,6 @@ internal enum RecordType : byte {
     Data = 68,
     Eof = 69,
     Text = 84,
-}
-
-internal enum ChannelState : int {
-    Open = 1,
-    Closing = 2,
-    Closed = 3,
 }
 
 internal enum SessionState : int {

@@ -9,6 +9,10 @@ internal interface IDataChannel {
     ChannelState State { get; }
 }
 
+internal interface ICertificateVerifier {
+    CertificateVerificationResult VerifyCertificate(CertificateChain chain, string serverName, VerificationContext context);
+}
+
 internal interface ICertificateProvider {
     CertificateChain GetCertificate(TlsSession session, ComponentPro.Security.Certificates.DistinguishedName[] issuers);
 }

@@ -83,11 +83,6 @@ internal enum ClientState : int
     Closed = 8,
 }
 
-internal interface ICertificateVerifier
-{
-    CertificateVerificationResult VerifyCertificate(CertificateChain chain, string serverName, VerificationContext context);
-}
-
 /// <summary>
 /// Names that share a value (30, 31, 60, 61) are told apart only by context. Converting such a
 /// value to a name gives one of the aliases.
@@ -243,13 +238,6 @@ internal enum KeyExchangeStage : int
     Completed = 2,
 }
 
-internal enum SecurityMode : int
-{
-    None = 0,
-    Implicit = 1,
-    Explicit = 2,
-}
-
 internal enum TextEncodingKind : int
 {
     None = 0,
@@ -295,13 +283,6 @@ internal enum SessionFlags : int
     WaitCloseNotify = 2048,
     ReuseSession = 4096,
     DisableNagle = 8192,
-}
-
-internal enum ShutdownMode : int
-{
-    None = 0,
-    Send = 2,
-    Receive = 4,
 }
 
 internal enum ChannelDataType : int

@@ -86,7 +86,7 @@ internal static class NameMatcher
     /// Path-aware variant: a single '*' does not cross a separator, while "**" (optionally followed
     /// by a separator) may span directories. Name must be non-null when pattern is non-null.
     /// </summary>
-    public static bool IsPathMatch(string pattern, string name, char[] separators, bool ignoreCase)
+    public static bool IsMatchWithPath(string pattern, string name, char[] separators, bool ignoreCase)
     {
       if (pattern == null)
         return true;

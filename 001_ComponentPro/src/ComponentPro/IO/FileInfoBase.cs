@@ -63,11 +63,11 @@ namespace ComponentPro.IO
     }
     public bool Matches(string pattern)
     {
-      return FileSearchCondition.MatchesFileNamePattern(pattern, Name, true);
+      return NameMatcher.IsMatch(pattern, Name, true);
     }
     public bool Matches(string pattern, bool ignoreCase)
     {
-      return FileSearchCondition.MatchesFileNamePattern(pattern, Name, ignoreCase);
+      return NameMatcher.IsMatch(pattern, Name, ignoreCase);
     }
     public virtual bool Exists
     {

@@ -13,125 +13,125 @@ namespace ComponentPro.IO
         /// completion data.
         /// </summary>
         event System.ComponentModel.AsyncCompletedEventHandler KeepAliveCompleted;
-        ComponentPro.IO.ExtendedAsyncResult KeepAliveAsync(System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult KeepAliveAsync(object userState);
-        ComponentPro.IO.ExtendedAsyncResult KeepAliveAsync();
+        ComponentPro.ExtendedAsyncResult KeepAliveAsync(System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
+        ComponentPro.ExtendedAsyncResult KeepAliveAsync(object userState);
+        ComponentPro.ExtendedAsyncResult KeepAliveAsync();
         event System.ComponentModel.AsyncCompletedEventHandler ConnectCompleted;
         /// <summary>
         /// Starts connecting in the background; IsConnected and State report the outcome once
         /// ConnectCompleted is raised.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, object userState);
-        ComponentPro.IO.ExtendedAsyncResult ConnectAsync(string serverName, int serverPort);
+        ComponentPro.ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
+        ComponentPro.ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, object userState);
+        ComponentPro.ExtendedAsyncResult ConnectAsync(string serverName, int serverPort);
         event System.ComponentModel.AsyncCompletedEventHandler DisconnectCompleted;
-        ComponentPro.IO.ExtendedAsyncResult DisconnectAsync(System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult DisconnectAsync(object userState);
-        ComponentPro.IO.ExtendedAsyncResult DisconnectAsync();
+        ComponentPro.ExtendedAsyncResult DisconnectAsync(System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
+        ComponentPro.ExtendedAsyncResult DisconnectAsync(object userState);
+        ComponentPro.ExtendedAsyncResult DisconnectAsync();
         event System.ComponentModel.AsyncCompletedEventHandler AuthenticateCompleted;
         /// <summary>
         /// Starts logging in over an existing connection, so it is meant to follow a completed
         /// connect.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult AuthenticateAsync(string userName, string password, System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult AuthenticateAsync(string userName, string password, object userState);
-        ComponentPro.IO.ExtendedAsyncResult AuthenticateAsync(string userName, string password);
+        ComponentPro.ExtendedAsyncResult AuthenticateAsync(string userName, string password, System.ComponentModel.AsyncCompletedEventHandler callback, object userState);
+        ComponentPro.ExtendedAsyncResult AuthenticateAsync(string userName, string password, object userState);
+        ComponentPro.ExtendedAsyncResult AuthenticateAsync(string userName, string password);
         /// <summary>
         /// The long result carries the number of bytes transferred for the file.
         /// </summary>
-        event ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> DownloadFileCompleted;
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath);
+        event ComponentPro.ExtendedAsyncCompletedEventHandler<long> DownloadFileCompleted;
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath);
         /// <summary>
         /// The offsets choose where reading starts on the server and where writing starts in the
         /// local file; length limits how many bytes are moved.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, long remoteOffset, long localOffset, long length, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, long remoteOffset, long localOffset, long length, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, long remoteOffset, long localOffset, long length);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, long remoteOffset, long localOffset, long length, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, long remoteOffset, long localOffset, long length, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, string localPath, long remoteOffset, long localOffset, long length);
         /// <summary>
         /// With a stream target only the remote offset is given, since the caller positions the
         /// stream.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, long remoteOffset, long length, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, long remoteOffset, long length, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, long remoteOffset, long length);
-        event ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> UploadFileCompleted;
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, long remoteOffset, long length, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, long remoteOffset, long length, object userState);
+        ComponentPro.ExtendedAsyncResult<long> DownloadFileAsync(string remotePath, System.IO.Stream outputStream, long remoteOffset, long length);
+        event ComponentPro.ExtendedAsyncCompletedEventHandler<long> UploadFileCompleted;
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath);
         /// <summary>
         /// Writes into the remote file starting at remoteOffset, taking at most length bytes from
         /// the stream.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, long remoteOffset, long length, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, long remoteOffset, long length, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, long remoteOffset, long length);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, long remoteOffset, long length, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, long remoteOffset, long length, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(System.IO.Stream sourceStream, string remotePath, long remoteOffset, long length);
         /// <summary>
         /// Note the argument order differs from DownloadFileAsync: the local offset comes before
         /// the remote offset here.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, long localOffset, long remoteOffset, long length, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, long localOffset, long remoteOffset, long length, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, long localOffset, long remoteOffset, long length);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, long localOffset, long remoteOffset, long length, ComponentPro.ExtendedAsyncCompletedEventHandler<long> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, long localOffset, long remoteOffset, long length, object userState);
+        ComponentPro.ExtendedAsyncResult<long> UploadFileAsync(string localPath, string remotePath, long localOffset, long remoteOffset, long length);
         /// <summary>
         /// Folder and multi-file uploads report totals through FileSystemTransferStatistics rather
         /// than a byte count.
         /// </summary>
-        event ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> UploadCompleted;
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
+        event ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> UploadCompleted;
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
         /// <summary>
         /// The includeBaseDirectory flag decides whether the source folder itself is recreated
         /// under the remote folder or only its contents are sent.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
         /// <summary>
         /// Lets any FileSystem act as the source, so transfers are not limited to the local disk.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(ComponentPro.IO.FileSystem sourceFileSystem, string sourcePath, bool includeBaseDirectory, System.Collections.IEnumerable sourceFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(ComponentPro.IO.FileSystem sourceFileSystem, string sourcePath, bool includeBaseDirectory, System.Collections.IEnumerable sourceFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(ComponentPro.IO.FileSystem sourceFileSystem, string sourceDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable sourceFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.SearchCondition searchCondition);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, string remoteDirectoryPath, bool recursive, ComponentPro.IO.FileOverwriteMode fileExistsAction);
-        event ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> DownloadCompleted;
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(ComponentPro.IO.FileSystem sourceFileSystem, string sourcePath, bool includeBaseDirectory, System.Collections.IEnumerable sourceFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(ComponentPro.IO.FileSystem sourceFileSystem, string sourcePath, bool includeBaseDirectory, System.Collections.IEnumerable sourceFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(ComponentPro.IO.FileSystem sourceFileSystem, string sourceDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable sourceFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(System.Collections.IEnumerable localFilesToTransfer, string remoteDirectoryPath, ComponentPro.IO.TransferOptions options);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, string remoteDirectoryPath, ComponentPro.IO.SearchCondition searchCondition);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> UploadAsync(string localDirectoryPath, bool includeBaseDirectory, string remoteDirectoryPath, bool recursive, ComponentPro.IO.FileOverwriteMode fileExistsAction);
+        event ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> DownloadCompleted;
         /// <summary>
         /// Mirrors the upload overloads, writing into any destination FileSystem.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFilesToTransfer, ComponentPro.IO.FileSystem destinationFileSystem, string destinationDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFilesToTransfer, ComponentPro.IO.FileSystem destinationFileSystem, string destinationDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable remoteFilesToTransfer, ComponentPro.IO.FileSystem destinationFileSystem, string destinationDirectoryPath, ComponentPro.IO.TransferOptions options);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.TransferOptions transferOptions, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.TransferOptions transferOptions, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localDirectoryPath, ComponentPro.IO.TransferOptions transferOptions);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFiles, string localPath, ComponentPro.IO.TransferOptions transferOptions, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFiles, string localPath, ComponentPro.IO.TransferOptions transferOptions, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable remoteFiles, string localDirectoryPath, ComponentPro.IO.TransferOptions transferOptions);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(System.Collections.IEnumerable remoteFilesToTransfer, string localPath, ComponentPro.IO.TransferOptions options, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(System.Collections.IEnumerable remoteFilesToTransfer, string localPath, ComponentPro.IO.TransferOptions options, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(System.Collections.IEnumerable remoteFilesToTransfer, string localDirectoryPath, ComponentPro.IO.TransferOptions options);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.SearchCondition searchCondition, ComponentPro.IO.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.SearchCondition searchCondition, object userState);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, string localDirectoryPath, ComponentPro.IO.SearchCondition searchCondition);
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, string localDirectoryPath);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFilesToTransfer, ComponentPro.IO.FileSystem destinationFileSystem, string destinationDirectoryPath, ComponentPro.IO.TransferOptions options, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFilesToTransfer, ComponentPro.IO.FileSystem destinationFileSystem, string destinationDirectoryPath, ComponentPro.IO.TransferOptions options, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable remoteFilesToTransfer, ComponentPro.IO.FileSystem destinationFileSystem, string destinationDirectoryPath, ComponentPro.IO.TransferOptions options);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.TransferOptions transferOptions, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.TransferOptions transferOptions, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localDirectoryPath, ComponentPro.IO.TransferOptions transferOptions);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFiles, string localPath, ComponentPro.IO.TransferOptions transferOptions, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath,bool includeBaseDirectory,  System.Collections.IEnumerable remoteFiles, string localPath, ComponentPro.IO.TransferOptions transferOptions, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, bool includeBaseDirectory, System.Collections.IEnumerable remoteFiles, string localDirectoryPath, ComponentPro.IO.TransferOptions transferOptions);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(System.Collections.IEnumerable remoteFilesToTransfer, string localPath, ComponentPro.IO.TransferOptions options, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(System.Collections.IEnumerable remoteFilesToTransfer, string localPath, ComponentPro.IO.TransferOptions options, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(System.Collections.IEnumerable remoteFilesToTransfer, string localDirectoryPath, ComponentPro.IO.TransferOptions options);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.SearchCondition searchCondition, ComponentPro.ExtendedAsyncCompletedEventHandler<ComponentPro.IO.FileSystemTransferStatistics> callback, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, ComponentPro.IO.SearchCondition searchCondition, object userState);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, string localDirectoryPath, ComponentPro.IO.SearchCondition searchCondition);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, string localDirectoryPath);
         /// <summary>
         /// The symlink action decides whether links met on the server are followed, skipped or
         /// confirmed during the download.
         /// </summary>
-        ComponentPro.IO.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, bool includeBaseDirectory, string localDirectoryPath, bool recursive, ComponentPro.IO.FileOverwriteMode fileExistsAction, ComponentPro.IO.SymlinksResolveAction symlinksResolveAction);
+        ComponentPro.ExtendedAsyncResult<ComponentPro.IO.FileSystemTransferStatistics> DownloadAsync(string remoteDirectoryPath, bool includeBaseDirectory, string localDirectoryPath, bool recursive, ComponentPro.IO.FileOverwriteMode fileExistsAction, ComponentPro.IO.SymlinksResolveAction symlinksResolveAction);
         bool IsConnected { get; }
         bool IsBusy { get; }
         bool IsAuthenticated { get; }

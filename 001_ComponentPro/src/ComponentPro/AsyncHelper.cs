@@ -1,0 +1,151 @@
+// The code starts its asynchronous operations under many names; they are all this one helper.
+global using AsyncOperationHelper = ComponentPro.AsyncHelper;
+global using AsyncOperationRunner = ComponentPro.AsyncHelper;
+global using AsyncDispatcher = ComponentPro.AsyncHelper;
+global using CommandAsyncHelper = ComponentPro.AsyncHelper;
+global using CPlusPlusHelper = ComponentPro.AsyncHelper;
+global using AsyncProcessManager = ComponentPro.AsyncHelper;
+global using AsyncOperationManager = ComponentPro.AsyncHelper;
+global using c_B = ComponentPro.AsyncHelper;
+global using Helpers = ComponentPro.AsyncHelper;
+global using Util = ComponentPro.AsyncHelper;
+// The dispatch callback of every starter is the AsyncMethodInvoker delegate.
+global using AsyncWorkHandler = AsyncMethodInvoker;
+global using AsyncMethodHandler = AsyncMethodInvoker;
+global using AsyncMethodDispatcher = AsyncMethodInvoker;
+global using c_FWK = AsyncMethodInvoker;
+// Hosts of asynchronous operations tell through IAsyncInvoker whether events go to the calling thread.
+global using IAsyncOperationHost = IAsyncInvoker;
+global using IAsyncOperationOwner = IAsyncInvoker;
+global using IAsyncMethodHost = IAsyncInvoker;
+global using IAsyncComponent = IAsyncInvoker;
+global using c_D = IAsyncInvoker;
+using System;
+using System.ComponentModel;
+using System.Threading;
+using ComponentPro.Diagnostics;
+
+namespace ComponentPro
+{
+    /// <summary>
+    /// Starts an asynchronous operation: creates its AsyncOperation, runs the dispatch method
+    /// (target, AsyncOperation, methodId, args) on the thread pool, then reports the result through
+    /// the callback and the returned ExtendedAsyncResult. When the owner's InvokeFromCurrentThreads
+    /// is true, the callback and the events of the operation are raised on the calling thread's
+    /// synchronization context; otherwise on the worker thread.
+    /// </summary>
+    internal static class AsyncHelper
+    {
+        public static ExtendedAsyncResult Start(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args)
+        {
+            ExtendedAsyncResult result = new ExtendedAsyncResult(userState);
+            Run(owner, result, method, methodId, args, delegate(object value, Exception error)
+            {
+                if (callback != null)
+                    callback(owner, new AsyncCompletedEventArgs(error, false, userState));
+            });
+            return result;
+        }
+
+        public static ExtendedAsyncResult<T> Start<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args)
+        {
+            ExtendedAsyncResult<T> result = new ExtendedAsyncResult<T>(userState);
+            Run(owner, result, method, methodId, args, delegate(object value, Exception error)
+            {
+                if (callback != null)
+                    callback(owner, new ExtendedAsyncCompletedEventArgs<T>(value == null ? default(T) : (T)value, error, false, userState));
+            });
+            return result;
+        }
+
+        private static void Run(object owner, ExtendedAsyncResult result, AsyncMethodInvoker method, int methodId, object[] args, Action<object, Exception> completed)
+        {
+            IAsyncInvoker host = owner as IAsyncInvoker;
+            bool marshal = host != null && host.InvokeFromCurrentThreads;
+            AsyncOperation asyncOp = CreateOperation(result.UserState, marshal);
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                object value = null;
+                Exception error = null;
+                try
+                {
+                    value = method(owner, asyncOp, methodId, args);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+                result.SetResult(value, error);
+                if (marshal)
+                {
+                    result.Complete();
+                    asyncOp.PostOperationCompleted(delegate { completed(value, error); }, null);
+                    return;
+                }
+                try
+                {
+                    completed(value, error);
+                }
+                finally
+                {
+                    asyncOp.OperationCompleted();
+                    result.Complete();
+                }
+            });
+        }
+
+        // An operation whose events stay on the worker thread gets a plain context, whose Send
+        // calls the handler at once.
+        private static AsyncOperation CreateOperation(object userState, bool marshal)
+        {
+            if (marshal)
+                return System.ComponentModel.AsyncOperationManager.CreateOperation(userState);
+            SynchronizationContext saved = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            try
+            {
+                return System.ComponentModel.AsyncOperationManager.CreateOperation(userState);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(saved);
+            }
+        }
+
+        /// <summary>
+        /// Calls the handler; event data of a running operation goes through that operation's
+        /// context, so the handler runs on the thread the owner asked for.
+        /// </summary>
+        public static void RaiseEvent<T>(EventHandler<T> handler, object sender, T e) where T : EventArgs
+        {
+            if (handler == null)
+                return;
+            AsyncEventArgs ae = e as AsyncEventArgs;
+            if (ae != null && ae.AsyncOperation != null)
+                ae.AsyncOperation.SynchronizationContext.Send(delegate { handler(sender, e); }, null);
+            else
+                handler(sender, e);
+        }
+
+        // The other names the code uses for the two methods above.
+        public static ExtendedAsyncResult StartAsync(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> StartAsync<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult BeginOperation(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> BeginOperation<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult Call(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> Call<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult c_SA(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> c_SA<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult StartAsyncOperation(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> StartAsyncOperation<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult StartOperation(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> ExecuteAsync<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> StartAsyncOp<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> BeginCoreOperation<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult<T> Async<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
+        public static ExtendedAsyncResult BeginExecute(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, CommandType command, params object[] args) { return Start(owner, callback, userState, method, (int)command, args); }
+        public static ExtendedAsyncResult<T> BeginExecute<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, CommandType command, params object[] args) { return Start<T>(owner, callback, userState, method, (int)command, args); }
+        public static void Raise<T>(EventHandler<T> handler, object sender, T e) where T : EventArgs { RaiseEvent(handler, sender, e); }
+        public static void RaiseEventHandler<T>(EventHandler<T> handler, object sender, T e) where T : EventArgs { RaiseEvent(handler, sender, e); }
+    }
+}

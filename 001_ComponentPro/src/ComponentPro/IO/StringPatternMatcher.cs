@@ -1,0 +1,2 @@
+// The wildcard matcher the search conditions call StringPatternMatcher is NameMatcher.
+global using StringPatternMatcher = NameMatcher;
