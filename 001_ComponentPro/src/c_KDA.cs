@@ -169,7 +169,7 @@ internal class c_KDA : IDisposable
             // values are used by both the CSP and the managed import below.
             parameters = c_CXA.c_DXA(parameters);
             // Key size is the byte length of P times 8, for example a 128-byte P gives 1024 bits.
-            int keyBits = c_AEA.c_EXA(parameters.P) * 8;
+            int keyBits = c_AEA.GetSignificantLength(parameters.P) * 8;
             dsa = new DSACryptoServiceProvider();
             var useCsp = true;
             if (!SecuritySettings.c_FXA(dsa.LegalKeySizes, keyBits))
@@ -258,14 +258,14 @@ internal class c_KDA : IDisposable
         if (!(cspUsable != null && !(bool)cspUsable))
         {
             // Need to make some sanity checks before using Diffie-Hellman CSP due to bugs in it.
-            byte[] p = c_AEA.c_BFA(parameters.P);
+            byte[] p = c_AEA.TrimLeadingZeros(parameters.P);
             // pBits comes from the length of the c_AEA.c_BFA result, e.g. a 128-byte result gives
             // 1024 bits.
             int pBits = p.Length * 8;
             int secretBits = 0;
             if (parameters.G != null)
             {
-                secretBits = c_AEA.c_EXA(parameters.G);
+                secretBits = c_AEA.GetSignificantLength(parameters.G);
             }
 
             bool useManaged = false;

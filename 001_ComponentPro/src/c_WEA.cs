@@ -27,7 +27,7 @@ internal class c_WEA : c_WGA
 
     public DSAParameters c_WDA()
     {
-        return new DSAParameters { P = c_AEA.c_BFA(this.p.c_OMA), Q = c_AEA.c_BFA(this.q.c_OMA), G = c_AEA.c_BFA(this.g.c_OMA) };
+        return new DSAParameters { P = c_AEA.TrimLeadingZeros(this.p.c_OMA), Q = c_AEA.TrimLeadingZeros(this.q.c_OMA), G = c_AEA.TrimLeadingZeros(this.g.c_OMA) };
     }
 
     void c_WGA.c_YGA(c_XGA tag, bool constructed, int index)

@@ -26,8 +26,8 @@ class c_XFA : c_WGA
     {
         return new RSAParameters()
         {
-            Modulus = c_AEA.c_BFA(modulus.c_OMA),
-            Exponent = c_AEA.c_BFA(exponent.c_OMA)
+            Modulus = c_AEA.TrimLeadingZeros(modulus.c_OMA),
+            Exponent = c_AEA.TrimLeadingZeros(exponent.c_OMA)
         };
     }
 
