@@ -71,5 +71,5 @@ internal class c_N0B : c_WGA
 
 	// Public instance properties
 
-	public int c_UOB { get { return iterationCount.c_E2A(); } }
+	public int c_UOB { get { return iterationCount.ToInt32(); } }
 }
