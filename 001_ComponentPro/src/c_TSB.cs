@@ -52,6 +52,14 @@ internal class c_TSB : c_WGA
 		writer.WritePrimitive(tag, content);
 	}
 
+	/// <summary>
+	/// The DER encoding of this value.
+	/// </summary>
+	public byte[] c_YQA()
+	{
+		return c_BHA.c_WQA(this);
+	}
+
 	public byte[] c_OMA
 	{
 		get { return content; }
