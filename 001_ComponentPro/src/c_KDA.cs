@@ -149,14 +149,14 @@ internal class c_KDA : IDisposable
             s_dsaMachineKeyStore = machineKeyStore;
             cspUsable = s_dsaCspUsable;
             // With no cached answer, c_HB.c_CD forces the CSP to be treated as usable, otherwise a
-            // false from c_AXA.c_BXA() rules it out without probing.
+            // false from c_AXA.IsCspAvailable() rules it out without probing.
             if (!(cspUsable != null))
             {
                 if (c_HB.c_CD)
                 {
                     cspUsable = s_dsaCspUsable = true;
                 }
-                else if (!c_AXA.c_BXA())
+                else if (!c_AXA.IsCspAvailable())
                 {
                     cspUsable = s_dsaCspUsable = false;
                 }
@@ -172,7 +172,7 @@ internal class c_KDA : IDisposable
             int keyBits = c_AEA.GetSignificantLength(parameters.P) * 8;
             dsa = new DSACryptoServiceProvider();
             var useCsp = true;
-            if (!SecuritySettings.c_FXA(dsa.LegalKeySizes, keyBits))
+            if (!SecuritySettings.IsLegalSize(dsa.LegalKeySizes, keyBits))
             {
                 useCsp = false;
                 // Sizes outside LegalKeySizes are still tried on the CSP when they lie in
@@ -241,7 +241,7 @@ internal class c_KDA : IDisposable
             if (!(cspUsable != null))
             {
                 // Unlike DSA, c_HB.c_CD disables the Diffie-Hellman CSP rather than enabling it.
-                if (c_HB.c_CD || !c_AXA.c_BXA())
+                if (c_HB.c_CD || !c_AXA.IsCspAvailable())
                 {
                     cspUsable = s_dhCspUsable = false;
                 }
@@ -708,7 +708,7 @@ internal class c_KDA : IDisposable
         RSA rsa = _algorithm as RSA;
         if (rsa != null)
         {
-            return ComponentPro.Security.Cryptography.SecuritySettings.c_LHA(rsa, hash, hashAlgorithm.ToString(), true, null); // Must not localize.
+            return ComponentPro.Security.Cryptography.SecuritySettings.RSAEncryptOaepPadded(rsa, hash, hashAlgorithm.ToString(), true, null); // Must not localize.
         }
 
         DSA dsa = _algorithm as DSA;
@@ -744,7 +744,7 @@ internal class c_KDA : IDisposable
         RSA rsa = _algorithm as RSA;
         if (rsa != null)
         {
-            return ComponentPro.Security.Cryptography.SecuritySettings.c_THA(rsa, hash, hashAlgorithm.ToString(), signature); // Must not localize.
+            return ComponentPro.Security.Cryptography.SecuritySettings.VerifyHash(rsa, hash, hashAlgorithm.ToString(), signature); // Must not localize.
 
         }
 
