@@ -56,6 +56,11 @@ internal abstract class MDHashBase : IHashAlgorithm, System.IDisposable
 		Reset();
 	}
 
+	public byte[] GetHash()
+	{
+		return Final();
+	}
+
 	public byte[] Final()
 	{
 		byte[] buf = buffer;

@@ -1,10 +1,10 @@
 using System.Security.Cryptography;
 
 /// <summary>
-/// MD5 block transform over the chaining words c_PNB..c_SNB, using the shared word buffer c_TNB.
+/// MD5 block transform over the chaining words stateA..stateD, using the shared word buffer words.
 /// All sums rely on uint addition wrapping modulo 2^32.
 /// </summary>
-internal class c_VNB : c_HNB
+internal class c_VNB : MDHashBase
 {
     /// <summary>
     /// First-round step: (b AND c) OR (NOT b AND d) takes each bit from c where b is set and from d
@@ -12,7 +12,7 @@ internal class c_VNB : c_HNB
     /// </summary>
     private static uint RoundF(uint a, uint b, uint c, uint d, uint x, int shift, uint constant)
     {
-        return b + c_HNB.c_JNB(a + ((b & c) | ~b & d) + x + constant, shift);
+        return b + MDHashBase.RotateLeft(a + ((b & c) | ~b & d) + x + constant, shift);
     }
 
     /// <summary>
@@ -21,7 +21,7 @@ internal class c_VNB : c_HNB
     /// </summary>
     private static uint RoundG(uint a, uint b, uint c, uint d, uint x, int shift, uint constant)
     {
-        return b + c_HNB.c_JNB(a + (b & d | c & ~d) + x + constant, shift);
+        return b + MDHashBase.RotateLeft(a + (b & d | c & ~d) + x + constant, shift);
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ internal class c_VNB : c_HNB
     /// </summary>
     private static uint RoundH(uint a, uint b, uint c, uint d, uint x, int shift, uint constant)
     {
-        return b + c_HNB.c_JNB(a + (b ^ c ^ d) + x + constant, shift);
+        return b + MDHashBase.RotateLeft(a + (b ^ c ^ d) + x + constant, shift);
     }
 
     /// <summary>
@@ -37,27 +37,27 @@ internal class c_VNB : c_HNB
     /// </summary>
     private static uint RoundI(uint a, uint b, uint c, uint d, uint x, int shift, uint constant)
     {
-        return b + c_HNB.c_JNB(a + (c ^ (b | ~d)) + x + constant, shift);
+        return b + MDHashBase.RotateLeft(a + (c ^ (b | ~d)) + x + constant, shift);
     }
 
     /// <summary>
-    /// Reads 4 * c_TNB.Length bytes from offset; the steps below index words 0 to 15, so 16 words
+    /// Reads 4 * words.Length bytes from offset; the steps below index words 0 to 15, so 16 words
     /// (64 bytes) must be available.
     /// </summary>
-    protected override void c_F0(byte[] block, int offset)
+    protected override void ProcessBlock(byte[] block, int offset)
     {
         // Work on copies so the chaining words keep their pre-block values for the additions at
         // the end.
-        uint a = this.c_PNB;
-        uint b = this.c_QNB;
-        uint c = this.c_RNB;
-        uint d = this.c_SNB;
-        for (int i = 0; i < this.c_TNB.Length; i++)
+        uint a = this.stateA;
+        uint b = this.stateB;
+        uint c = this.stateC;
+        uint d = this.stateD;
+        for (int i = 0; i < this.words.Length; i++)
         {
-            this.c_TNB[i] = c_HNB.c_KNB(block, offset);
+            this.words[i] = MDHashBase.ReadUInt32LE(block, offset);
             offset += 4;
         }
-        uint[] words = this.c_TNB;
+        uint[] words = this.words;
         // Each step rewrites one variable from the current values of the others, and the roles
         // rotate a, d, c, b. Reordering steps or the argument order changes the digest.
         a = c_VNB.RoundF(a, b, c, d, words[0], 7, 3614090360u);
@@ -129,9 +129,9 @@ internal class c_VNB : c_HNB
         b = c_VNB.RoundI(b, c, d, a, words[9], 21, 3951481745u);
         // Adding the working values back into the chaining words is what chains this block to the
         // next; assigning them instead would drop all earlier blocks.
-        this.c_PNB += a;
-        this.c_QNB += b;
-        this.c_RNB += c;
-        this.c_SNB += d;
+        this.stateA += a;
+        this.stateB += b;
+        this.stateC += c;
+        this.stateD += d;
     }
 }
