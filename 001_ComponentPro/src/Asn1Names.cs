@@ -1,3 +1,21 @@
 // Other names the callers use for the ASN.1 engine's classes.
 global using c_JTB = ContextTaggedValue;
 global using c_AEA = Asn1Integer;
+global using IAsnElement = c_WGA;
+global using AsnTagClass = c_XGA;
+global using AsnWriter = c_BHA;
+global using AsnValidator = c_MEA;
+global using ContextTaggedElement = c_HUA;
+global using AsnOctetStringElement = c_DGA;
+global using IAsn1 = c_WGA;
+global using Asn1Tag = c_XGA;
+global using Asn1Writer = c_BHA;
+global using Asn1Helper = c_MEA;
+global using ImplicitTaggedElement = ContextTaggedValue;
+global using ExplicitTaggedElement = c_HUA;
+global using DerOctetString = c_DGA;
+global using DerInteger = Asn1Integer;
+global using DerBoolean = Asn1Boolean;
+global using EncodedElement = c_LDA;
+global using AttributeValueSet = EncodedValueCollection;
+global using DerObjectIdentifier = c_UQA;

@@ -15,14 +15,14 @@ class IdentifierSequence : IAsnElement
         this.first.Value = value;
     }
 
-    void IAsnElement.OnTag(AsnTagClass tagClass, bool constructed, int tagNumber)
+    void IAsnElement.c_YGA(AsnTagClass tagClass, bool constructed, int tagNumber)
     {
         // Rejects any tag that is not of the universal class; the constructed flag is also passed
         // on to the check.
-        AsnValidator.CheckTag(AsnTagClass.Universal, tagClass, constructed);
+        AsnValidator.c_ARA(AsnTagClass.c_ZQA, tagClass, constructed);
     }
 
-    IAsnElement IAsnElement.CreateChild(AsnTagClass tagClass, bool constructed, int tagNumber)
+    IAsnElement IAsnElement.c_ZGA(AsnTagClass tagClass, bool constructed, int tagNumber)
     {
         // Each recognized child tag creates a fresh element and replaces whatever that field held,
         // so a repeated tag keeps only the last occurrence. Unrecognized tags return null.
@@ -42,17 +42,17 @@ class IdentifierSequence : IAsnElement
         }
     }
 
-    void IAsnElement.OnEnd()
+    void IAsnElement.c_T0()
     {
     }
 
-    void IAsnElement.OnData(byte[] buffer, int offset, int length)
+    void IAsnElement.c_AHA(byte[] buffer, int offset, int length)
     {
     }
 
-    void IAsnElement.Encode(AsnWriter writer)
+    void IAsnElement.c_FHA(AsnWriter writer)
     {
-        writer.WriteSequence(new IAsnElement[] {
+        writer.c_CRA(new IAsnElement[] {
             new ContextTaggedElement(this.first, 0)
     });
     }

@@ -150,7 +150,7 @@ namespace ComponentPro.Security.Certificates {
 				if (mCritical == null) {
 					return false;
 				} else {
-					return mCritical.IsTrue();
+					return mCritical.GetValue();
 				}
 			}
 		}
@@ -160,7 +160,7 @@ namespace ComponentPro.Security.Certificates {
 		/// </summary>
 		public string ExtnID {
 			get {
-				return mExtnId.Oid.Value;
+				return mExtnId.c_RRA.Value;
 			}
 		}
 		
@@ -172,7 +172,7 @@ namespace ComponentPro.Security.Certificates {
 				// The copy is made on first access only, and every later call returns that same
 				// array.
 				if (mContent == null) {
-					mContent = (byte [])mExtnValue.Value.Clone();
+					mContent = (byte [])mExtnValue.c_OMA.Clone();
 				}
 				return mContent;
 			}

@@ -50,7 +50,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// <param name="data">The DER encoded list.</param>
 		public CertificateRevocationList(byte[] data)
 		{
-			Asn1Helper.Decode(this, data);
+			Asn1Helper.c_LEA(this, data);
 		}
 
 		internal CertificateRevocationList(CertificateSigner signer, CertificateData issuer,
@@ -66,7 +66,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			{
 				// authorityKeyIdentifier
 				m_CertList.Extensions.Add(new CertificateExtension(new ObjectIdentifier("2.5.29.35"), false,
-					Asn1Writer.GetEncoded(new AuthorityKeyIdentifier(keyIdentifier))));
+					Asn1Writer.c_WQA(new AuthorityKeyIdentifier(keyIdentifier))));
 			}
 
 			// Entries built from bare certificates share one local revocation time, truncated to
@@ -104,9 +104,9 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			MemoryStream stream = new MemoryStream();
 			Asn1Writer writer = new Asn1Writer(stream);
 			writer.BeginWrite();
-			writer.Write(m_CertList);
+			writer.c_CHA(m_CertList);
 			writer.EndWrite();
-			writer.Flush();
+			writer.c_WHB();
 
 			// The exact bytes that are signed are also the bytes stored in m_TbsCertList, so
 			// GetEncoded reproduces the signed form.
@@ -127,7 +127,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		internal override void LoadData(PkcsDataStore store)
 		{
 			byte[] data = (byte[])store.GetValue("data", typeof(byte[]));
-			Asn1Helper.Decode(this, data);
+			Asn1Helper.c_LEA(this, data);
 		}
 
 		/// <summary>
@@ -143,7 +143,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 
 			// The hash covers the TBS bytes as stored or received, never a re-encoding.
-			return hashAlgorithm.ComputeHash(m_TbsCertList.Value);
+			return hashAlgorithm.c_TMB(m_TbsCertList.Value);
 		}
 
 		/// <summary>
@@ -156,12 +156,12 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			return (byte[])m_Signature.Value.Clone();
 		}
 
-		void IAsn1.OnBeginDecode(Asn1Tag tag, bool isConstructed, int index)
+		void IAsn1.c_YGA(Asn1Tag tag, bool isConstructed, int index)
 		{
-			Asn1Helper.ExpectTag(Asn1Tag.Sequence, tag, isConstructed);
+			Asn1Helper.c_ARA(Asn1Tag.c_ZQA, tag, isConstructed);
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			switch (index)
 			{
@@ -181,7 +181,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 		}
 
-		void IAsn1.OnEndDecode()
+		void IAsn1.c_T0()
 		{
 			if (m_TbsCertList == null)
 			{
@@ -200,31 +200,31 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// Parsing happens only once all three outer parts are known to be present.
 			m_CertList = new TbsCertList();
-			Asn1Helper.Decode(m_CertList, m_TbsCertList.Value);
+			Asn1Helper.c_LEA(m_CertList, m_TbsCertList.Value);
 			m_CertList.Extensions.PreEncode();
 			m_CertList.RevokedCertificates.PreEncode();
 
 			// The outer and inner signature algorithms must match byte for byte in encoded form.
-			byte[] outerAlgorithm = Asn1Writer.GetEncoded(m_SignatureAlgorithm);
-			byte[] innerAlgorithm = Asn1Writer.GetEncoded(m_CertList.SignatureAlgorithm);
-			if (!DerInteger.ArraysEqual(outerAlgorithm, innerAlgorithm))
+			byte[] outerAlgorithm = Asn1Writer.c_WQA(m_SignatureAlgorithm);
+			byte[] innerAlgorithm = Asn1Writer.c_WQA(m_CertList.SignatureAlgorithm);
+			if (!DerInteger.AreEqual(outerAlgorithm, innerAlgorithm))
 			{
 				throw new CryptographicException("Signature algorithms do not match.");
 			}
 		}
 
-		void IAsn1.OnDecodeValue(byte[] data, int offset, int length)
+		void IAsn1.c_AHA(byte[] data, int offset, int length)
 		{
 		}
 
-		void IAsn1.OnEncode(Asn1Writer writer)
+		void IAsn1.c_FHA(Asn1Writer writer)
 		{
-			writer.WriteChildren(new IAsn1[] { m_TbsCertList, m_SignatureAlgorithm, m_Signature });
+			writer.c_CRA(new IAsn1[] { m_TbsCertList, m_SignatureAlgorithm, m_Signature });
 		}
 
 		internal override void SaveData(PkcsDataStore store)
 		{
-			byte[] data = Asn1Writer.GetEncoded(this);
+			byte[] data = Asn1Writer.c_WQA(this);
 			store.AddValue("data", data);
 		}
 
@@ -240,7 +240,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// <returns></returns>
 		public byte[] GetEncoded()
 		{
-			return Asn1Writer.GetEncoded(this);
+			return Asn1Writer.c_WQA(this);
 		}
 
 		/// <summary>
@@ -261,7 +261,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 					}
 					else
 					{
-						m_CrlNumber = DerInteger.FromEncoded(extension.Value).ToInt32();
+						m_CrlNumber = DerInteger.Decode(extension.Value).ToInt32();
 					}
 
 					m_CrlNumberLoaded = true;

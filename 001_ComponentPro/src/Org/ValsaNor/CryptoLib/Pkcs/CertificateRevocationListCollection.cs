@@ -8,7 +8,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
     internal class CertificateRevocationListCollection : Asn1Collection, IAsn1
 	{
 		internal CertificateRevocationListCollection()
-			: base(Asn1Tag.Set)
+			: base(Asn1Tag.c_QQA)
 		{
 		}
 
@@ -27,7 +27,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			return copy;
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			// Every element of the SET is decoded as a CRL, whatever its tag.
 			IAsn1 child = new CertificateRevocationList();
@@ -35,7 +35,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			return child;
 		}
 
-		void IAsn1.OnEndDecode()
+		void IAsn1.c_T0()
 		{
 			// PreEncode runs on each list only after the whole SET has been decoded.
 			for (int index = 0; index < Count; index++)

@@ -10,7 +10,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
     internal class CertificationRequestAttributes : Asn1Collection, IAsn1
 	{
 		internal CertificationRequestAttributes()
-            : base(Asn1Tag.Set)
+            : base(Asn1Tag.c_QQA)
         {
         }
 
@@ -38,7 +38,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			base.CopyTo(destination, destinationIndex);
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			// Every element of the SET is decoded as an attribute, whatever its tag.
 			IAsn1 child = new TypeAndValue();

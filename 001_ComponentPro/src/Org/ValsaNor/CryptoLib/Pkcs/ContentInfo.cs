@@ -40,12 +40,12 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			return null;
 		}
 
-		void IAsn1.OnBeginDecode(Asn1Tag tag, bool isConstructed, int index)
+		void IAsn1.c_YGA(Asn1Tag tag, bool isConstructed, int index)
 		{
-			Asn1Helper.ExpectTag(Asn1Tag.Sequence, tag, isConstructed);
+			Asn1Helper.c_ARA(Asn1Tag.c_ZQA, tag, isConstructed);
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			if (index == 0) // contentType
 			{
@@ -74,7 +74,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 				m_Content = CreateContent();
 			}
-			else if (m_ExpectedContentType.Value != m_ContentType.Oid.Value)
+			else if (m_ExpectedContentType.Value != m_ContentType.c_RRA.Value)
 			{
 				// The contentType element (index 0) is decoded before [0], so its OID is already
 				// filled in when it is compared here.
@@ -84,7 +84,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			return new ExplicitTaggedElement(m_Content, 0);
 		}
 
-		void IAsn1.OnEndDecode()
+		void IAsn1.c_T0()
 		{
 			if (!m_ContentFound)
 			{
@@ -92,13 +92,13 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 		}
 
-		void IAsn1.OnDecodeValue(byte[] data, int offset, int length)
+		void IAsn1.c_AHA(byte[] data, int offset, int length)
 		{
 		}
 
-		void IAsn1.OnEncode(Asn1Writer writer)
+		void IAsn1.c_FHA(Asn1Writer writer)
 		{
-			writer.WriteChildren(new IAsn1[] { m_ContentType, new ExplicitTaggedElement(m_Content, 0) });
+			writer.c_CRA(new IAsn1[] { m_ContentType, new ExplicitTaggedElement(m_Content, 0) });
 		}
 
 		/// <summary>
@@ -109,7 +109,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		{
 			get
 			{
-				return m_ContentType.Oid;
+				return m_ContentType.c_RRA;
 			}
 		}
 	}

@@ -33,12 +33,12 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			m_Version = new DerInteger(1);
 		}
 
-		void IAsn1.OnBeginDecode(Asn1Tag tag, bool isConstructed, int index)
+		void IAsn1.c_YGA(Asn1Tag tag, bool isConstructed, int index)
 		{
-			Asn1Helper.ExpectTag(Asn1Tag.Sequence, tag, isConstructed);
+			Asn1Helper.c_ARA(Asn1Tag.c_ZQA, tag, isConstructed);
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			if (index == 0) // version
 			{
@@ -66,10 +66,10 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// The implicit [0] replaces the SET tag. Decoding fills the existing collection, so
 			// when [0] is absent the attributes stay empty.
-			return new ImplicitTaggedElement(m_Attributes, 0, Asn1Tag.Set);
+			return new ImplicitTaggedElement(m_Attributes, 0, Asn1Tag.c_QQA);
 		}
 
-		void IAsn1.OnEndDecode()
+		void IAsn1.c_T0()
 		{
 			// Version, subject and key are required, and attributes may be missing.
 			if (m_Version == null)
@@ -91,18 +91,18 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			m_Attributes.PreEncode();
 		}
 
-		void IAsn1.OnDecodeValue(byte[] data, int offset, int length)
+		void IAsn1.c_AHA(byte[] data, int offset, int length)
 		{
 		}
 
-		void IAsn1.OnEncode(Asn1Writer writer)
+		void IAsn1.c_FHA(Asn1Writer writer)
 		{
-			writer.WriteChildren(new IAsn1[]
+			writer.c_CRA(new IAsn1[]
 			{
 				m_Version,
 				m_Name,
 				m_SubjectPkInfo,
-				new ImplicitTaggedElement(m_Attributes, 0, Asn1Tag.Set)
+				new ImplicitTaggedElement(m_Attributes, 0, Asn1Tag.c_QQA)
 			});
 		}
 

@@ -47,7 +47,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 				request = DecodePemKey(request);
 			}
 
-			Asn1Helper.Decode(this, request);
+			Asn1Helper.c_LEA(this, request);
 		}
 
 		/// <summary>
@@ -144,7 +144,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 				throw new InvalidOperationException("The request has not been signed yet.");
 			}
 
-			byte[] data = Asn1Writer.GetEncoded(this);
+			byte[] data = Asn1Writer.c_WQA(this);
 			return data;
 		}
 
@@ -177,7 +177,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 
 			DecodedName decodedName = new DecodedName();
-			Asn1Helper.Decode(decodedName, extension.Value);
+			Asn1Helper.c_LEA(decodedName, extension.Value);
 
 			System.Collections.ArrayList names = new System.Collections.ArrayList();
 			
@@ -213,12 +213,12 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 
 
-		void IAsn1.OnBeginDecode(Asn1Tag tag, bool isConstructed, int index)
+		void IAsn1.c_YGA(Asn1Tag tag, bool isConstructed, int index)
 		{
-			Asn1Helper.ExpectTag(Asn1Tag.Sequence, tag, isConstructed);
+			Asn1Helper.c_ARA(Asn1Tag.c_ZQA, tag, isConstructed);
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			// certificationRequestInfo is kept as raw bytes so verification hashes exactly what
 			// was signed.
@@ -241,7 +241,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			return null;
 		}
 
-		void IAsn1.OnEndDecode()
+		void IAsn1.c_T0()
 		{
 			if (m_CertificationRequestInfo == null)
 			{
@@ -260,7 +260,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// The request info is parsed only after all three outer parts are known to be present.
 			m_CrInfo = new DesiredCertificationRequestInfo();
-			Asn1Helper.Decode(m_CrInfo, m_CertificationRequestInfo.Value);
+			Asn1Helper.c_LEA(m_CrInfo, m_CertificationRequestInfo.Value);
 
 			// SubjectDN holds a copy, independent of the name inside m_CrInfo.
 			m_SubjectDN = m_CrInfo.Name.CreateCopy();
@@ -281,13 +281,13 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 		}
 
-		void IAsn1.OnDecodeValue(byte[] data, int offset, int length)
+		void IAsn1.c_AHA(byte[] data, int offset, int length)
 		{
 		}
 
-		void IAsn1.OnEncode(Asn1Writer writer)
+		void IAsn1.c_FHA(Asn1Writer writer)
 		{
-			writer.WriteChildren(new IAsn1[]
+			writer.c_CRA(new IAsn1[]
 			{
 				m_CertificationRequestInfo,
 				m_AlgorithmIdentifier,
@@ -364,7 +364,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			// are extensions.
 			if (m_Extensions.Count > 0)
 			{
-				byte[] extensionsData = Asn1Writer.GetEncoded(m_Extensions);
+				byte[] extensionsData = Asn1Writer.c_WQA(m_Extensions);
 				TypeAndValue attribute = new TypeAndValue(
 					new ObjectIdentifier("1.2.840.113549.1.9.14"), new byte[][] { extensionsData });
 				m_CrInfo.Attributes.Add(attribute);
@@ -375,10 +375,10 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// The request info is encoded once. The same bytes are stored and hashed, so later
 			// export matches the signature.
-			byte[] bytes = Asn1Writer.GetEncoded(m_CrInfo);
+			byte[] bytes = Asn1Writer.c_WQA(m_CrInfo);
 			m_CertificationRequestInfo = new EncodedElement(bytes);
 
-			byte[] xdata = hashAlgorithm.ComputeHash(bytes);
+			byte[] xdata = hashAlgorithm.c_TMB(bytes);
 
 			byte[] signature = signatureProvider.SignHash(xdata, signatureHashAlgorithm);
 
@@ -436,7 +436,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			SignatureHashAlgorithm signatureHashAlgorithm;
 			HashFunction hashAlgorithm = GetHashAlgorithm(out signatureHashAlgorithm);
 			// The hash covers the stored request info bytes, not a re-encoding of m_CrInfo.
-			byte[] hashBytes = hashAlgorithm.ComputeHash(m_CertificationRequestInfo.Value);
+			byte[] hashBytes = hashAlgorithm.c_TMB(m_CertificationRequestInfo.Value);
 
 			using (SignatureProvider signatureProvider = new SignatureProvider())
 			{

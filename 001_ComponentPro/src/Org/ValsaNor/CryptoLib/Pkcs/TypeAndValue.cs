@@ -55,7 +55,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			for (int index = 0; index < values.Length; ++index)
 			{
                 EncodedElement el = new EncodedElement();
-				Asn1Helper.Decode(el, values[index]);
+				Asn1Helper.c_LEA(el, values[index]);
 
 				m_AttributeValues.Add(el);
 			}
@@ -75,12 +75,12 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
             return retval;
         }
 
-		void IAsn1.OnBeginDecode(Asn1Tag tag, bool isConstructed, int index)
+		void IAsn1.c_YGA(Asn1Tag tag, bool isConstructed, int index)
 		{
-			Asn1Helper.ExpectTag(Asn1Tag.Sequence, tag, isConstructed);
+			Asn1Helper.c_ARA(Asn1Tag.c_ZQA, tag, isConstructed);
 		}
 
-		IAsn1 IAsn1.OnDecode(Asn1Tag tag, bool isConstructed, int index)
+		IAsn1 IAsn1.c_ZGA(Asn1Tag tag, bool isConstructed, int index)
 		{
 			switch (index)
 			{
@@ -99,7 +99,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// <summary>
 		/// Only the type is required. The values set may be empty after decoding.
 		/// </summary>
-		void IAsn1.OnEndDecode()
+		void IAsn1.c_T0()
 		{
 			if (m_Oid == null)
 			{
@@ -107,13 +107,13 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 		}
 
-		void IAsn1.OnDecodeValue(byte[] data, int offset, int length)
+		void IAsn1.c_AHA(byte[] data, int offset, int length)
 		{
 		}
 
-		void IAsn1.OnEncode(Asn1Writer writer)
+		void IAsn1.c_FHA(Asn1Writer writer)
 		{
-			writer.WriteChildren(new IAsn1[]
+			writer.c_CRA(new IAsn1[]
 			{
 				m_Oid,
 				m_AttributeValues
@@ -167,7 +167,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 					return null;
 				}
 
-				return m_Oid.Oid;
+				return m_Oid.c_RRA;
 			}
 		}
 
