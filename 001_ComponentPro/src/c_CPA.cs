@@ -448,7 +448,7 @@ internal class c_CPA : PkcsCore, c_WGA
             // clear existing list since we have to recompute all of the content.
             certificates.c_NE();
 
-            if (includeOption != CertIncludeOption.NoCerts)
+            if (includeOption != CertIncludeOption.None)
             {
                 for (i = 0; i < signerInfos.Count; i++)
                 {

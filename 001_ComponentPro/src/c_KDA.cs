@@ -1,3 +1,5 @@
+global using SignatureProvider = c_KDA;
+
 using System;
 using System.Security.Cryptography;
 

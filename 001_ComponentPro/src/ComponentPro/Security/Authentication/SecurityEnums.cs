@@ -148,6 +148,7 @@ namespace ComponentPro.Security.Cryptography.Pkcs {
 	/// </summary>
 	[Flags]
 	public enum SignatureCertificateVerificationStatus : long {
+		NoError = 0L,
 		CertificateNotValid = 1L,
 		CertificateNotAvailable = 2L,
 		UnsupportedDigestAlgorithm = 4L,
@@ -162,6 +163,7 @@ namespace ComponentPro.Security.Cryptography.Pkcs {
 	/// </summary>
 	[Flags]
 	public enum SigningFlags : long {
+		None = 0L,
 		NoSignedAttributes = 1L,
 		NoMicrosoftExtensions = 2L,
 		NoSMimeCapabilities = 4L,

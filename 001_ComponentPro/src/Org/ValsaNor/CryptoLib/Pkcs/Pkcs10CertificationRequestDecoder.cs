@@ -320,7 +320,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			m_AlgorithmIdentifier = AlgorithmIdentifier.Create(signatureHashAlgorithm,
 				m_CrInfo.PublicKey.GetAlgorithmOid());
 
-			using (SignatureProvider signatureProvider = SignatureProvider.Create(algorithm, false))
+			using (SignatureProvider signatureProvider = SignatureProvider.c_PDA(algorithm, false))
 			{
 				CreateSignature(signatureProvider);
 			}
@@ -349,7 +349,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			using (SignatureProvider signatureProvider = new SignatureProvider())
 			{
-				signatureProvider.LoadKey(privateKey);
+				signatureProvider.c_RDA(privateKey);
 				CreateSignature(signatureProvider);
 			}
 		}
@@ -380,7 +380,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			byte[] xdata = hashAlgorithm.c_TMB(bytes);
 
-			byte[] signature = signatureProvider.SignHash(xdata, signatureHashAlgorithm);
+			byte[] signature = signatureProvider.c_BOA(xdata, signatureHashAlgorithm);
 
 			// The signature is wrapped as a BIT STRING with 0 unused bits.
 			m_Signature = new DerBitString(signature, 0);
@@ -441,9 +441,9 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			using (SignatureProvider signatureProvider = new SignatureProvider())
 			{
 				// The signature is checked against the public key carried in the request itself.
-				signatureProvider.LoadKey(m_CrInfo.PublicKey);
+				signatureProvider.c_RDA(m_CrInfo.PublicKey);
 
-				bool valudSignature = signatureProvider.VerifyHash(hashBytes,
+				bool valudSignature = signatureProvider.c_THA(hashBytes,
 					signatureHashAlgorithm, m_Signature.Value);
 
 				if (!valudSignature)
