@@ -102,4 +102,22 @@ public class SecuritySettingsTests
         b.c_FZA(c_YWA.c_LXA, 1024);
         Assert.Equal(Hex(a.c_CEA(b.c_GEA(new byte[0]))), Hex(b.c_CEA(a.c_GEA(new byte[0]))));
     }
+
+    [Fact]
+    public void HashesAndHmacsThroughHmb()
+    {
+        SecuritySettings.FipsAlgorithmsOnly = false;
+        var factory = new c_HMB(c_MMB.c_LMB) { c_WLB = c_SMB.c_WMB };
+        factory.c_SLB(Encoding.ASCII.GetBytes("Jefe"));
+        c_KMB mac = factory.c_UMB();
+        byte[] data = Encoding.ASCII.GetBytes("what do ya want for nothing?");
+        mac.c_SG(data, 0, 10);
+        mac.c_SG(data, 10, data.Length - 10);
+        Assert.Equal("EFFCDF6AE5EB2FA2D27416D5F184DF9C259A7C79", Hex(mac.c_VMB()));
+        mac.c_GLB = 96;
+        mac.c_SG(data, 0, data.Length);
+        Assert.Equal("EFFCDF6AE5EB2FA2D27416D5", Hex(mac.c_VMB()));
+        Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Hex(c_HMB.c_TMB("1.2.840.113549.2.5", Abc)));
+        Assert.True(c_HMB.c_QLB(c_MMB.c_NMB));
+    }
 }
