@@ -6,7 +6,16 @@ namespace ComponentPro.IO
     [System.Flags]
     public enum ListDirFlags
     {
+        None = 0,
         AlwaysIncludeDirs = 1,
-        ForMultiFileOperation = 2
+        ForMultiFileOperation = 2,
+        FilesOnly = 4,
+        FullPath = 8,
+        /// <summary>
+        /// A recursive walk needs every subdirectory, matching or not, to descend into, so these
+        /// ask for the same as AlwaysIncludeDirs.
+        /// </summary>
+        Recursive = AlwaysIncludeDirs,
+        WithSubdirectories = AlwaysIncludeDirs
     }
 }

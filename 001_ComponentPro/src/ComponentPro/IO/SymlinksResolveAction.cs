@@ -19,6 +19,10 @@ namespace ComponentPro.IO
 		/// <summary>
 		/// Confirm action with user in file transfer methods.  An error occur in listing methods.
 		/// </summary>
-		Confirm
+		Confirm,
+		/// <summary>
+		/// Follow symlinks without confirmation; a recursive symbolic link is an error
+		/// </summary>
+		ThrowError
 	}
 }

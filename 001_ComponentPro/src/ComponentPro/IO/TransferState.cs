@@ -86,6 +86,10 @@ namespace ComponentPro.IO
 		/// </summary>
 		Comparing = 43,
 		/// <summary>
+		/// Progress: Reading the file's data for a comparison
+		/// </summary>
+		CopyingForComparison = 43,
+		/// <summary>
 		/// Progress: Deleting a file
 		/// </summary>
 		DeletingFile = 44,

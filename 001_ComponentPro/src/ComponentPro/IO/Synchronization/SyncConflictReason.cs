@@ -21,6 +21,10 @@ namespace ComponentPro.IO.Synchronization
 		/// </summary>
 		NoConflict = 0x0000,
 		/// <summary>
+		/// No conflict
+		/// </summary>
+		None = NoConflict,
+		/// <summary>
 		/// Same date as master but different data
 		/// </summary>
 		SameDateAsMasterDifferentData = 0x0004,

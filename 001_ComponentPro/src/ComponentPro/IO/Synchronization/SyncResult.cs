@@ -71,6 +71,14 @@ namespace ComponentPro.IO.Synchronization
 		/// <summary>
 		/// Some items are filtered
 		/// </summary>
-		SomeItemsFiltered = (1 << 8)            // 100000000
+		SomeItemsFiltered = (1 << 8),           // 100000000
+		/// <summary>
+		/// The item's synchronization is canceled for the reasons of its folder synchronization
+		/// </summary>
+		ItemSyncCanceledForFolderSyncReasons = (1 << 15),
+		/// <summary>
+		/// All actions are suspended because the options only examine the items
+		/// </summary>
+		SuspendedAllActionsDueToForExamineOnlyOption = (1 << 16)
 	}
 }
