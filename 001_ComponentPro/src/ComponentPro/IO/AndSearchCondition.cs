@@ -46,12 +46,12 @@ namespace ComponentPro.IO
         /// <summary>
         /// Any child returning No ends the loop with No; otherwise Yes wins over Auto.
         /// </summary>
-        internal override OptionValue c_YGM(FileInfoBase file, string basePath)
+        internal override OptionValue MatchesRecursivelyCondition(FileInfoBase file, string basePath)
         {
             OptionValue result = OptionValue.Auto;
             for (int i = 0; i < childConditions.Length; i++)
             {
-                switch (childConditions[i].c_YGM(file, basePath))
+                switch (childConditions[i].MatchesRecursivelyCondition(file, basePath))
                 {
                     case OptionValue.No:
                         return OptionValue.No;
@@ -73,7 +73,7 @@ namespace ComponentPro.IO
         }
 
         /// <summary>
-        /// Combines children's file types with OR and merges their c_DAM flags; c_CCM is cleared
+        /// Combines children's file types with OR and merges their QuickOptimization flags; AllFilesMatch is cleared
         /// when any child covering files lacks it.
         /// </summary>
         private SearchConditionFileTypes DoUpdateFileTypes(SearchCondition[] conditions)
@@ -87,14 +87,14 @@ namespace ComponentPro.IO
                 fileTypes |= condition.FileTypes;
                 if (condition.FileTypes == SearchConditionFileTypes.Directory)
                 {
-                    c_Z8 |= c_DAM.c_EAM;
+                    QuickOptimization |= QuickOptimizations.Requires_File_DirectoryStatus;
                 }
-                if ((condition.c_Z8 & c_DAM.c_CCM) == 0 && (condition.FileTypes & SearchConditionFileTypes.File)!=0)
+                if ((condition.QuickOptimization & QuickOptimizations.AllFilesMatch) == 0 && (condition.FileTypes & SearchConditionFileTypes.File)!=0)
                     hasFileCondition = true;
-                c_Z8 |= condition.c_Z8;
+                QuickOptimization |= condition.QuickOptimization;
             }
             if (hasFileCondition)
-                c_Z8 &= ~c_DAM.c_CCM;
+                QuickOptimization &= ~QuickOptimizations.AllFilesMatch;
             return fileTypes;
         }
 

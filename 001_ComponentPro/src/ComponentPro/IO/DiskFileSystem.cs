@@ -102,7 +102,7 @@ namespace ComponentPro.IO
 				currentProgressFileItem.DestinationOffset == 0 ? FileMode.Create : FileMode.Append,
 				FileAccess.Write, FileShare.Read ) )
 			{
-				return MemoryFileSystem.c_UAM( currentProgressFileItem, source, target, asyncOp );
+				return MemoryFileSystem.CopyStreamInternal( currentProgressFileItem, source, target, asyncOp );
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace ComponentPro.IO
 			using( FileStream source = c_VF.c_XF( currentProgressFileItem.SourceFileInfo.FullName, FileMode.Open,
 				FileAccess.Read, FileShare.ReadWrite ) )
 			{
-				return MemoryFileSystem.c_VAM( forComparison, currentProgressFileItem, source, destinationStream, asyncOp );
+				return MemoryFileSystem.GetStreamInternal( forComparison, currentProgressFileItem, source, destinationStream, asyncOp );
 			}
 		}
 

@@ -355,7 +355,7 @@ namespace ComponentPro.IO
 						targetTime += targetFile.FileSystem.ServerTimeZoneOffset;
 
 					results[ index ] =
-						( FileInfoComparer.c_NB( masterTime, targetTime, granularity ) == 0 ) ?
+						( FileInfoComparer.CompareDates( masterTime, targetTime, granularity ) == 0 ) ?
 						FileComparisonResult.Equal :
 						FileComparisonResult.NotEqual;
 				}

@@ -1,5 +1,3 @@
-global using c_DAM = ComponentPro.IO.QuickOptimizations;
-
 namespace ComponentPro.IO
 {
     /// <summary>

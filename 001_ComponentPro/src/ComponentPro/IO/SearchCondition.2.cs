@@ -303,7 +303,7 @@ namespace ComponentPro.IO
             }
         }
 
-        internal static string[] SplitFileMasks(string masks)
+        internal static string[] c_NNM(string masks)
         {
             if (masks == null)
                 return new string[0];
@@ -656,6 +656,7 @@ namespace ComponentPro.IO
     public class OrSearchCondition : SearchCondition
     {
         private readonly SearchCondition[] _conditions;
+        private SearchConditionFileTypes _fileTypes;
         private bool _updateFileTypes;
         /// <summary>
         /// Initializes a new instance of the <see cref="OrSearchCondition"/> class.
@@ -667,7 +668,7 @@ namespace ComponentPro.IO
         public OrSearchCondition(params object[] conditions)
             : base(SearchConditionFileTypes.Any)
         {
-            _conditions = SearchCondition.GetSearchConditionArray(conditions);
+            _conditions = SearchCondition.c_WGM(conditions);
             if (_conditions.Length < 2)
                 throw new ArgumentOutOfRangeException("conditions", _conditions.Length, "An OrSearchCondition requires at least two conditions.");
 

@@ -20,7 +20,7 @@ namespace ComponentPro.IO
         internal SearchConditionFileTypes c_BHM;
         private SearchCondition parent;
 
-        internal c_DAM c_Z8;
+        internal QuickOptimizations QuickOptimization;
         private NameSearchCondition includeNameCondition;
         private NameSearchCondition excludeNameCondition;
 
@@ -82,6 +82,11 @@ namespace ComponentPro.IO
         /// }
         /// </code>
         /// </example>
+        /// <summary>
+        ///     Gets or sets which directories a recursive search descends into.
+        /// </summary>
+        public SearchInPolicy SearchInPolicy { get; set; }
+
         public virtual SearchConditionFileTypes FileTypes
         {
             get { return c_BHM; }
@@ -146,7 +151,7 @@ namespace ComponentPro.IO
         /// Auto means no opinion; only a result of No stops Matches(file, basePath, ...) before the
         /// full match.
         /// </summary>
-        internal virtual OptionValue c_YGM(FileInfoBase file, string basePath)
+        internal virtual OptionValue MatchesRecursivelyCondition(FileInfoBase file, string basePath)
         {
             return OptionValue.Auto;
         }
@@ -156,7 +161,7 @@ namespace ComponentPro.IO
             // When asked, items outside this condition's file types pass without being tested.
             if (returnsTrueIfFileTypeNotMatch && !MatchesFileType(file))
                 return true;
-            if (c_YGM(file, basePath) == OptionValue.No)
+            if (MatchesRecursivelyCondition(file, basePath) == OptionValue.No)
                 return false;
             return Matches(file);
         }
