@@ -73,8 +73,8 @@ namespace ComponentPro.IO
         }
 
         /// <summary>
-        /// Combines children's file types with OR and merges their QuickOptimization flags; AllFilesMatch is cleared
-        /// when any child covering files lacks it.
+        /// Combines children's file types with OR and merges their QuickOptimization flags;
+        /// AllFilesMatch is cleared when any child covering files lacks it.
         /// </summary>
         private SearchConditionFileTypes DoUpdateFileTypes(SearchCondition[] conditions)
         {

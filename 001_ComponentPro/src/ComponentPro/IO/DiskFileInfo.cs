@@ -14,7 +14,8 @@ namespace ComponentPro.IO
 		private bool isFile;
 		private FileSystem fileSystem;
 		/// <summary>
-		/// No marks an item that is not on the disk yet: its data is not read until Refresh.
+		/// No marks an item that may not be on the disk yet: while it is not there, it shows the
+		/// placeholder data of a new item instead of failing.
 		/// </summary>
 		private OptionValue exists;
 		/// <summary>
@@ -50,6 +51,11 @@ namespace ComponentPro.IO
 			this.exists = exists;
 		}
 
+		private bool IsPlaceholder
+		{
+			get { return exists == OptionValue.No && !Data.Exists; }
+		}
+
 		private FileSystemInfo Data
 		{
 			get
@@ -70,29 +76,29 @@ namespace ComponentPro.IO
 			info = null;
 		}
 
-		public override DateTime CreationTime { get { return exists == OptionValue.No ? DateTime.MinValue : Data.CreationTime; } }
-		public override DateTime LastAccessTime { get { return exists == OptionValue.No ? DateTime.MinValue : Data.LastAccessTime; } }
-		public override DateTime LastWriteTime { get { return exists == OptionValue.No ? DateTime.MinValue : Data.LastWriteTime; } }
+		public override DateTime CreationTime { get { return IsPlaceholder ? DateTime.MinValue : Data.CreationTime; } }
+		public override DateTime LastAccessTime { get { return IsPlaceholder ? DateTime.MinValue : Data.LastAccessTime; } }
+		public override DateTime LastWriteTime { get { return IsPlaceholder ? DateTime.MinValue : Data.LastWriteTime; } }
 
 		public override FileAttributes Attributes
 		{
 			get
 			{
-				if (exists == OptionValue.No)
+				if (IsPlaceholder)
 					return isFile ? FileAttributes.Normal : FileAttributes.Directory;
 				return Data.Attributes;
 			}
 		}
 
 		/// <summary>
-		/// -1 for an item not on the disk yet, 0 for a directory. A file that has gone throws
+		/// -1 for a placeholder, 0 for a directory. Any other missing file throws
 		/// FileNotFoundException.
 		/// </summary>
 		public override long Length
 		{
 			get
 			{
-				if (exists == OptionValue.No)
+				if (IsPlaceholder)
 					return -1;
 				return isFile ? ((FileInfo)Data).Length : 0;
 			}
@@ -120,7 +126,6 @@ namespace ComponentPro.IO
 			if (isFile ? Directory.Exists(fullName) : File.Exists(fullName))
 				isFile = !isFile;
 			info = null;
-			exists = OptionValue.Auto;
 			return Data.Exists;
 		}
 
@@ -143,7 +148,6 @@ namespace ComponentPro.IO
 		public override Stream OpenWrite(bool overwrite, FileShare share)
 		{
 			Stream stream = fileSystem.GetStreamForWriting(this, overwrite ? 0L : Length, null);
-			exists = OptionValue.Auto;
 			info = null;
 			return stream;
 		}
