@@ -25,6 +25,14 @@ namespace ComponentPro.IO
         internal SearchCondition SC;
 
         /// <summary>
+        /// The same field as SC; masks at the end of the source path are combined into it.
+        /// </summary>
+        internal ref SearchCondition c_WLM
+        {
+            get { return ref SC; }
+        }
+
+        /// <summary>
         /// Gets or sets the <see cref="FileComparer"/> to use to compare files.
         /// </summary>
         /// <value>
