@@ -3,7 +3,9 @@ using System.Globalization;
 using System.Net.Sockets;
 using System.Net;
 
-internal class ProxySocketTcp : ProxySocket
+namespace ComponentPro.Net;
+
+internal class ProxySocketTcp : InternalProxySocket
 {
 	private Socket listenSocket;
 
@@ -29,18 +31,18 @@ internal class ProxySocketTcp : ProxySocket
 
 	private delegate void AsyncMethodDelegate();
 
-	private IAsyncResult BeginOperation(AsyncCallback callback, object state, string methodName, Delegate method, params object[] arguments)
+	protected IAsyncResult BeginOperation(AsyncCallback callback, object state, string methodName, Delegate method, params object[] arguments)
 	{
 		if (arguments == null)
 			arguments = new object[] { null };     // somewhat a hack to avoid "params object[] arguments = null" and "Method(null)" ambiguity
-		ProxySocket.CommonAsyncResult sar = new ProxySocket.CommonAsyncResult(methodName, method, callback, state, arguments);
+		InternalProxySocket.CommonAsyncResult sar = new InternalProxySocket.CommonAsyncResult(methodName, method, callback, state, arguments);
 		sar.StartProcess();
 
 		return sar;
 	}
 
 
-	private delegate void ConnectDelegate(string host, IPAddress remoteAddress, int port);
+	protected delegate void ConnectDelegate(string host, IPAddress remoteAddress, int port);
 
 	public override IAsyncResult BeginConnect(IPEndPoint remoteEndPoint, AsyncCallback callback, object state)
 	{
@@ -59,9 +61,9 @@ internal class ProxySocketTcp : ProxySocket
 			host, IPAddress.None, port);
 	}
 
-	private delegate IPEndPoint ListenDelegate(ProxySocket acceptedConnection);
+	private delegate IPEndPoint ListenDelegate(InternalProxySocket acceptedConnection);
 
-	public override IAsyncResult BeginListen(ProxySocket acceptedConnection, AsyncCallback callback, object state)
+	public override IAsyncResult BeginListen(InternalProxySocket acceptedConnection, AsyncCallback callback, object state)
 	{
 		return BeginOperation(callback, state, "Listen",
 			new ListenDelegate(DoListen),
@@ -123,9 +125,9 @@ internal class ProxySocketTcp : ProxySocket
 		EndOperation(asyncResult, "Accept");
 	}
 
-	private object EndOperation(IAsyncResult asyncResult, string methodName)
+	protected object EndOperation(IAsyncResult asyncResult, string methodName)
 	{
-		ProxySocket.CommonAsyncResult sar = asyncResult as ProxySocket.CommonAsyncResult;
+		InternalProxySocket.CommonAsyncResult sar = asyncResult as InternalProxySocket.CommonAsyncResult;
 		// The method name check stops a result from one Begin call being ended by a different End
 		// method.
 		if (sar == null || sar.MethodName != methodName)
@@ -164,7 +166,7 @@ internal class ProxySocketTcp : ProxySocket
 		return (IPEndPoint) EndOperation(asyncResult, "Listen");
 	}
 
-	public IPEndPoint DoListen(ProxySocket acceptedConnection)
+	public IPEndPoint DoListen(InternalProxySocket acceptedConnection)
 	{
 		try
 		{
