@@ -191,6 +191,32 @@ public class ProxyTests : IClassFixture<ProxyFixture>
         }
     }
 
+    [Theory]
+    [InlineData(ProxyType.Socks4)]
+    [InlineData(ProxyType.Socks5)]
+    public void ListensAndAcceptsThroughSocksProxy(ProxyType type)
+    {
+        var proxy = new WebProxyEx(type, "127.0.0.1", _f.DantePort);
+        var control = new ProxySocket(proxy);
+        control.Connect("127.0.0.1", _f.EchoPort);
+        var listener = new ProxySocket(proxy);
+        var bound = (IPEndPoint)listener.Listen(control);
+        using (var peer = new TcpClient())
+        {
+            peer.Connect(bound);
+            ISocket accepted = listener.Accept();
+            // The accepted data comes through the proxy's connection.
+            Assert.Equal(_f.DantePort, ((IPEndPoint)accepted.RemoteEndPoint).Port);
+            peer.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);
+            byte[] received = new byte[3];
+            for (int n = 0; n < 3; )
+                n += accepted.Receive(received, n, 3 - n, SocketFlags.None);
+            Assert.Equal(new byte[] { 1, 2, 3 }, received);
+            accepted.Close();
+        }
+        control.Close();
+    }
+
     [Fact]
     public void NtlmHandshakeThroughSquid()
     {

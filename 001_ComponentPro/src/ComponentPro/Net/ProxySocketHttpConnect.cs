@@ -18,12 +18,12 @@ namespace ComponentPro.Net
     {
         private delegate byte[] AuthenticationStep(byte[] token, out bool completed);
 
-        public override IAsyncResult BeginAccept(AsyncCallback callback, object state)
+        protected override IPEndPoint Bind(string host, IPAddress remoteAddress, int port)
         {
             throw new ProxySocketException(Messages.HttpUnsupported, ProxySocketExceptionStatus.ProtocolError);
         }
 
-        public override IAsyncResult BeginListen(InternalProxySocket acceptedConnection, AsyncCallback callback, object state)
+        protected override void ReadAcceptReply()
         {
             throw new ProxySocketException(Messages.HttpUnsupported, ProxySocketExceptionStatus.ProtocolError);
         }

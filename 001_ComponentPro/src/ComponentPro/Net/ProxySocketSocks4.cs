@@ -11,6 +11,7 @@ namespace ComponentPro.Net
     {
         private const byte Version = 4;
         private const byte CommandConnect = 1;
+        private const byte CommandBind = 2;
         private const byte RequestGranted = 90;
 
         private readonly bool _remoteResolve;
@@ -21,6 +22,21 @@ namespace ComponentPro.Net
         }
 
         protected override void Negotiate(string host, IPAddress remoteAddress, int port)
+        {
+            Request(CommandConnect, host, remoteAddress, port);
+        }
+
+        protected override IPEndPoint Bind(string host, IPAddress remoteAddress, int port)
+        {
+            return Request(CommandBind, host, remoteAddress, port);
+        }
+
+        protected override void ReadAcceptReply()
+        {
+            ReadReply();
+        }
+
+        private IPEndPoint Request(byte command, string host, IPAddress remoteAddress, int port)
         {
             byte[] hostName = null;
             if (host != null && _remoteResolve)
@@ -48,7 +64,7 @@ namespace ComponentPro.Net
 
             MemoryStream request = new MemoryStream();
             request.WriteByte(Version);
-            request.WriteByte(CommandConnect);
+            request.WriteByte(command);
             request.WriteByte((byte)(port >> 8));
             request.WriteByte((byte)port);
             byte[] address = remoteAddress.GetAddressBytes();
@@ -62,12 +78,19 @@ namespace ComponentPro.Net
                 request.WriteByte(0);
             }
             SendBytes(request.ToArray());
+            return ReadReply();
+        }
 
-            // VN, CD, DSTPORT, DSTIP
+        /// <summary>
+        /// Reads the reply (VN, CD, DSTPORT, DSTIP) and returns the address it names.
+        /// </summary>
+        private IPEndPoint ReadReply()
+        {
             byte[] reply = ReceiveBytes(8);
             if (reply[1] != RequestGranted)
                 throw new ProxySocketException(string.Format(Messages.Socks4RequestFailedFormat, reply[1]),
                     ProxySocketExceptionStatus.ProtocolError, reply[1], null);
+            return new IPEndPoint(new IPAddress(new byte[] { reply[4], reply[5], reply[6], reply[7] }), (reply[2] << 8) | reply[3]);
         }
     }
 }

@@ -14,14 +14,30 @@ namespace ComponentPro.Net
         private const byte MethodNone = 0;
         private const byte MethodUserPassword = 2;
         private const byte CommandConnect = 1;
+        private const byte CommandBind = 2;
 
         protected override void Negotiate(string host, IPAddress remoteAddress, int port)
+        {
+            Request(CommandConnect, host, remoteAddress, port);
+        }
+
+        protected override IPEndPoint Bind(string host, IPAddress remoteAddress, int port)
+        {
+            return Request(CommandBind, host, remoteAddress, port);
+        }
+
+        protected override void ReadAcceptReply()
+        {
+            ReadReply();
+        }
+
+        private IPEndPoint Request(byte command, string host, IPAddress remoteAddress, int port)
         {
             Authenticate();
 
             MemoryStream request = new MemoryStream();
             request.WriteByte(Version);
-            request.WriteByte(CommandConnect);
+            request.WriteByte(command);
             request.WriteByte(0);
             if (host != null)
             {
@@ -40,7 +56,7 @@ namespace ComponentPro.Net
             request.WriteByte((byte)port);
             SendBytes(request.ToArray());
 
-            ReadReply();
+            return ReadReply();
         }
 
         private void Authenticate()

@@ -23,10 +23,32 @@ namespace ComponentPro.Net
         }
 
         /// <summary>
+        /// Listening asks the proxy to accept one connection from the host the control connection
+        /// goes to.
+        /// </summary>
+        public override IAsyncResult BeginListen(InternalProxySocket acceptedConnection, AsyncCallback callback, object state)
+        {
+            return BeginOperation(callback, state, "Listen", new Func<InternalProxySocket, IPEndPoint>(DoProxyListen), acceptedConnection);
+        }
+
+        public override IAsyncResult BeginAccept(AsyncCallback callback, object state)
+        {
+            return BeginOperation(callback, state, "Accept", new Action(DoProxyAccept));
+        }
+
+        // The target of the last connect, which a listen through this control connection names.
+        private string _targetHost;
+        private IPAddress _targetAddress;
+        private int _targetPort;
+
+        /// <summary>
         /// A null host means the address is the target.
         /// </summary>
         private void DoProxyConnect(string host, IPAddress remoteAddress, int port)
         {
+            _targetHost = host;
+            _targetAddress = remoteAddress;
+            _targetPort = port;
             ConnectToProxy();
             try
             {
@@ -39,7 +61,55 @@ namespace ComponentPro.Net
             }
         }
 
+        /// <summary>
+        /// Returns the address the proxy listens on; an unspecified address stands for the proxy's own.
+        /// </summary>
+        private IPEndPoint DoProxyListen(InternalProxySocket controlSocket)
+        {
+            ProxySocketTunnel control = controlSocket as ProxySocketTunnel;
+            string host = control != null ? control._targetHost : null;
+            IPEndPoint target = control != null
+                ? new IPEndPoint(control._targetAddress, control._targetPort)
+                : (IPEndPoint)controlSocket.InternalSocket.RemoteEndPoint;
+            ConnectToProxy();
+            try
+            {
+                IPEndPoint bound = Bind(host, target.Address, target.Port);
+                if (bound.Address.Equals(IPAddress.Any))
+                    bound = new IPEndPoint(((IPEndPoint)socket.RemoteEndPoint).Address, bound.Port);
+                return bound;
+            }
+            catch
+            {
+                Finish();
+                throw;
+            }
+        }
+
+        private void DoProxyAccept()
+        {
+            try
+            {
+                ReadAcceptReply();
+            }
+            catch
+            {
+                Finish();
+                throw;
+            }
+        }
+
         protected abstract void Negotiate(string host, IPAddress remoteAddress, int port);
+
+        /// <summary>
+        /// Asks the proxy to listen for the host; returns the address it listens on.
+        /// </summary>
+        protected abstract IPEndPoint Bind(string host, IPAddress remoteAddress, int port);
+
+        /// <summary>
+        /// Reads the proxy's reply that the host has connected.
+        /// </summary>
+        protected abstract void ReadAcceptReply();
 
         /// <summary>
         /// Opens a new connection to the proxy server; a name that does not resolve is an unknown
