@@ -46,6 +46,7 @@ namespace ComponentPro.Net
 
             string authorization = null;
             AuthenticationStep ntlm = null;
+            SspiAuthentication sspi = null;
             if (withCredentials && method == ProxyHttpConnectAuthMethod.Basic)
             {
                 authorization = "Basic " + Convert.ToBase64String(Proxy.Encoding.GetBytes(userName + ":" + password));
@@ -57,11 +58,24 @@ namespace ComponentPro.Net
                 if (managed != null)
                     ntlm = managed.Authenticate;
                 else
-                    ntlm = new SspiAuthentication("NTLM", userName, password, Proxy.Domain, Proxy.Server).Authenticate;
+                    ntlm = (sspi = new SspiAuthentication("NTLM", userName, password, Proxy.Domain, Proxy.Server)).Authenticate;
                 bool completed;
                 authorization = "NTLM " + Convert.ToBase64String(ntlm(null, out completed));
             }
+            try
+            {
+                Exchange(target, userName, password, method, withCredentials, authorization, ntlm);
+            }
+            finally
+            {
+                if (sspi != null)
+                    sspi.Dispose();
+            }
+        }
 
+        private void Exchange(string target, string userName, string password, ProxyHttpConnectAuthMethod method,
+            bool withCredentials, string authorization, AuthenticationStep ntlm)
+        {
             // The first answer may be the challenge of Digest or NTLM; the second must let the
             // tunnel through.
             for (int round = 0; ; round++)
