@@ -63,7 +63,7 @@ internal abstract class BlockCipherAlgorithm : SymmetricAlgorithm
 			throw new CryptographicException("Algorithm not supported in FIPS-compliant mode.");
 	}
 
-	protected abstract IBlockCipher CreateEngine();
+	protected abstract Org.BouncyCastle.Crypto.IBlockCipher CreateEngine();
 
 	public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
 	{
@@ -98,7 +98,7 @@ internal class BlowfishManaged : BlockCipherAlgorithm
 	{
 	}
 
-	protected override IBlockCipher CreateEngine()
+	protected override Org.BouncyCastle.Crypto.IBlockCipher CreateEngine()
 	{
 		return new BlowfishEngine();
 	}
@@ -116,7 +116,7 @@ internal class TwofishManaged : BlockCipherAlgorithm
 	{
 	}
 
-	protected override IBlockCipher CreateEngine()
+	protected override Org.BouncyCastle.Crypto.IBlockCipher CreateEngine()
 	{
 		return new TwofishEngine();
 	}

@@ -134,6 +134,7 @@ internal class c_MEA : Stream
 	/// </summary>
 	private static int Decode(c_WGA receiver, byte[] data, int pos, int end, int position, bool isRoot)
 	{
+		int start = pos;
 		if (pos >= end)
 			throw Truncated();
 		int first = data[pos++];
@@ -187,6 +188,8 @@ internal class c_MEA : Stream
 		c_WGA element = isRoot ? receiver : (receiver == null ? null : receiver.c_ZGA(tag, constructed, index));
 		if (element != null)
 			element.c_YGA(tag, constructed, index);
+		// A c_JDA element takes its whole encoding (tag, length and content) as its bytes.
+		bool whole = element is c_JDA;
 
 		if (constructed)
 		{
@@ -205,15 +208,17 @@ internal class c_MEA : Stream
 				{
 					break;
 				}
-				pos = Decode(element, data, pos, contentEnd, child, false);
+				pos = Decode(whole ? null : element, data, pos, contentEnd, child, false);
 			}
 		}
 		else
 		{
-			if (element != null)
+			if (element != null && !whole)
 				element.c_AHA(data, pos, length);
 			pos += length;
 		}
+		if (whole)
+			element.c_AHA(data, start, pos - start);
 
 		if (element != null)
 			element.c_T0();

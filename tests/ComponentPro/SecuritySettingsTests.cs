@@ -88,7 +88,7 @@ public class SecuritySettingsTests
         var dsaCsp = new DSACryptoServiceProvider(1024);
         var dsa = new c_KDA();
         dsa.c_RDA(dsaCsp.ExportParameters(true));
-        Assert.IsType<DSAManaged>(dsa.c_TJA);
+        Assert.IsType<DSACryptoServiceProvider>(dsa.c_TJA); // under Mono (c_HB.c_CD) the CSP takes DSA keys
         byte[] dsaSignature = dsa.c_BOA(hash, SignatureHashAlgorithm.SHA1);
         Assert.True(dsaCsp.VerifySignature(hash, dsaSignature));
         Assert.True(dsa.c_THA(hash, SignatureHashAlgorithm.SHA1, dsaCsp.CreateSignature(hash)));

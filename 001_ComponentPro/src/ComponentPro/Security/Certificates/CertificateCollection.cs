@@ -9,7 +9,14 @@ namespace ComponentPro.Security.Certificates {
 		/// <summary>
 		/// Default constructor for this class
 		/// </summary>
-		public CertificateCollection () : base (DerTag.Set) {
+		public CertificateCollection () : base (DerTag.c_QQA) {
+		}
+
+		/// <summary>
+		/// Creates the collection from its encoded form (a SET OF Certificate).
+		/// </summary>
+		public CertificateCollection(byte[] data) : this() {
+			DerDecoder.c_LEA(this, data);
 		}
 
 		/// <summary>
@@ -77,7 +84,7 @@ namespace ComponentPro.Security.Certificates {
 		/// appended first and then returned for the decoder to fill, so the collection keeps the
 		/// encoded order.
 		/// </summary>
-		IDerObject IDerObject.Get(DerTag tag, bool constructed, int contentLength)
+		IDerObject IDerObject.c_ZGA(DerTag tag, bool constructed, int contentLength)
 		{			
 			IDerObject obj = new Certificate();
 			Add((Certificate)obj);

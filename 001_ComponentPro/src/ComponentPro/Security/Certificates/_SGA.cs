@@ -138,7 +138,7 @@ internal class DistributionPointName : c_WGA
             {
                 // Only names of this one kind count, and the first is returned, or null if there
                 // are none.
-                string[] names = this.fullName.c_CGA(c_OEA.c_GVA);
+                string[] names = this.fullName.GetNames(c_OEA.c_GVA);
                 if (names.Length == 0)
                 {
                     return null;
@@ -153,7 +153,7 @@ internal class DistributionPointName : c_WGA
         {
             this.relativeName = null;  //only one is selected
             this.fullName = new c_BGA();
-            this.fullName.c_DE(value, c_OEA.c_GVA);
+            this.fullName.AddName(value, c_OEA.c_GVA);
         }
     }
 

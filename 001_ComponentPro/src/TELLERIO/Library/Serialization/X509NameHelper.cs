@@ -113,7 +113,7 @@ namespace TELLERIO.Library.Serialization
 
             // Asn1 decoding
             var seq = new DistinguishedName();
-            Asn1Utils.Decode(seq, issuerRaw);
+            Asn1Utils.c_LEA(seq, issuerRaw);
 
             // Encode to string
             var sb = new StringBuilder();

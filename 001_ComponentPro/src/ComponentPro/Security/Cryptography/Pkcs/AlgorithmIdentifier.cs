@@ -64,6 +64,28 @@ namespace ComponentPro.Security.Cryptography.Pkcs
             }
         }
 
+        /// <summary>
+        /// The hash of GetHashAlgorithm as a SignatureHashAlgorithm.
+        /// </summary>
+        public SignatureHashAlgorithm c_PVA()
+        {
+            switch (GetHashAlgorithm())
+            {
+                case HashAlgorithmId.MD5:
+                    return SignatureHashAlgorithm.MD5;
+                case HashAlgorithmId.SHA1:
+                    return SignatureHashAlgorithm.SHA1;
+                case HashAlgorithmId.SHA256:
+                    return SignatureHashAlgorithm.SHA256;
+                case HashAlgorithmId.SHA384:
+                    return SignatureHashAlgorithm.SHA384;
+                case HashAlgorithmId.SHA512:
+                    return SignatureHashAlgorithm.SHA512;
+                default:
+                    return SignatureHashAlgorithm.Unsupported;
+            }
+        }
+
         public KeyAlgorithm c_WXA()
         {
             switch (Oid == null ? null : Oid.Value)
