@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using ComponentPro.Security.Certificates;
+using Xunit;
+
+// Certificates, requests and signatures made with openssl in one temporary folder per class.
+public class CertificateTests : IDisposable
+{
+    readonly string dir = Path.Combine(Path.GetTempPath(), "s14" + Guid.NewGuid().ToString("N"));
+
+    public CertificateTests() { Directory.CreateDirectory(dir); }
+
+    public void Dispose() { Directory.Delete(dir, true); }
+
+    string F(string name) { return Path.Combine(dir, name); }
+
+    static string OpenSsl(string args)
+    {
+        var p = Process.Start(new ProcessStartInfo("openssl", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+        string output = p.StandardOutput.ReadToEnd();
+        string error = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        Assert.True(p.ExitCode == 0, error);
+        return output;
+    }
+
+    // A self-signed CA and a certificate for "host.example" it issued, both DER.
+    void MakeChain()
+    {
+        OpenSsl("req -x509 -newkey rsa:2048 -nodes -sha256 -days 30 -subj \"/C=US/O=Test Org/CN=Test CA\" -keyout " + F("ca.key") + " -outform DER -out " + F("ca.der"));
+        OpenSsl("req -newkey rsa:2048 -nodes -sha256 -subj /CN=host.example -keyout " + F("leaf.key") + " -out " + F("leaf.csr"));
+        OpenSsl("x509 -req -in " + F("leaf.csr") + " -CA " + F("ca.der") + " -CAform DER -CAkey " + F("ca.key") + " -set_serial 4660 -days 30 -outform DER -out " + F("leaf.der"));
+    }
+
+    static CertificateCollection Chain(params byte[][] certificates)
+    {
+        var chain = new CertificateCollection();
+        foreach (byte[] data in certificates)
+            chain.Add(new Certificate(data));
+        return chain;
+    }
+
+    [Fact]
+    public void DistinguishedNameOfOpenSslSubjectToStringAndBack()
+    {
+        MakeChain();
+        var ca = new Certificate(File.ReadAllBytes(F("ca.der")));
+        DistinguishedName subject = ca.c_NEA();
+        Assert.Equal("CN=Test CA, O=Test Org, C=US", subject.ToString());
+        Assert.Equal(new System.Security.Cryptography.X509Certificates.X509Certificate2(F("ca.der")).SubjectName.RawData, subject.ToArray());
+        var copy = new DistinguishedName(subject.ToArray()).CreateCopy();
+        Assert.Equal(subject.ToArray(), copy.ToArray());
+        Assert.Equal(subject.ToString(), copy.ToString());
+        Assert.Equal(new byte[] { 0x12, 0x34 }, new Certificate(File.ReadAllBytes(F("leaf.der"))).GetSerialNumber());
+        Assert.Throws<System.Security.Cryptography.CryptographicException>(() => new DistinguishedName(new byte[] { 0x30, 0x05, 0x31 }));
+    }
+
+    [Fact]
+    public void ChainValidatorOnSelfSignedChain()
+    {
+        MakeChain();
+        byte[] ca = File.ReadAllBytes(F("ca.der")), leaf = File.ReadAllBytes(F("leaf.der"));
+
+        ValidationResult result = CertificateChainValidator.Validate(null, Chain(ca), null, VerificationFlags.None);
+        Assert.False(result.Valid);
+        Assert.Equal(CertificateVerificationStatus.UnknownCa, result.Status);
+        result = CertificateChainValidator.Validate(null, Chain(leaf, ca), null, VerificationFlags.AllowUnknownCa);
+        Assert.True(result.Valid);
+        Assert.Equal(CertificateVerificationStatus.UnknownCa, result.Status);
+
+        Assert.True(CertificateChainValidator.Validate(new Certificate(ca), Chain(leaf), "host.example", VerificationFlags.None).Valid);
+        result = CertificateChainValidator.Validate(new Certificate(ca), Chain(leaf), "other.example", VerificationFlags.None);
+        Assert.Equal(CertificateVerificationStatus.CnNotMatch, result.Status);
+        // A leaf without its issuer is an incomplete chain, allowed only with AllowUnknownCa.
+        result = CertificateChainValidator.Validate(null, Chain(leaf), null, VerificationFlags.None);
+        Assert.Equal(CertificateVerificationStatus.IncompleteChain | CertificateVerificationStatus.UnknownCa, result.Status);
+        byte[] tampered = (byte[])leaf.Clone();
+        tampered[tampered.Length - 1] ^= 1;
+        Assert.False(CertificateChainValidator.Validate(new Certificate(ca), Chain(tampered), null, VerificationFlags.None).Valid);
+    }
+
+    [Fact]
+    public void ChainValidatorChecksValidityPeriod()
+    {
+        MakeChain();
+        File.WriteAllText(F("ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=" + F("index") + "\nnew_certs_dir=" + dir + "\nserial=" + F("serial") + "\ndefault_md=sha256\npolicy=p\n[p]\ncommonName=supplied\n");
+        File.WriteAllText(F("index"), "");
+        File.WriteAllText(F("serial"), "01\n");
+        OpenSsl("ca -batch -config " + F("ca.cnf") + " -selfsign -keyfile " + F("leaf.key") + " -in " + F("leaf.csr") + " -startdate 20200101000000Z -enddate 20200201000000Z -out " + F("old.pem"));
+        OpenSsl("x509 -in " + F("old.pem") + " -outform DER -out " + F("old.der"));
+        byte[] ca = File.ReadAllBytes(F("old.der"));
+        Assert.Equal(CertificateVerificationStatus.TimeNotValid, CertificateChainValidator.Validate(new Certificate(ca), Chain(ca), null, VerificationFlags.None).Status);
+        Assert.True(CertificateChainValidator.Validate(new Certificate(ca), Chain(ca), null, VerificationFlags.IgnoreTimeNotValid).Valid);
+    }
+}
