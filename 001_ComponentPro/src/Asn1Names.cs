@@ -28,3 +28,4 @@ global using DerSequence = c_DFA;
 global using c_BGA = GeneralNameList;
 global using DecodedName = GeneralNameList;
 global using NameChoice = c_OEA;
+global using DerKeyUsage = DerBitString;

@@ -3,3 +3,11 @@ global using ArcFourManaged = ArcfourAlgorithm;
 global using c_G6 = ComponentPro.Security.Certificates.Certificate;
 global using CertificateData = ComponentPro.Security.Certificates.Certificate;
 global using c_EFA = ComponentPro.Security.Certificates.KeyUsages;
+global using Asn1Collection = ComponentPro.Security.Certificates.CollectionBase;
+global using CertificateExtension = ComponentPro.Security.Certificates.Extension;
+global using NameElement = c_LYB;
+
+// Namespaces the files import that hold no types of their own.
+namespace Org.ValsaNor.CryptoLib.Asn1 { }
+namespace Org.ValsaNor.CryptoLib.Certificates { }
+namespace ComponentPro.Security.Cryptography.X509Certificates { }

@@ -67,6 +67,17 @@ internal class c_BHA
 		stream.Write(encoded, pos, encoded.Length - pos);
 	}
 
+	/// <summary>
+	/// Each element is encoded whole in memory, so a write needs no opening or closing step.
+	/// </summary>
+	public void BeginWrite()
+	{
+	}
+
+	public void EndWrite()
+	{
+	}
+
 	public void c_GTB(byte[] data)
 	{
 		stream.Write(data, 0, data.Length);
@@ -125,7 +136,7 @@ internal class c_BHA
 		return output.ToArray();
 	}
 
-	private class EncodingComparer : IComparer
+	internal class EncodingComparer : IComparer
 	{
 		public int Compare(object x, object y)
 		{

@@ -57,6 +57,23 @@ internal abstract class c_PQA : c_WGA, IEnumerable
 		return items.GetEnumerator();
 	}
 
+	/// <summary>
+	/// Puts the members of a SET in the order DER writes them (by their encodings), so the
+	/// collection reads in its encoded order; a SEQUENCE keeps its order.
+	/// </summary>
+	public void PreEncode()
+	{
+		if (tag != c_XGA.c_QQA)
+			return;
+		byte[][] keys = new byte[items.Count][];
+		object[] values = items.ToArray();
+		for (int i = 0; i < values.Length; i++)
+			keys[i] = c_BHA.c_WQA((c_WGA)values[i]);
+		Array.Sort(keys, values, new c_BHA.EncodingComparer());
+		items.Clear();
+		items.AddRange(values);
+	}
+
 	public void c_YGA(c_XGA tag, bool constructed, int index)
 	{
 		c_MEA.c_ARA(this.tag, tag, constructed);

@@ -34,6 +34,13 @@ internal class c_VXA : c_WGA
 		get { return algorithm; }
 	}
 
+	/// <summary>
+	/// Prepares the value for encoding; the key info holds no SET whose order could change.
+	/// </summary>
+	public void PreEncode()
+	{
+	}
+
 	public RSAParameters c_VDA()
 	{
 		c_XFA value = new c_XFA();

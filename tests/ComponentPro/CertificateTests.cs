@@ -93,4 +93,23 @@ public class CertificateTests : IDisposable
         Assert.Equal(CertificateVerificationStatus.TimeNotValid, CertificateChainValidator.Validate(new Certificate(ca), Chain(ca), null, VerificationFlags.None).Status);
         Assert.True(CertificateChainValidator.Validate(new Certificate(ca), Chain(ca), null, VerificationFlags.IgnoreTimeNotValid).Valid);
     }
+
+    [Fact]
+    public void Pkcs10RequestFromOpenSslParsedAndVerified()
+    {
+        OpenSsl("req -new -newkey rsa:2048 -nodes -sha256 -subj \"/O=Test Org/CN=Requester\" -addext subjectAltName=email:me@example.com,DNS:host.example -keyout " + F("r.key") + " -out " + F("r.pem"));
+        OpenSsl("req -in " + F("r.pem") + " -outform DER -out " + F("r.der"));
+        byte[] der = File.ReadAllBytes(F("r.der"));
+
+        var request = new Org.ValsaNor.CryptoLib.Pkcs.Pkcs10CertificationRequestDecoder(File.ReadAllBytes(F("r.pem")));
+        Assert.Equal("CN=Requester, O=Test Org", request.SubjectDN.ToString());
+        Assert.Equal(new[] { "me@example.com" }, request.GetSubjectAlternativeNames());
+        Assert.Equal(SignatureHashAlgorithm.SHA256, request.SignatureHashAlgorithm);
+        Assert.True(request.VerifySignature());
+        Assert.Equal(der, request.ExportDER());
+
+        der[der.Length - 1] ^= 1;
+        Assert.False(new Org.ValsaNor.CryptoLib.Pkcs.Pkcs10CertificationRequestDecoder(der).VerifySignature());
+        Assert.ThrowsAny<Exception>(() => new Org.ValsaNor.CryptoLib.Pkcs.Pkcs10CertificationRequestDecoder(System.Text.Encoding.ASCII.GetBytes("-----BEGIN NEW CERTIFICATE REQUEST-----\nAAAA\n")));
+    }
 }

@@ -1,8 +1,8 @@
 namespace ComponentPro.Security.Certificates
 {
 	/// <summary>
-	/// Base of the certificate collections: the engine's SEQUENCE OF / SET OF base under the names
-	/// these classes call.
+	/// Base of the certificate and PKCS collections (Asn1Collection): the engine's SEQUENCE OF /
+	/// SET OF base under the names these classes call.
 	/// </summary>
 	internal abstract class CollectionBase : c_PQA
 	{
@@ -19,6 +19,11 @@ namespace ComponentPro.Security.Certificates
 		protected void Remove(object item)
 		{
 			c_UE(item);
+		}
+
+		protected void RemoveAt(int index)
+		{
+			c_UE(this[index]);
 		}
 
 		protected void ClearInternal()

@@ -45,9 +45,9 @@ namespace ComponentPro.Security.Certificates {
 			for (int i = 0; i < usage.Length; i ++) {
 				string ku = (string)usage[i];
 				ObjectIdentifier el = new ObjectIdentifier(ku);
-				keyUsageSeq.Add(el);
+				keyUsageSeq.c_DE(el);
 			}
-			return new Extension(new ObjectIdentifier("2.5.29.37"), critical, DerEncoder.ToArray(keyUsageSeq));
+			return new Extension(new ObjectIdentifier("2.5.29.37"), critical, DerEncoder.c_WQA(keyUsageSeq));
 		}
 		
 		/// <summary>
@@ -95,14 +95,14 @@ namespace ComponentPro.Security.Certificates {
 
 		internal static Extension CreateKeyUsageExtension(KeyUsages keyUsage) {
 			DerKeyUsage keyUsageOctet = ToKeyUsage(keyUsage);
-			return new Extension(new ObjectIdentifier("2.5.29.15"), true, keyUsageOctet.GetBytes());
+			return new Extension(new ObjectIdentifier("2.5.29.15"), true, DerEncoder.c_WQA(keyUsageOctet));
 		}
 
-        void IDerObject.Put(DerTag tag, bool constructed, int n) {
-			DerDecoder.CheckTag(DerTag.Sequence, tag, constructed);
+        void IDerObject.c_YGA(DerTag tag, bool constructed, int n) {
+			DerDecoder.c_ARA(DerTag.c_ZQA, tag, constructed);
 		}
 		
-		IDerObject IDerObject.Get(DerTag tag, bool constructed, int n) {
+		IDerObject IDerObject.c_ZGA(DerTag tag, bool constructed, int n) {
 			// n is the position of the element within the SEQUENCE. The critical BOOLEAN is
 			// optional, so element 1 is either the flag or, when the flag was omitted, the value.
 			// Element 2 is taken only if the value is still unset.
@@ -111,7 +111,7 @@ namespace ComponentPro.Security.Certificates {
 					mExtnId = new DerObjectIdentifier();
 					return mExtnId;
 				case 1:
-					if (tag == DerTag.Boolean) {
+					if (tag == DerTag.c_BRA) {
 						mCritical = new DerBoolean();
 						return mCritical;
 					}
@@ -128,18 +128,18 @@ namespace ComponentPro.Security.Certificates {
 			}
 		}
 		
-		void IDerObject.OnDecoded() {
+		void IDerObject.c_T0() {
 		}
 		
-		void IDerObject.Preprocess(byte [] source, int beginIndex, int count) {
+		void IDerObject.c_AHA(byte [] source, int beginIndex, int count) {
 		}
 		
-		void IDerObject.Postprocess(DerEncoder encoder) {
+		void IDerObject.c_FHA(DerEncoder encoder) {
 			if (mCritical != null) {
-				encoder.Encode(new IDerObject[] {mExtnId, mCritical, mExtnValue});
+				encoder.c_CRA(new IDerObject[] {mExtnId, mCritical, mExtnValue});
 				return;
 			}
-			encoder.Encode(new IDerObject[] {mExtnId, mExtnValue});
+			encoder.c_CRA(new IDerObject[] {mExtnId, mExtnValue});
 		}
 		
 		/// <summary>

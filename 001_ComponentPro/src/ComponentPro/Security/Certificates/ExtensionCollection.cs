@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using ComponentPro.Security.Cryptography;
 
 namespace ComponentPro.Security.Certificates {
 	/// <summary>
@@ -9,7 +10,7 @@ namespace ComponentPro.Security.Certificates {
 		/// <summary>
 		/// Default constructor for this class
 		/// </summary>
-		internal ExtensionCollection() : base(DerTag.Sequence) {}
+		internal ExtensionCollection() : base(DerTag.c_ZQA) {}
 		
 		/// <summary>
 		/// Creates the collection from its encoded form.
@@ -18,7 +19,7 @@ namespace ComponentPro.Security.Certificates {
 		public ExtensionCollection(byte[] data) : this() {
 			// The decoder calls IDerObject.Get once per encoded element, so after this call the
 			// collection holds the extensions in encoded order.
-			DerDecoder.Decode(this, data);
+			DerDecoder.c_LEA(this, data);
 		}
 		
 		/// <summary>
@@ -53,7 +54,7 @@ namespace ComponentPro.Security.Certificates {
 		/// <summary>
 		/// A blank Extension is appended to the collection before the decoder fills it.
 		/// </summary>
-		IDerObject IDerObject.Get(DerTag tag, bool constructed, int contentLength) {
+		IDerObject IDerObject.c_ZGA(DerTag tag, bool constructed, int contentLength) {
 			IDerObject obj = new Extension();
 			Add((Extension)obj);
 			return obj;

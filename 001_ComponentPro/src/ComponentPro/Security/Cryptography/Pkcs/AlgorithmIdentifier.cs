@@ -65,6 +65,74 @@ namespace ComponentPro.Security.Cryptography.Pkcs
         }
 
         /// <summary>
+        /// The identifier of a hash (with NULL parameters).
+        /// </summary>
+        public static AlgorithmIdentifier c_KQB(SignatureHashAlgorithm hashAlgorithm)
+        {
+            return new AlgorithmIdentifier(new ObjectIdentifier(HashOid(hashAlgorithm)), c_BHA.c_WQA(new c_ZPB()));
+        }
+
+        /// <summary>
+        /// The identifier of a signature made with keyAlgorithm over a hashAlgorithm hash: RSA
+        /// (with NULL parameters) with MD5 or a SHA, DSA (without parameters) with SHA-1.
+        /// </summary>
+        public static AlgorithmIdentifier c_LQB(SignatureHashAlgorithm hashAlgorithm, KeyAlgorithm keyAlgorithm)
+        {
+            if (keyAlgorithm == KeyAlgorithm.DSA && hashAlgorithm == SignatureHashAlgorithm.SHA1)
+                return new AlgorithmIdentifier(new ObjectIdentifier(c_UQA.c_S5B));
+            if (keyAlgorithm != KeyAlgorithm.RSA)
+                throw new CryptographicException("Unsupported signature algorithm.");
+            string oid;
+            switch (hashAlgorithm)
+            {
+                case SignatureHashAlgorithm.MD5: oid = c_UQA.c_V5B; break;
+                case SignatureHashAlgorithm.SHA1: oid = c_UQA.c_E6B; break;
+                case SignatureHashAlgorithm.SHA256: oid = c_UQA.c_F6B; break;
+                case SignatureHashAlgorithm.SHA384: oid = c_UQA.c_G6B; break;
+                case SignatureHashAlgorithm.SHA512: oid = c_UQA.c_H6B; break;
+                default: throw new CryptographicException("Unsupported signature algorithm.");
+            }
+            return new AlgorithmIdentifier(new ObjectIdentifier(oid), c_BHA.c_WQA(new c_ZPB()));
+        }
+
+        private static string HashOid(SignatureHashAlgorithm hashAlgorithm)
+        {
+            switch (hashAlgorithm)
+            {
+                case SignatureHashAlgorithm.MD5: return c_UQA.c_RMB;
+                case SignatureHashAlgorithm.SHA1: return c_UQA.c_LMB;
+                case SignatureHashAlgorithm.SHA256: return c_UQA.c_NMB;
+                case SignatureHashAlgorithm.SHA384: return c_UQA.c_OMB;
+                case SignatureHashAlgorithm.SHA512: return c_UQA.c_PMB;
+                default: throw new CryptographicException("Unsupported hash algorithm.");
+            }
+        }
+
+        /// <summary>
+        /// The OID of the hash this identifier names (itself a hash or a signature with a hash).
+        /// </summary>
+        public string c_AQB()
+        {
+            return HashOid(c_PVA());
+        }
+
+        /// <summary>
+        /// A hash function for the hash this identifier names, or null for an unsupported one.
+        /// </summary>
+        public c_HMB c_QQB()
+        {
+            switch (GetHashAlgorithm())
+            {
+                case HashAlgorithmId.MD5: return new c_HMB(c_MMB.c_RMB);
+                case HashAlgorithmId.SHA1: return new c_HMB(c_MMB.c_LMB);
+                case HashAlgorithmId.SHA256: return new c_HMB(c_MMB.c_NMB);
+                case HashAlgorithmId.SHA384: return new c_HMB(c_MMB.c_OMB);
+                case HashAlgorithmId.SHA512: return new c_HMB(c_MMB.c_PMB);
+                default: return null;
+            }
+        }
+
+        /// <summary>
         /// The hash of GetHashAlgorithm as a SignatureHashAlgorithm.
         /// </summary>
         public SignatureHashAlgorithm c_PVA()

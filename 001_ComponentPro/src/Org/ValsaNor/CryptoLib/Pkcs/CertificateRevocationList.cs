@@ -114,7 +114,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			byte[] signature = signer.CreateSignature(tbsData);
 			// The raw signature is re-encoded for the key algorithm before it goes into a BIT
 			// STRING with 0 unused bits.
-			signature = SecuritySettings.EncodeSignature(signature, signer.AlgorithmIdentifier.GetKeyAlgorithm());
+			signature = SecuritySettings.EncodeSignature(signature, signer.AlgorithmIdentifier.c_WXA());
 
 			m_TbsCertList = new EncodedElement(tbsData);
 			m_Signature = new DerBitString(signature, 0);
@@ -136,14 +136,14 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// <returns>The hash.</returns>
 		public byte[] GetTbsHash()
 		{
-			HashFunction hashAlgorithm = m_SignatureAlgorithm.GetHashAlgorithm();
+			HashFunction hashAlgorithm = m_SignatureAlgorithm.c_QQB();
 			if (hashAlgorithm == null)
 			{
 				throw new CryptographicException("Unsupported hash algorithm.");
 			}
 
 			// The hash covers the TBS bytes as stored or received, never a re-encoding.
-			return hashAlgorithm.c_TMB(m_TbsCertList.Value);
+			return hashAlgorithm.c_TMB(m_TbsCertList.c_OMA);
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// Parsing happens only once all three outer parts are known to be present.
 			m_CertList = new TbsCertList();
-			Asn1Helper.c_LEA(m_CertList, m_TbsCertList.Value);
+			Asn1Helper.c_LEA(m_CertList, m_TbsCertList.c_OMA);
 			m_CertList.Extensions.PreEncode();
 			m_CertList.RevokedCertificates.PreEncode();
 
@@ -261,7 +261,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 					}
 					else
 					{
-						m_CrlNumber = DerInteger.Decode(extension.Value).ToInt32();
+						m_CrlNumber = DerInteger.Decode(extension.ExtnValue).ToInt32();
 					}
 
 					m_CrlNumberLoaded = true;
@@ -300,7 +300,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		{
 			get
 			{
-				return m_SignatureAlgorithm.GetKeyAlgorithm();
+				return m_SignatureAlgorithm.c_WXA();
 			}
 		}
 
@@ -333,7 +333,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		{
 			get
 			{
-				return m_SignatureAlgorithm.GetSignatureHashAlgorithm();
+				return m_SignatureAlgorithm.c_PVA();
 			}
 		}
 

@@ -124,7 +124,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		{
 			get
 			{
-				return m_Name.Value;
+				return m_Name.c_OMA;
 			}
 
 			set

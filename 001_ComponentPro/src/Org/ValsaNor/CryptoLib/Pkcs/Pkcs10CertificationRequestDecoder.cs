@@ -93,7 +93,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 				++index;
 			}
 
-			string pemString = TextHelper.DefaultEncoding.GetString(data, 0, data.Length);
+			string pemString = c_A7.c_P7.GetString(data, 0, data.Length);
 
 			// Trailing NULs and whitespace are trimmed so the header and footer checks look at the
 			// real ends.
@@ -161,7 +161,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			// Only the first subjectAltName extension is used.
 			while (m_Extensions != null && index < m_Extensions.Count)
 			{
-				if (m_Extensions[index].Oid != "2.5.29.17") // subjectAltName
+				if (m_Extensions[index].ExtnID != "2.5.29.17") // subjectAltName
 				{
 					++index;
 					continue;
@@ -177,7 +177,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			}
 
 			DecodedName decodedName = new DecodedName();
-			Asn1Helper.c_LEA(decodedName, extension.Value);
+			Asn1Helper.c_LEA(decodedName, extension.ExtnValue);
 
 			System.Collections.ArrayList names = new System.Collections.ArrayList();
 			
@@ -197,12 +197,12 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// </summary>
 		private HashFunction GetHashAlgorithm(out SignatureHashAlgorithm signatureHashAlgorithm)
 		{
-			signatureHashAlgorithm = m_AlgorithmIdentifier.GetSignatureHashAlgorithm();
+			signatureHashAlgorithm = m_AlgorithmIdentifier.c_PVA();
 
 			AlgorithmIdentifier hashId =
-				AlgorithmIdentifier.Create(signatureHashAlgorithm);
+				AlgorithmIdentifier.c_KQB(signatureHashAlgorithm);
 
-			HashFunction hashAlgorithm = hashId.GetHashAlgorithm();
+			HashFunction hashAlgorithm = hashId.c_QQB();
 			if (hashAlgorithm == null)
 			{
 				throw new CryptographicException("Unsupported hash algorithm.");
@@ -260,7 +260,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// The request info is parsed only after all three outer parts are known to be present.
 			m_CrInfo = new DesiredCertificationRequestInfo();
-			Asn1Helper.c_LEA(m_CrInfo, m_CertificationRequestInfo.Value);
+			Asn1Helper.c_LEA(m_CrInfo, m_CertificationRequestInfo.c_OMA);
 
 			// SubjectDN holds a copy, independent of the name inside m_CrInfo.
 			m_SubjectDN = m_CrInfo.Name.CreateCopy();
@@ -317,8 +317,8 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 
 			// This must be set before CreateSignature(SignatureProvider), which reads it to pick
 			// the hash.
-			m_AlgorithmIdentifier = AlgorithmIdentifier.Create(signatureHashAlgorithm,
-				m_CrInfo.PublicKey.GetAlgorithmOid());
+			m_AlgorithmIdentifier = AlgorithmIdentifier.c_LQB(signatureHashAlgorithm,
+				m_CrInfo.PublicKey.c_XJA.c_WXA());
 
 			using (SignatureProvider signatureProvider = SignatureProvider.c_PDA(algorithm, false))
 			{
@@ -344,8 +344,8 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 				throw new InvalidOperationException("The request has already been signed.");
 			}
 
-			m_AlgorithmIdentifier = AlgorithmIdentifier.Create(signatureHashAlgorithm,
-				m_CrInfo.PublicKey.GetAlgorithmOid());
+			m_AlgorithmIdentifier = AlgorithmIdentifier.c_LQB(signatureHashAlgorithm,
+				m_CrInfo.PublicKey.c_XJA.c_WXA());
 
 			using (SignatureProvider signatureProvider = new SignatureProvider())
 			{
@@ -404,8 +404,8 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 				throw new InvalidOperationException("The request has already been signed.");
 			}
 
-			m_AlgorithmIdentifier = AlgorithmIdentifier.Create(signatureHashAlgorithm,
-				m_CrInfo.PublicKey.GetAlgorithmOid());
+			m_AlgorithmIdentifier = AlgorithmIdentifier.c_LQB(signatureHashAlgorithm,
+				m_CrInfo.PublicKey.c_XJA.c_WXA());
 
 			CreateSignature(algorithm);
 		}
@@ -436,7 +436,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			SignatureHashAlgorithm signatureHashAlgorithm;
 			HashFunction hashAlgorithm = GetHashAlgorithm(out signatureHashAlgorithm);
 			// The hash covers the stored request info bytes, not a re-encoding of m_CrInfo.
-			byte[] hashBytes = hashAlgorithm.c_TMB(m_CertificationRequestInfo.Value);
+			byte[] hashBytes = hashAlgorithm.c_TMB(m_CertificationRequestInfo.c_OMA);
 
 			using (SignatureProvider signatureProvider = new SignatureProvider())
 			{
@@ -496,7 +496,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		{
 			get
 			{
-				return m_AlgorithmIdentifier.GetSignatureHashAlgorithm();
+				return m_AlgorithmIdentifier.c_PVA();
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
                 EncodedElement el = new EncodedElement();
 				Asn1Helper.c_LEA(el, values[index]);
 
-				m_AttributeValues.Add(el);
+				m_AttributeValues.c_DE(el);
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
             for (int i = 0; i < m_AttributeValues.Count; i++)
             {
                 byte[] data = m_AttributeValues[i];
-                retval.m_AttributeValues.Add(new EncodedElement(data));
+                retval.m_AttributeValues.c_DE(new EncodedElement(data));
             }
 
             return retval;
