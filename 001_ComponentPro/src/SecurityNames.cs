@@ -6,6 +6,11 @@ global using c_EFA = ComponentPro.Security.Certificates.KeyUsages;
 global using Asn1Collection = ComponentPro.Security.Certificates.CollectionBase;
 global using CertificateExtension = ComponentPro.Security.Certificates.Extension;
 global using NameElement = c_LYB;
+global using c_PYB = SignedContent;
+global using c_R1B = Org.ValsaNor.CryptoLib.Pkcs.ContentInfo;
+global using c_E4B = IssuerSerialNumber;
+global using c_C8 = ComponentPro.Security.Certificates.SerializationHelper;
+global using PkcsDataStore = ComponentPro.Security.Certificates.SerializationHelper;
 
 // Namespaces the files import that hold no types of their own.
 namespace Org.ValsaNor.CryptoLib.Asn1 { }

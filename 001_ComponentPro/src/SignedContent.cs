@@ -42,7 +42,7 @@ internal class SignedContent
     }
 
 
-    public byte[] Content
+    public byte[] c_VYB
     {
         get
         {
@@ -50,7 +50,7 @@ internal class SignedContent
         }
     }
 
-    public ObjectIdentifier ContentType
+    public ObjectIdentifier c_WYB
     {
         get
         {

@@ -128,7 +128,7 @@ internal class c_MEA : Stream
 	}
 
 	/// <summary>
-	/// Reads one element at pos (position is its index among its siblings) and pushes it into
+	/// Reads one element at pos (position is its index among its universal siblings) and pushes it into
 	/// element, or into the receiver the parent hands out; a null receiver skips the element.
 	/// Returns the position after it.
 	/// </summary>
@@ -194,7 +194,8 @@ internal class c_MEA : Stream
 		if (constructed)
 		{
 			int contentEnd = indefinite ? end : pos + length;
-			for (int child = 0; ; child++)
+			// Only universal children are numbered; tagged ones go by their tag number.
+			for (int child = 0; ; )
 			{
 				if (indefinite)
 				{
@@ -208,7 +209,10 @@ internal class c_MEA : Stream
 				{
 					break;
 				}
+				bool universal = pos < contentEnd && (data[pos] & 0xC0) == 0;
 				pos = Decode(whole ? null : element, data, pos, contentEnd, child, false);
+				if (universal)
+					child++;
 			}
 		}
 		else

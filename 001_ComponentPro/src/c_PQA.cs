@@ -42,6 +42,14 @@ internal abstract class c_PQA : c_WGA, IEnumerable
 		}
 	}
 
+	/// <summary>
+	/// The items themselves.
+	/// </summary>
+	public ArrayList c_DJB
+	{
+		get { return items; }
+	}
+
 	public int Count
 	{
 		get { return items.Count; }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using ComponentPro.Security.Certificates;
+using ComponentPro.Security.Cryptography.Pkcs;
 using Xunit;
 
 // Certificates, requests and signatures made with openssl in one temporary folder per class.
@@ -111,5 +112,32 @@ public class CertificateTests : IDisposable
         der[der.Length - 1] ^= 1;
         Assert.False(new Org.ValsaNor.CryptoLib.Pkcs.Pkcs10CertificationRequestDecoder(der).VerifySignature());
         Assert.ThrowsAny<Exception>(() => new Org.ValsaNor.CryptoLib.Pkcs.Pkcs10CertificationRequestDecoder(System.Text.Encoding.ASCII.GetBytes("-----BEGIN NEW CERTIFICATE REQUEST-----\nAAAA\n")));
+    }
+
+    [Fact]
+    public void CmsSignatureFromOpenSslVerifiedAndWrittenBackForOpenSsl()
+    {
+        OpenSsl("req -x509 -newkey rsa:2048 -nodes -sha256 -days 30 -subj /CN=Signer -keyout " + F("s.key") + " -out " + F("s.pem"));
+        File.WriteAllText(F("msg.txt"), "Signed message text");
+        OpenSsl("cms -sign -binary -nodetach -in " + F("msg.txt") + " -signer " + F("s.pem") + " -inkey " + F("s.key") + " -outform DER -out " + F("msg.p7"));
+        byte[] encoded = File.ReadAllBytes(F("msg.p7"));
+
+        var message = new c_CPA();
+        message.c_LEA(encoded);
+        Assert.Equal("Signed message text", System.Text.Encoding.ASCII.GetString(message.c_T2B.c_VYB));
+        Assert.True(message.c_SHA(true, VerificationFlags.None).Valid);
+        var result = message.c_SHA(false, VerificationFlags.None);
+        Assert.Equal(SignatureCertificateVerificationStatus.CertificateNotValid, result.Status);
+        Assert.Equal(CertificateVerificationStatus.UnknownCa, result.VerificationStatus);
+        Assert.True(message.c_SHA(false, VerificationFlags.AllowUnknownCa).Valid);
+
+        // c_CPA's own encoding of the message verifies with openssl.
+        File.WriteAllBytes(F("out.p7"), message.c_WQA());
+        Assert.Equal("Signed message text", OpenSsl("cms -verify -inform DER -in " + F("out.p7") + " -CAfile " + F("s.pem")));
+
+        int at = System.Text.Encoding.ASCII.GetString(encoded).IndexOf("Signed message");
+        encoded[at] ^= 1;
+        message.c_LEA(encoded);
+        Assert.Equal(SignatureCertificateVerificationStatus.InvalidSignature, message.c_SHA(true, VerificationFlags.None).Status);
     }
 }

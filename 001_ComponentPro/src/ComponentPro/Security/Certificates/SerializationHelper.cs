@@ -34,12 +34,12 @@ namespace ComponentPro.Security.Certificates
         /// Keys must be unique within one Serialize call. Each pair goes to the stream as key, then
         /// value.
         /// </summary>
-        public void AddValue(string key, object value)
+        public void c_R8(string key, object value)
         {
             if (values.ContainsKey(key))
                 throw new InvalidOperationException("Key already exists.");
 
-            // Null is written as a NullValue marker, which GetValue turns back into null.
+            // Null is written as a NullValue marker, which c_U8 turns back into null.
             if (value == null)
                 value = new NullValue();
 
@@ -59,7 +59,7 @@ namespace ComponentPro.Security.Certificates
                 throw new ArgumentNullException("info");
 
             target = owner;
-            // Must run before the target writes, because AddValue uses the dictionary and
+            // Must run before the target writes, because c_R8 uses the dictionary and
             // formatter created here.
             Initialize();
             stream = new MemoryStream();
@@ -85,7 +85,7 @@ namespace ComponentPro.Security.Certificates
             Clear();
         }
 
-        public object GetValue(string key, Type type)
+        public object c_U8(string key, Type type)
         {
             object value = values[key];
             if (value is NullValue)

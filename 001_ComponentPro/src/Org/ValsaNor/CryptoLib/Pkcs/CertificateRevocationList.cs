@@ -126,7 +126,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// </summary>
 		internal override void LoadData(PkcsDataStore store)
 		{
-			byte[] data = (byte[])store.GetValue("data", typeof(byte[]));
+			byte[] data = (byte[])store.c_U8("data", typeof(byte[]));
 			Asn1Helper.c_LEA(this, data);
 		}
 
@@ -225,7 +225,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		internal override void SaveData(PkcsDataStore store)
 		{
 			byte[] data = Asn1Writer.c_WQA(this);
-			store.AddValue("data", data);
+			store.c_R8("data", data);
 		}
 
 		internal void PreEncode()

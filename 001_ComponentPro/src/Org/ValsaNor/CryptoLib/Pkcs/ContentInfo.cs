@@ -105,7 +105,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// Gets the content type.
 		/// </summary>
 		/// <value>The content type.</value>
-		public ObjectIdentifier ContentType
+		public ObjectIdentifier c_WYB
 		{
 			get
 			{
