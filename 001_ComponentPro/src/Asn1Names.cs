@@ -29,3 +29,4 @@ global using c_BGA = GeneralNameList;
 global using DecodedName = GeneralNameList;
 global using NameChoice = c_OEA;
 global using DerKeyUsage = DerBitString;
+global using AsnStringElement = c_SUA;

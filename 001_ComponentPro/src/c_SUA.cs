@@ -63,4 +63,18 @@ internal class c_SUA : c_TSB {
             return this.text;
         }
     }
+
+    /// <summary>
+    /// The text; a new value is written as a UTF8String.
+    /// </summary>
+    public string Value {
+        get {
+            return this.text;
+        }
+        set {
+            this.encoding = System.Text.Encoding.UTF8;
+            this.text = value;
+            SetValue(c_XGA.c_GRB, this.encoding.GetBytes(value));
+        }
+    }
 }

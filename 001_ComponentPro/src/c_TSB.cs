@@ -55,6 +55,15 @@ internal class c_TSB : c_WGA
 	/// <summary>
 	/// The DER encoding of this value.
 	/// </summary>
+	/// <summary>
+	/// Gives the value a new tag and content.
+	/// </summary>
+	protected void SetValue(c_XGA tag, byte[] content)
+	{
+		this.tag = tag;
+		this.content = content;
+	}
+
 	public byte[] c_YQA()
 	{
 		return c_BHA.c_WQA(this);
