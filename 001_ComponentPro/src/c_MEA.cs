@@ -128,12 +128,13 @@ internal class c_MEA : Stream
 	}
 
 	/// <summary>
-	/// Reads one element at pos (position is its index among its siblings) and pushes it into
+	/// Reads one element at pos (position is its index among its universal siblings) and pushes it into
 	/// element, or into the receiver the parent hands out; a null receiver skips the element.
 	/// Returns the position after it.
 	/// </summary>
 	private static int Decode(c_WGA receiver, byte[] data, int pos, int end, int position, bool isRoot)
 	{
+		int start = pos;
 		if (pos >= end)
 			throw Truncated();
 		int first = data[pos++];
@@ -187,11 +188,14 @@ internal class c_MEA : Stream
 		c_WGA element = isRoot ? receiver : (receiver == null ? null : receiver.c_ZGA(tag, constructed, index));
 		if (element != null)
 			element.c_YGA(tag, constructed, index);
+		// A c_JDA element takes its whole encoding (tag, length and content) as its bytes.
+		bool whole = element is c_JDA;
 
 		if (constructed)
 		{
 			int contentEnd = indefinite ? end : pos + length;
-			for (int child = 0; ; child++)
+			// Only universal children are numbered; tagged ones go by their tag number.
+			for (int child = 0; ; )
 			{
 				if (indefinite)
 				{
@@ -205,15 +209,20 @@ internal class c_MEA : Stream
 				{
 					break;
 				}
-				pos = Decode(element, data, pos, contentEnd, child, false);
+				bool universal = pos < contentEnd && (data[pos] & 0xC0) == 0;
+				pos = Decode(whole ? null : element, data, pos, contentEnd, child, false);
+				if (universal)
+					child++;
 			}
 		}
 		else
 		{
-			if (element != null)
+			if (element != null && !whole)
 				element.c_AHA(data, pos, length);
 			pos += length;
 		}
+		if (whole)
+			element.c_AHA(data, start, pos - start);
 
 		if (element != null)
 			element.c_T0();
