@@ -1,3 +1,5 @@
+global using c_TBE = DiffieHellmanGroupKeyExchange;
+
 internal class DiffieHellmanGroupKeyExchange : KeyExchange
 {
     private readonly int _group;

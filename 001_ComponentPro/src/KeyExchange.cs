@@ -1,3 +1,5 @@
+global using c_JXD = KeyExchange;
+
 internal abstract class KeyExchange
 {
     private readonly ComponentPro.Security.Certificates.SignatureHashAlgorithm _hashAlgorithm;

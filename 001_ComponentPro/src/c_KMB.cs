@@ -76,4 +76,9 @@ internal class c_KMB
 		Array.Copy(value, truncated, truncated.Length);
 		return truncated;
 	}
+
+	public void Dispose()
+	{
+		hash.Dispose();
+	}
 }

@@ -19,7 +19,7 @@ internal class c_XWD : c_QQC
         this.cookie = new byte[16];
         c_NTC.c_STC(this.cookie, 0, this.cookie.Length);
 
-        ComponentPro.Net.SecureShellKeyExchangeAlgorithm keyExchangeAlgorithms = config.c_ZUD();
+        ComponentPro.Net.SecureShellKeyExchangeAlgorithm keyExchangeAlgorithms = config.GetAllowedKeyExchangeAlgorithms();
         ComponentPro.Net.SecureShellEncryptionAlgorithm encryptionAlgorithms = config.EncryptionAlgorithms;
         string[] encryptionAlgorithmNames = config.GetEncryptionAlgorithms();
 

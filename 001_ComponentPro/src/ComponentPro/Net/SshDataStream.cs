@@ -17,5 +17,11 @@ namespace ComponentPro.Net
          get { return encoding; }
          set { encoding = value; }
       }
+
+      public Encoding c_TDD
+      {
+         get { return encoding; }
+         set { encoding = value; }
+      }
    }
 } // ComponentPro.Net

@@ -342,4 +342,81 @@ namespace ComponentPro.Net
          }
       }
    } // SshPacketEncoder
+   /// <summary>
+   /// The codec before the first NEWKEYS: no cipher, no MAC, 8-byte blocks. The sequence number
+   /// starts at 0xFFFFFFFF because it is counted up before each packet, as the cipher codecs that
+   /// take it over do.
+   /// </summary>
+   internal class SshPlainCodec : SshPacketCodec
+   {
+      UInt32 sequenceNumber = 0xFFFFFFFF;
+      int payloadLength = -1;
+      byte[] payloadBuffer = new byte[0];
+
+      public override int DecryptFirstBlock(byte[] block)
+      {
+         return BlockSize;
+      }
+
+      public override int ReadPacketLength(byte[] packet)
+      {
+         if (packet[0] != 0) throw new SecureShellException(c_TQC.c_UQC, "Received invalid packet.");
+         int packetLength = packet[1] * 65536 + packet[2] * 256 + packet[3];
+         int paddingLength = packet[4];
+         if (paddingLength < 4 || packetLength - paddingLength - 1 < 1) throw new SecureShellException(c_TQC.c_UQC, "Received invalid packet.");
+         payloadLength = packetLength - paddingLength - 1;
+         return packetLength + 4;
+      }
+
+      public override int DecodePacket(byte[] packet, out byte[] payload)
+      {
+         if (payloadLength < 0) throw new InvalidOperationException("Invalid decoder state.");
+         sequenceNumber++;
+         if (payloadBuffer.Length < payloadLength)
+         {
+            payloadBuffer = new byte[payloadLength];
+         }
+         Array.Copy(packet, 5, payloadBuffer, 0, payloadLength);
+         int count = payloadLength;
+         payloadLength = -1;
+         payload = payloadBuffer;
+         return count;
+      }
+
+      public override int EncodePacket(byte[] payload, int count, byte[] packet)
+      {
+         sequenceNumber++;
+         int packetLength = ((count + 5 - 1) / BlockSize + 1) * BlockSize;
+         int paddingLength = packetLength - count - 5;
+         if (paddingLength < 4)
+         {
+            packetLength += BlockSize;
+            paddingLength += BlockSize;
+         }
+         int length = count + paddingLength + 1;
+         packet[0] = 0;
+         packet[1] = (byte)((length >> 16) & 0xff);
+         packet[2] = (byte)((length >> 8) & 0xff);
+         packet[3] = (byte)((length) & 0xff);
+         packet[4] = (byte)paddingLength;
+         Array.Copy(payload, 0, packet, 5, count);
+         c_NTC.c_STC(packet, count + 5, paddingLength);
+         return packetLength;
+      }
+
+      public override int MacLength
+      {
+         get { return 0; }
+      }
+
+      public override int BlockSize
+      {
+         get { return 8; }
+      }
+
+      public override UInt32 SequenceNumber
+      {
+         get { return sequenceNumber; }
+      }
+   } // SshPlainCodec
 } // ComponentPro.Net
