@@ -87,18 +87,25 @@ namespace Tests.ComponentPro
         }
 
         /// <summary>
-        /// The server's answer to a message type it does not know (UNIMPLEMENTED) ends the wait
-        /// with a remote error.
+        /// The server's UNIMPLEMENTED (for a message type it does not know) and its DISCONNECT (for
+        /// a service it does not have) end the wait with a remote error; DISCONNECT also closes.
         /// </summary>
-        [Fact]
-        public void UnimplementedIsReported()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ServerRefusalIsReported(bool disconnect)
         {
             using (SshServerFixture server = new SshServerFixture())
             using (SecureShellConnection connection = Negotiate(server))
             {
-                connection.Send(new KexDhInitMessage(199, new byte[1]), false);
+                if (disconnect)
+                    connection.Send(new ServiceRequestMessage("no-such-service"), false);
+                else
+                    connection.Send(new KexDhInitMessage(150, new byte[1]), false);
                 SecureShellException error = Assert.Throws<SecureShellException>(() => connection.Receive(SshMessageType.ServiceAccept));
                 Assert.True((bool)error.Data["SshRemote"]);
+                Assert.Equal("2", error.ProtocolCode);
+                Assert.Equal(disconnect ? SecureShellState.Closed : SecureShellState.Ready, connection.State);
             }
         }
 
