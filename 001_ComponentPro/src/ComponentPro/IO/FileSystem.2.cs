@@ -379,14 +379,14 @@ namespace ComponentPro.IO
                     ItemProcessor processor = new ItemProcessor();
                     // The index -1 marks the processor as running on the calling thread rather
                     // than on a numbered worker.
-                    processor.workerIndex = -1;
-                    processor.asyncOperation = asyncOperation;
-                    processor.session = session;
-                    processor.itemStep = itemStep;
-                    processor.directoryStep = directoryStep;
-                    processor.directoryEndStep = directoryEndStep;
-                    processor.destinationFileSystem = fileSystem;
-                    processor.sourceFileSystem = fileSystem;
+                    processor.ErrorMode = -1;
+                    processor.AsyncOp = asyncOperation;
+                    processor.Context = session;
+                    processor.FileAction = itemStep;
+                    processor.EmptyDirectoryAction = directoryStep;
+                    processor.DirectoryAction = directoryEndStep;
+                    processor.ThreadFileSystem = fileSystem;
+                    processor.SourceFileSystem = fileSystem;
 
                     ProgressFileItem item;
                     while ((item = session.statistics.NextItem()) != null)
@@ -405,7 +405,7 @@ namespace ComponentPro.IO
                                 continue;
                         }
 
-                        processor.Process(item);
+                        processor.ProcessItem(item);
                     }
                 }
 

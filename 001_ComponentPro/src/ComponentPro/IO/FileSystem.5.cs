@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using ComponentPro.Diagnostics;
+using TraceEventType = ComponentPro.Diagnostics.TraceEventType;
 
 namespace ComponentPro.IO
 {

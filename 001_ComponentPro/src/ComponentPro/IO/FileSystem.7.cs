@@ -39,43 +39,46 @@ namespace ComponentPro.IO {
         /// must not be renumbered.
         /// </summary>
         internal enum AsyncMethod {
-            Method0 = 0,
-            Method1 = 1,
-            Method2 = 2,
+            Transfer = 0,
+            CreateDirectory = 1,
+            DeleteFile = 2,
             Rename = 3,
             SetLastWriteTime = 4,
-            Method5 = 5,
-            Method6 = 6,
-            Method7 = 7,
-            Method8 = 8,
-            Method9 = 9,
-            Method10 = 10,
-            Method11 = 11,
-            Method12 = 12,
-            Method13 = 13,
-            Method14 = 14,
-            Method15 = 15,
-            Method16 = 16,
-            Method17 = 17,
-            Method18 = 18,
-            Method19 = 19,
-            Method20 = 20,
+            GetLastWriteTime = 5,
+            SetCurrentDirectory = 6,
+            GetCurrentDirectory = 7,
+            DirectoryExists = 8,
+            Delete = 9,
+            DeleteDirectory = 10,
+            FileExists = 11,
+            FileExistsWithCondition = 12,
+            GetFileLength = 13,
+            GetItemInfo = 14,
+            ListDirectory = 15,
+            ListName = 16,
+            None = 17,
+            QuickSync = 18,
+            Search = 19,
+            GetDirectorySize = 20,
             GetFileChecksum = 21,
-            Method22 = 22,
-            Method23 = 23,
-            Method24 = 24,
-            Method25 = 25,
-            Method26 = 26,
-            Method27 = 27,
-            Method28 = 28,
-            Method29 = 29,
-            Method30 = 30
+            TransferStream = 22,
+            CopyInfoToInfo = 23,
+            CopyInfoToPath = 24,
+            CopyPathToPath = 25,
+            CopyInfoToInfoRange = 26,
+            CopyInfoToPathRange = 27,
+            CopyPathToPathRange = 28,
+            CopyInfoToStream = 29,
+            CopyPathToStream = 30
         }
 
-        protected enum OperationKind {
+        protected internal enum OperationKind {
             None = 0,
             Primary = 1,
-            Secondary = 2
+            Secondary = 2,
+            Search = 3,
+            GetDirectorySize = 4,
+            Delete = 5
         }
 
         #endregion

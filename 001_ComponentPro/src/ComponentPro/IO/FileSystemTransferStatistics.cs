@@ -12,7 +12,7 @@ namespace ComponentPro.IO
 	/// the <see cref="FileList" /> property) are <Strong>null</Strong>. To get the errors that occurred on a per-file basis, you should access
 	/// the <see cref="ProgressFileItem.Error" /> property of individual members of the <see cref="FileList" /> collection.
 	/// </remarks>
-	public sealed class FileSystemTransferStatistics
+	public sealed partial class FileSystemTransferStatistics
 	{
 		private MultiFileOperationOptions _options;
 		/// <summary>

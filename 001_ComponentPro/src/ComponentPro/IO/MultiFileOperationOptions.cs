@@ -17,6 +17,12 @@ namespace ComponentPro.IO
         /// </summary>
         internal bool c_Y0K;
 
+        // The optimization flags of the search condition.
+        internal QuickOptimizations c_Z8
+        {
+            get { return searchCondition == null ? QuickOptimizations.None : searchCondition.QuickOptimization; }
+        }
+
         public MultiFileOperationOptions()
             : this(true, true, null, SymlinksResolveAction.Skip)
         {

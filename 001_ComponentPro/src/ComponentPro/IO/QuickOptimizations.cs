@@ -19,6 +19,7 @@ namespace ComponentPro.IO
         /// <summary>
         /// The condition needs to know whether an item is a directory.
         /// </summary>
-        Requires_File_DirectoryStatus = 4
+        Requires_File_DirectoryStatus = 4,
+        c_V2K = Requires_File_DirectoryStatus
     }
 }

@@ -21,6 +21,15 @@ namespace ComponentPro.IO
         private SearchCondition parent;
 
         internal QuickOptimizations QuickOptimization;
+
+        // The optimization flags under the names the transfer code uses.
+        internal QuickOptimizations Methods { get { return QuickOptimization; } }
+
+        internal static class MethodsSet
+        {
+            internal const QuickOptimizations Default = QuickOptimizations.AllFilesMatch;
+            internal const QuickOptimizations Directories = QuickOptimizations.Requires_File_DirectoryStatus;
+        }
         private NameSearchCondition includeNameCondition;
         private NameSearchCondition excludeNameCondition;
 

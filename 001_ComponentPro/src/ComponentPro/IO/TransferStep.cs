@@ -1,0 +1,306 @@
+// One step of a multi-file operation goes by several names in the code.
+global using FileOperationControl = ComponentPro.IO.TransferStep;
+global using TransferConfirmAction = ComponentPro.IO.TransferStep.Result;
+global using c_T3K = ComponentPro.IO.TransferStep;
+global using c_W2K = ComponentPro.IO.NewFileInfo;
+global using DeleteFileOperation = ComponentPro.IO.DeleteItemHandler;
+global using DeleteDirectoryOperation = ComponentPro.IO.DeleteEmptyDirectoryHandler;
+global using CreateDirectoryOperation = ComponentPro.IO.DirectoryOperation;
+using System.ComponentModel;
+
+namespace ComponentPro.IO
+{
+    /// <summary>
+    /// One operation on one item (delete a file, create a directory, ...), run by
+    /// FileSystem.ExecuteStep with its progress events and its confirmation on failure.
+    /// </summary>
+    public class TransferStep
+    {
+        public enum Result
+        {
+            TransferCompleted,
+            Skipped,
+            Notify
+        }
+
+        internal ProgressFileItem item;
+        internal AsyncOperation asyncOperation;
+        internal FileSystem fileSystem;
+        internal string filePath;
+        // Whether filePath (or the item's path used in its place) is on the item's source side.
+        internal bool isSourcePath;
+        internal TransferState startState;
+        internal TransferState endState;
+        internal TransferState errorState;
+        internal TransferConfirmReason confirmReason;
+        internal FileSystemExceptionStatus errorCode;
+        internal TransferConfirmNextActions extraActions;
+
+        internal TransferStep(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item,
+            TransferConfirmNextActions extraActions, TransferState startState, TransferState endState, TransferState errorState,
+            TransferConfirmReason confirmReason, FileSystemExceptionStatus errorCode)
+        {
+            this.filePath = path;
+            this.isSourcePath = isSourcePath;
+            this.asyncOperation = asyncOp;
+            this.fileSystem = fileSystem;
+            this.item = item;
+            this.extraActions = extraActions;
+            this.startState = startState;
+            this.endState = endState;
+            this.errorState = errorState;
+            this.confirmReason = confirmReason;
+            this.errorCode = errorCode;
+        }
+
+        // The item the step works on next; its path replaces any path given before.
+        internal ProgressFileItem c_F4K
+        {
+            get { return item; }
+            set
+            {
+                item = value;
+                filePath = null;
+            }
+        }
+
+        internal AsyncOperation operation
+        {
+            get { return asyncOperation; }
+        }
+
+        internal FileInfoBase ItemInfo
+        {
+            get { return item == null ? null : (isSourcePath ? item.SourceFileInfo : item.DestinationFileInfo); }
+        }
+
+        internal string Path
+        {
+            get
+            {
+                if (filePath != null)
+                    return filePath;
+                FileInfoBase info = ItemInfo;
+                return info == null ? null : info.FullName;
+            }
+        }
+
+        internal Result Execute()
+        {
+            return DoTransfer();
+        }
+
+        public virtual Result DoTransfer()
+        {
+            return Result.TransferCompleted;
+        }
+
+        internal virtual string GetErrorMessage()
+        {
+            return string.Format("Unable to process item '{0}'.", Path);
+        }
+
+        internal FileInfoBase CreateFileInfo(bool isSource)
+        {
+            string path = Path;
+            if (isSource != isSourcePath || path == null || fileSystem == null)
+                return null;
+            FileInfoBase info = ItemInfo;
+            return fileSystem.CreateFileInfo(path, info == null || info.IsFile);
+        }
+
+        internal void Rename(string newName)
+        {
+            if (item != null && ItemInfo != null)
+            {
+                FileSystem.ChangeProgressFileItemPath(item, isSourcePath, newName);
+                filePath = null;
+            }
+            else if (!fileSystem.IsPathRooted(newName))
+                filePath = fileSystem.CombinePath(fileSystem.GetDirectoryName(filePath), newName);
+            else
+                filePath = newName;
+        }
+
+        internal void SetSourcePath(string path)
+        {
+            if (isSourcePath)
+                filePath = path;
+        }
+
+        internal void SetDestinationPath(string path)
+        {
+            if (!isSourcePath)
+                filePath = path;
+        }
+
+        internal System.Exception WrapException(FileSystemException exception)
+        {
+            if (item != null)
+            {
+                exception.SourceItem = item.SourceFileInfo;
+                exception.DestinationItem = item.DestinationFileInfo;
+            }
+            return exception;
+        }
+    }
+
+    /// <summary>
+    /// Deletes a file.
+    /// </summary>
+    internal class DeleteItemHandler : TransferStep
+    {
+        internal DeleteItemHandler(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item)
+            : base(path, isSourcePath, asyncOp, fileSystem, item, 0, TransferState.DeletingFile, TransferState.FileDeleted,
+                TransferState.FileDeletionFailed, TransferConfirmReason.FileDeletionFailed, FileSystemExceptionStatus.CannotDeleteFile)
+        {
+        }
+
+        public override Result DoTransfer()
+        {
+            fileSystem.DeleteFileSync(Path, item, asyncOperation);
+            return Result.Notify;
+        }
+
+        internal override string GetErrorMessage()
+        {
+            return string.Format("Unable to delete file '{0}'.", Path);
+        }
+    }
+
+    /// <summary>
+    /// Deletes a directory that is empty, or, when recursive, a whole directory.
+    /// </summary>
+    internal class DeleteEmptyDirectoryHandler : TransferStep
+    {
+        private readonly bool recursive;
+
+        internal DeleteEmptyDirectoryHandler(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, bool recursive)
+            : base(path, isSourcePath, asyncOp, fileSystem, item, 0, TransferState.DeletingDirectory, TransferState.DirectoryDeleted,
+                TransferState.DirectoryDeletionFailed, TransferConfirmReason.EmptyDirectoryDeletionFailed, FileSystemExceptionStatus.CannotDeleteDirectory)
+        {
+            this.recursive = recursive;
+        }
+
+        public override Result DoTransfer()
+        {
+            if (recursive)
+                fileSystem.DeleteDirectory(Path, true);
+            else
+                fileSystem.DeleteDirectorySync(Path, item, asyncOperation);
+            return Result.Notify;
+        }
+
+        internal override string GetErrorMessage()
+        {
+            return string.Format("Unable to delete directory '{0}'.", Path);
+        }
+    }
+
+    /// <summary>
+    /// Creates or deletes a directory.
+    /// </summary>
+    internal class DirectoryOperation : TransferStep
+    {
+        internal enum OperationKind
+        {
+            Create,
+            Delete
+        }
+
+        internal enum Mode
+        {
+            Default
+        }
+
+        private readonly OperationKind kind;
+
+        internal DirectoryOperation(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, Mode mode)
+            : this(path, isSourcePath, asyncOp, fileSystem, item, OperationKind.Create)
+        {
+        }
+
+        internal DirectoryOperation(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, OperationKind kind)
+            : base(path, isSourcePath, asyncOp, fileSystem, item, 0,
+                kind == OperationKind.Create ? TransferState.CreatingDirectory : TransferState.DeletingDirectory,
+                kind == OperationKind.Create ? TransferState.DirectoryCreated : TransferState.DirectoryDeleted,
+                kind == OperationKind.Create ? TransferState.DirectoryCreationFailed : TransferState.DirectoryDeletionFailed,
+                kind == OperationKind.Create ? TransferConfirmReason.DirectoryCreationFailed : TransferConfirmReason.EmptyDirectoryDeletionFailed,
+                kind == OperationKind.Create ? FileSystemExceptionStatus.CannotCreateDirectory : FileSystemExceptionStatus.CannotDeleteDirectory)
+        {
+            this.kind = kind;
+        }
+
+        public override Result DoTransfer()
+        {
+            if (kind == OperationKind.Create)
+            {
+                if (fileSystem.DirectoryExistsSync(Path, asyncOperation))
+                    return Result.TransferCompleted;
+                fileSystem.CreateDirectorySync(Path, item, asyncOperation);
+            }
+            else
+                fileSystem.DeleteDirectorySync(Path, item, asyncOperation);
+            return Result.Notify;
+        }
+
+        internal override string GetErrorMessage()
+        {
+            return string.Format(kind == OperationKind.Create ? "Unable to create directory '{0}'." : "Unable to delete directory '{0}'.", Path);
+        }
+    }
+
+    /// <summary>
+    /// Deletes a file, or creates an empty file or directory, on one side of a transfer.
+    /// </summary>
+    internal class NewFileInfo : TransferStep
+    {
+        internal enum TransferType
+        {
+            Delete,
+            CreateEmptyFileOrDirectory
+        }
+
+        private readonly TransferType type;
+
+        internal NewFileInfo(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item)
+            : this(path, isSourcePath, asyncOp, fileSystem, item, TransferType.Delete)
+        {
+        }
+
+        internal NewFileInfo(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, TransferType type)
+            : base(path, isSourcePath, asyncOp, fileSystem, item, 0,
+                type == TransferType.Delete ? TransferState.DeletingFile : TransferState.CreatingDirectory,
+                type == TransferType.Delete ? TransferState.FileDeleted : TransferState.DirectoryCreated,
+                type == TransferType.Delete ? TransferState.FileDeletionFailed : TransferState.DirectoryCreationFailed,
+                type == TransferType.Delete ? TransferConfirmReason.FileDeletionFailed : TransferConfirmReason.DirectoryCreationFailed,
+                type == TransferType.Delete ? FileSystemExceptionStatus.CannotDeleteFile : FileSystemExceptionStatus.CannotCreateDirectory)
+        {
+            this.type = type;
+        }
+
+        public override Result DoTransfer()
+        {
+            if (type == TransferType.Delete)
+            {
+                fileSystem.DeleteFileSync(Path, item, asyncOperation);
+                return Result.Notify;
+            }
+            FileInfoBase info = ItemInfo;
+            if (info != null && info.IsFile)
+            {
+                using (fileSystem.GetStreamForWriting(info, 0, asyncOperation))
+                {
+                }
+                return Result.Notify;
+            }
+            fileSystem.EnsuresDirectoryCreatedSync(Path, null, asyncOperation);
+            return Result.Notify;
+        }
+
+        internal override string GetErrorMessage()
+        {
+            return string.Format(type == TransferType.Delete ? "Unable to delete file '{0}'." : "Unable to create '{0}'.", Path);
+        }
+    }
+}
