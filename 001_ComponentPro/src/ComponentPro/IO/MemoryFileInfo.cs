@@ -120,6 +120,7 @@ namespace ComponentPro.IO
 		{
 			get
 			{
+				ResolvePlaceholder();
 				lock (data)
 					return data.Content != null ? data.Content.Length : data.Length;
 			}
@@ -147,6 +148,13 @@ namespace ComponentPro.IO
 			return true;
 		}
 
+		// An item made for a path (not stored yet) takes the data stored at that path, if any.
+		private void ResolvePlaceholder()
+		{
+			if (data.Content == null && data.Length < 0)
+				RefreshSync(null);
+		}
+
 		public override bool IsSameAs(FileInfoBase target)
 		{
 			MemoryFileInfo other = target as MemoryFileInfo;
@@ -155,6 +163,7 @@ namespace ComponentPro.IO
 
 		public override Stream OpenRead(FileShare share)
 		{
+			ResolvePlaceholder();
 			lock (data)
 			{
 				if (data.Content == null && data.Length < 0)
