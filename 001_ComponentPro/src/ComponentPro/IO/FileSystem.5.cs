@@ -259,6 +259,9 @@ namespace ComponentPro.IO
 							using (MemoryStream mstream = new MemoryStream())
 							{
 								src.TransferDataFromFileToStreamSync(false, currentProgressFileItem, mstream, asyncOp);
+								// The bytes are counted once, by the pass to the destination below.
+								currentProgressFileItem.BytesTransferred = initialBytesTransferred;
+								currentProgressFileItem.TransferStatistics.TotalBytesTransferred = initTotalBytesTransferred;
 								// The buffer must be rewound, since writing left its position at
 								// the end and the destination would otherwise read nothing.
 								mstream.Seek(0L, SeekOrigin.Begin);
