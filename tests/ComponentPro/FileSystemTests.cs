@@ -61,6 +61,13 @@ public class FileSystemTests : IDisposable
         fs.DeleteFile(fs.CombinePath(sub, "c.txt"));
         fs.DeleteDirectory(sub);
         Assert.False(fs.DirectoryExists(sub));
+
+        fs.CreateDirectory(fs.CombinePath(root, "tree"));
+        fs.CreateDirectory(fs.CombinePath(root, "tree", "inner"));
+        Write(fs, fs.CombinePath(root, "tree", "inner", "x.txt"), "x");
+        FileSystemTransferStatistics deleted = fs.Delete(fs.CombinePath(root, "tree"));
+        Assert.False(fs.DirectoryExists(fs.CombinePath(root, "tree")));
+        Assert.Equal(1, deleted.FilesProcessed);
         Assert.Equal(new[] { "b.dat" }, Names(fs.ListDirectory(root)));
     }
 

@@ -135,7 +135,7 @@ public class TransferTests : IDisposable
             queue.Start(false);
             for (int i = 0; i < 200 && queue.State != TransferQueueState.Completed; i++)
                 Thread.Sleep(50);
-            Assert.True(queue.State == TransferQueueState.Completed, string.Join(",", queue.Statistics.FileList.Select(i => i + "=" + i.State + ":" + i.Error)));
+            Assert.Equal(TransferQueueState.Completed, queue.State);
         }
         Assert.Equal("bravo!", FileSystemTests.Read(mem, "/q/b.log"));
         Assert.Equal("charlie", FileSystemTests.Read(mem, "/q/sub/c.txt"));

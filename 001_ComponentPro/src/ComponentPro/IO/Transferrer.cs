@@ -93,7 +93,12 @@ namespace ComponentPro.IO
             public void ResumeAll()
             {
                 foreach (TransferThreadInfo threadInfo in Snapshot())
+                {
+                    // A thread that ended while a resume marked it running is started again.
+                    if (threadInfo.Thread != null && !threadInfo.Thread.IsAlive && threadInfo.State != TransferThreadState.Stopped)
+                        threadInfo.State = TransferThreadState.Stopped;
                     threadInfo.Resume();
+                }
             }
 
             public void StopAll()
@@ -260,7 +265,9 @@ namespace ComponentPro.IO
                 if (threadState == TransferThreadState.Stopping || threadState == TransferThreadState.Stopped)
                 {
                     c_UBM(threadInfo);
-                    return;
+                    if (threadInfo.State != TransferThreadState.Processing)
+                        return;
+                    continue;
                 }
                 if (threadState == TransferThreadState.Pausing)
                 {
