@@ -77,7 +77,7 @@ internal class SyncEventContext
     /// </summary>
     public bool RaiseAnalysis()
     {
-        if (Owner.c_SOFA)
+        if (Owner.HasAnalysisHandler)
             Owner.OnAnalysis(Sender, AnalysisArgs);
 
         return AnalysisArgs.Cancel;
@@ -85,7 +85,7 @@ internal class SyncEventContext
 
     public void RaiseCompareFileData()
     {
-        if (Owner.c_UOFA)
+        if (Owner.UseCompareFileDataEvent)
             Owner.OnCompareFileData(Sender, CompareFileDataArgs);
     }
 
@@ -94,7 +94,7 @@ internal class SyncEventContext
     /// </summary>
     public int RaiseConflict()
     {
-        if (Owner.c_WOFA)
+        if (Owner.HasSyncConflictHandler)
             Owner.OnConflict(Sender, ConflictArgs);
 
         // An index past the end of Files becomes -1, meaning no choice. Negative values other than
@@ -116,37 +116,37 @@ internal class SyncEventContext
 
     public void RaiseFolderOperationAnalysis()
     {
-        if (Owner.c_APFA)
+        if (Owner.HasSyncFolderAnalysisHandler)
             Owner.OnFolderOperationAnalysis(Sender, FolderAnalysisArgs);
     }
 
     public void RaiseFolderSynchronizationProgression()
     {
-        if (Owner.c_CPFA)
+        if (Owner.HasApiSyncProgressHandler)
             Owner.OnFolderSynchronizationProgression(Sender, FolderProgressionArgs);
     }
 
     public void RaiseGettingSyncFileFromFolder()
     {
-        if (Owner.c_EPFA)
+        if (Owner.HasGetSyncFileFromFolderHandler)
             Owner.OnGettingSynchronizationFileFromFolder(Sender, GetFileFromFolderArgs);
     }
 
     public void RaiseLoadingMetaData()
     {
-        if (Owner.c_GPFA)
+        if (Owner.HasLoadingSyncMetadataHandler)
             Owner.OnLoadingMetaData(Sender, LoadingMetaDataArgs);
     }
 
     public void RaiseMetaDataLoaded()
     {
-        if (Owner.c_JPFA)
+        if (Owner.HasMetadataLoadedHandler)
             Owner.OnMetaDataLoaded(Sender, LoadingMetaDataArgs);
     }
 
     public void RaiseMetaDataSaved()
     {
-        if (Owner.c_MPFA)
+        if (Owner.HasMetadataSavedHandler)
             Owner.OnMetaDataSaved(Sender, MetaDataArgs);
     }
 
@@ -173,7 +173,7 @@ internal class SyncEventContext
 
     public void RaiseSavingMetaData()
     {
-        if (Owner.c_NPFA)
+        if (Owner.HasSavingMetadataHandler)
             Owner.OnSavingMetaData(Sender, MetaDataArgs);
     }
 

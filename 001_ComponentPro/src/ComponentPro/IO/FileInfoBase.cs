@@ -127,7 +127,7 @@ namespace ComponentPro.IO
       }
     }
 
-    internal FileInfoBase CreateChildInfo(string relPath)
+    internal FileInfoBase GetChildFile(string relPath)
     {
       string path = FileSystem.CombinePath(FullName, relPath);
       // If the child exists, its stored info is returned. Otherwise a fresh info object is built,
@@ -137,7 +137,7 @@ namespace ComponentPro.IO
         item = FileSystem.CreateFileInfo(path, false);
       return item;
     }
-    internal FileInfoBase CreateChildFolderInfo(string relPath)
+    internal FileInfoBase GetChildItem(string relPath)
     {
       string path = FileSystem.CombinePath(FullName, relPath);
       FileInfoBase item = FileSystem.GetItemInfoSync(path, GetItemInfoParts.All, null);

@@ -42,6 +42,8 @@ namespace ComponentPro.IO
         // Children processed and children skipped so far.
         internal int c_V9K;
         internal int c_H8K;
+        // Children a synchronization deleted; the directory itself goes once all are gone.
+        internal int deletedChildCount;
         // Set once the directory's structure is built (or its building gave up).
         internal ManualResetEvent c_K1K = new ManualResetEvent(false);
         // Lock held while the item is browsed.
@@ -184,6 +186,11 @@ namespace ComponentPro.IO
             if (src != null && src.IsAborted() || dest != null && dest.IsAborted())
                 throw new FileSystemOperationCanceledException("The operation was canceled.", this);
             return false;
+        }
+
+        internal int childCount
+        {
+            get { return ChildrenCount; }
         }
 
         // Position of the item in its list.

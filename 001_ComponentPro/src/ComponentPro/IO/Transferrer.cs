@@ -70,6 +70,17 @@ namespace ComponentPro.IO
             }
         }
 
+        // Ties the statistics of a synchronization run to the synchronizer that started it.
+        internal sealed class SynchronizerEventSink
+        {
+            internal readonly ComponentPro.IO.Synchronization.Synchronizer Owner;
+
+            internal SynchronizerEventSink(ComponentPro.IO.Synchronization.Synchronizer owner)
+            {
+                Owner = owner;
+            }
+        }
+
         internal sealed class ThreadInfoCollection : ITransferThreadInfoCollection
         {
             private readonly List<TransferThreadInfo> threads = new List<TransferThreadInfo>();

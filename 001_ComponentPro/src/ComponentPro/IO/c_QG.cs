@@ -21,3 +21,21 @@ namespace ComponentPro.IO
         }
     }
 }
+
+namespace DCS_LibInternal
+{
+    /// <summary>
+    /// The synchronizer's CRC-32 chaining: the CRC of the previous value's four bytes followed by
+    /// the data, through c_QG.
+    /// </summary>
+    internal static class ChecksumTable
+    {
+        internal static uint Crc32(uint crc, byte[] data, int offset, int count)
+        {
+            ComponentPro.IO.c_QG hasher = new ComponentPro.IO.c_QG();
+            hasher.c_SG(BitConverter.GetBytes(crc), 0, 4);
+            hasher.c_SG(data, offset, count);
+            return hasher.c_EH;
+        }
+    }
+}

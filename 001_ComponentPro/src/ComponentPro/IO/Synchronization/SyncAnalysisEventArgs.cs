@@ -12,7 +12,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_LJN;
+				return this.c_RLFA.Actions;
 			}
 		}
 
@@ -20,11 +20,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_OEM;
+				return this.c_RLFA.Cancel;
 			}
 			set
 			{
-				this.c_RLFA.c_OEM = value;
+				this.c_RLFA.Cancel = value;
 			}
 		}
 
@@ -32,7 +32,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_DNFA;
+				return this.c_RLFA.ConflictReasons;
 			}
 		}
 
@@ -40,7 +40,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_B7K;
+				return this.c_RLFA.Files;
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_WLFA;
+				return this.c_RLFA.LastSynchronizationDate;
 			}
 		}
 
@@ -95,11 +95,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_TLFA;
+				return this.c_RLFA.MasterIndex;
 			}
 			set
 			{
-				this.c_RLFA.c_TLFA = value;
+				this.c_RLFA.MasterIndex = value;
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_YTA;
+				return this.c_RLFA.SessionName;
 			}
 		}
 

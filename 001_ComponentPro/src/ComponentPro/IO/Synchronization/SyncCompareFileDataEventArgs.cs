@@ -12,11 +12,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_OEM;
+				return this.c_RLFA.Cancel;
 			}
 			set
 			{
-				this.c_RLFA.c_OEM = value;
+				this.c_RLFA.Cancel = value;
 			}
 		}
 
@@ -24,7 +24,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_B7K;
+				return this.c_RLFA.Files;
 			}
 		}
 
@@ -35,11 +35,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_HNFA;
+				return this.c_RLFA.ComparisonResults;
 			}
 			set
 			{
-				this.c_RLFA.c_HNFA = value;
+				this.c_RLFA.ComparisonResults = value;
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_JNFA;
+				return this.c_RLFA.FilesToCompare;
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_WLFA;
+				return this.c_RLFA.LastSynchronizationDate;
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_TLFA;
+				return this.c_RLFA.MasterIndex;
 			}
 		}
 
@@ -87,11 +87,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_YTA;
+				return this.c_RLFA.SessionName;
 			}
 			set
 			{
-				this.c_RLFA.c_YTA = value;
+				this.c_RLFA.SessionName = value;
 			}
 		}
 

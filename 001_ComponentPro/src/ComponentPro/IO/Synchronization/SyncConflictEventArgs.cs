@@ -12,7 +12,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_LJN;
+				return this.c_RLFA.Actions;
 			}
 		}
 
@@ -20,11 +20,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_OEM;
+				return this.c_RLFA.Cancel;
 			}
 			set
 			{
-				this.c_RLFA.c_OEM = value;
+				this.c_RLFA.Cancel = value;
 			}
 		}
 
@@ -51,11 +51,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_TLFA;
+				return this.c_RLFA.MasterIndex;
 			}
 			set
 			{
-				this.c_RLFA.c_TLFA = value;
+				this.c_RLFA.MasterIndex = value;
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_DNFA;
+				return this.c_RLFA.ConflictReasons;
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_B7K;
+				return this.c_RLFA.Files;
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_WLFA;
+				return this.c_RLFA.LastSynchronizationDate;
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_LNFA;
+				return this.c_RLFA.SuggestedIndex;
 			}
 		}
 
@@ -128,11 +128,11 @@ namespace ComponentPro.IO.Synchronization
 		{
 			get
 			{
-				return this.c_RLFA.c_YTA;
+				return this.c_RLFA.SessionName;
 			}
 			set
 			{
-				this.c_RLFA.c_YTA = value;
+				this.c_RLFA.SessionName = value;
 			}
 		}
 

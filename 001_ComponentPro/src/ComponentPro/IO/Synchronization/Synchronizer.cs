@@ -47,7 +47,7 @@ namespace ComponentPro.IO.Synchronization
 		/// With canCopyTo set, copies into the target when the lengths match and clones otherwise.
 		/// Without it, the source array itself is returned, shared rather than copied.
 		/// </summary>
-		internal static Array CopyArray(Array copyTo, Array copyFrom, bool canCopyTo)
+		internal static Array c_RNFA(Array copyTo, Array copyFrom, bool canCopyTo)
 		{
 			if (canCopyTo && copyFrom != null)
 			{
@@ -73,7 +73,7 @@ namespace ComponentPro.IO.Synchronization
 		/// Returns null for a null source. The target is reused only when its length matches,
 		/// otherwise a new array of the given element type is made.
 		/// </summary>
-		internal static Array CopyArray(Array copyTo, Array copyFrom, Type elementType)
+		internal static Array c_RNFA(Array copyTo, Array copyFrom, Type elementType)
 		{
 			if (copyFrom == null)
 				return null;
@@ -91,7 +91,7 @@ namespace ComponentPro.IO.Synchronization
 			return copyTo;
 		}
 
-		internal static Array CopyArray(Array copyTo, System.Collections.ArrayList copyFrom, Type elementType)
+		internal static Array c_RNFA(Array copyTo, System.Collections.ArrayList copyFrom, Type elementType)
 		{
 			if (copyFrom == null)
 				return null;
@@ -1245,7 +1245,7 @@ namespace ComponentPro.IO.Synchronization
 			}
 
 			int count = items.Count;
-			FileInfoBase[] folders = (FileInfoBase[]) CopyArray(null, items, typeof(FileInfoBase));
+			FileInfoBase[] folders = (FileInfoBase[]) c_RNFA(null, items, typeof(FileInfoBase));
 			SyncAction[] actions = new SyncAction[count];
 			FileInfoBase folder;
 			int i;
