@@ -134,7 +134,7 @@ namespace ComponentPro.IO
       // as a file here and as a folder in the next method.
       FileInfoBase item = FileSystem.GetItemInfoSync(path, GetItemInfoParts.All, null);
       if (item == null)
-        item = FileSystem.CreateFileInfo(path, false);
+        item = FileSystem.CreateFileInfo(path, true);
       return item;
     }
     internal FileInfoBase GetChildItem(string relPath)
@@ -142,7 +142,7 @@ namespace ComponentPro.IO
       string path = FileSystem.CombinePath(FullName, relPath);
       FileInfoBase item = FileSystem.GetItemInfoSync(path, GetItemInfoParts.All, null);
       if (item == null)
-        item = FileSystem.CreateFileInfo(path, true);
+        item = FileSystem.CreateFileInfo(path, false);
       return item;
     }
     #endregion //Virtual Methods
