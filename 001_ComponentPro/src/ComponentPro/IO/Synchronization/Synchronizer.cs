@@ -812,6 +812,10 @@ namespace ComponentPro.IO.Synchronization
 					canceled = syncConflictEventArgs.Cancel;
 				}
 
+				// The comparisons so far were made against the previous master.
+				if (resolvedMasterItemIndex >= 0 && resolvedMasterItemIndex != masterItemIndex)
+					PerformComparisons(operation, options, resolvedMasterItemIndex, items, ref comparisonResults);
+
 				masterItemIndex = resolvedMasterItemIndex;
 			}
 
@@ -972,7 +976,10 @@ namespace ComponentPro.IO.Synchronization
 			{
 				item = items[masterItemIndex];
 
+				// A file synchronization whose master was chosen by the analysis gets its progress
+				// item here.
 				if (UP_Item != null) UP_Item.SourceFileInfo = item;
+				else UP_Item = operation.transferrer.CreateProgressItem(operation.asyncState, -1, item.FileSystem, null, ref item, null, null, true, false);
 			}
 			else
 			{
