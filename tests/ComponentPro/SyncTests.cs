@@ -48,11 +48,14 @@ public class SyncTests : IDisposable
         Synchronizer sync = new Synchronizer();
         var analysed = new List<string>();
         sync.Analysis += (s, e) => analysed.Add(e.Files[1].Name + ":" + e.Actions[1]);
+        EventHandler<FolderSyncProgressionEventArgs> skipTwo = (s, e) => e.Cancel = e.Items[0].Name == "two.txt";
+        sync.FolderSynchronizationProgression += skipTwo;
         FileInfoBase[] folders = { disk.GetItemInfo(D("a")), disk.GetItemInfo(D("b")) };
 
         SyncResult r = sync.Synchronize(new SyncOptions(), 0, null, folders, null, null, null);
         Assert.Equal("one", File.ReadAllText(D("b", "one.txt")));
-        Assert.Equal("two", File.ReadAllText(D("b", "sub", "two.txt")));
+        Assert.True(Directory.Exists(D("b", "sub")));
+        Assert.False(File.Exists(D("b", "sub", "two.txt")));
         Assert.Equal(T0, File.GetLastWriteTime(D("b", "keep.txt")));
         Assert.True(File.Exists(D("b", "gone.txt")));
         Assert.Equal(SyncResult.ItemsSynchronized | SyncResult.SomeActionsSuspended, r & (SyncResult.ItemsSynchronized | SyncResult.SomeActionsSuspended | SyncResult.SomeItemsDeleted));
@@ -60,10 +63,12 @@ public class SyncTests : IDisposable
         Assert.Contains("keep.txt:None", analysed);
         Assert.Contains("gone.txt:SuspendedDelete", analysed);
 
+        sync.FolderSynchronizationProgression -= skipTwo;
         SyncOptions options = new SyncOptions();
         options.AllowDeletions = true;
         r = sync.Synchronize(options, 0, null, folders, null, null, null);
         Assert.False(File.Exists(D("b", "gone.txt")));
+        Assert.Equal("two", File.ReadAllText(D("b", "sub", "two.txt")));
         Assert.True((r & SyncResult.SomeItemsDeleted) != 0);
     }
 
