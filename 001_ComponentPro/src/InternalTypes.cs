@@ -132,6 +132,17 @@ internal enum SshMessageType : byte
     ChannelRequest = 98,
     ChannelSuccess = 99,
     ChannelFailure = 100,
+    // The names SecureShellChannel uses (SshMessages).
+    CHANNEL_OPEN_CONFIRMATION = 91,
+    CHANNEL_OPEN_FAILURE = 92,
+    CHANNEL_WINDOW_ADJUST = 93,
+    CHANNEL_DATA = 94,
+    CHANNEL_EXTENDED_DATA = 95,
+    CHANNEL_EOF = 96,
+    CHANNEL_CLOSE = 97,
+    CHANNEL_REQUEST = 98,
+    CHANNEL_SUCCESS = 99,
+    CHANNEL_FAILURE = 100,
 }
 
 /// <summary>

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using ComponentPro.Net;
+using SocketInformation = ComponentPro.Net.SocketInformation;
 
 /// <summary>
 /// Adapts an SSH tunnel channel to ISocket so callers that expect a plain socket can work over SSH.

@@ -68,6 +68,21 @@ internal class c_F9C : c_QQC
 		}
 	}
 
+	public int MaximumPacketSize
+	{
+		get { return c_M9C; }
+	}
+
+	public UInt32 SenderChannel
+	{
+		get { return senderChannel; }
+	}
+
+	public UInt32 InitialWindowSize
+	{
+		get { return windowSize; }
+	}
+
 	public UInt32 c_L9C
 	{
 		get { return recipientChannel; }

@@ -51,6 +51,16 @@ internal class c_N9C : c_QQC
 		c_QQC.c_CHA(writer, languageTag);
 	}
 
+	public UInt32 ReasonCode
+	{
+		get { return reasonCode; }
+	}
+
+	public string Description
+	{
+		get { return description; }
+	}
+
 	public string c_Z5C
 	{
 		get { return description; }

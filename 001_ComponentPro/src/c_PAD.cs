@@ -43,6 +43,11 @@ internal class c_PAD : c_QQC
 		c_QQC.c_CHA(writer, bytesToAdd);
 	}
 
+	public UInt32 BytesToAdd
+	{
+		get { return bytesToAdd; }
+	}
+
 	public UInt32 c_SAD
 	{
 		get { return bytesToAdd; }

@@ -173,6 +173,20 @@ internal class c_RQC
         _remaining -= 4;
         return num;
     }
+    public byte ReadByte()
+    {
+        return c_SQC();
+    }
+
+    /// <summary>
+    /// Reads a string as UTF-8, whatever the reader's encoding.
+    /// </summary>
+    public string ReadUTF8String()
+    {
+        byte[] bytes = c_DHD();
+        return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
+    }
+
     public int c_ASB 
     {
         get

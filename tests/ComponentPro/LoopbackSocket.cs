@@ -26,7 +26,7 @@ namespace Tests.ComponentPro
         public int Receive(byte[] buffer, int offset, int count, SocketFlags socketFlags) { return socket.Receive(buffer, offset, count, socketFlags); }
         public int Send(byte[] buffer, int offset, int count, SocketFlags socketFlags) { return socket.Send(buffer, offset, count, socketFlags); }
         public void Shutdown(SocketShutdown how) { socket.Shutdown(how); }
-        public bool Poll(int microSeconds, SocketSelectMode mode) { throw new NotSupportedException(); }
+        public bool Poll(int microSeconds, SocketSelectMode mode) { return socket.Poll(microSeconds, SelectMode.SelectRead); }
         public EndPoint Listen(ISocket controlSocket) { throw new NotSupportedException(); }
         public ISocket Accept() { throw new NotSupportedException(); }
         public SocketState GetSessionStatus() { throw new NotSupportedException(); }

@@ -66,7 +66,8 @@ namespace ComponentPro.Net {
 	/// </summary>
 	public enum SecureShellChannelExtendedDataMode {
 		Discard,
-		TreatAsNormalData
+		TreatAsNormalData,
+		IgnoreData
 	}
 
 	/// <summary>

@@ -984,6 +984,16 @@ namespace ComponentPro.Net
             get { return session; }
         }
 
+        internal SecureShellConnection c_R8C
+        {
+            get { return session; }
+        }
+
+        internal int c_OHD(int milliseconds)
+        {
+            return DataAvailable(milliseconds);
+        }
+
         /// <summary>
         /// Gets state of the channel.
         /// </summary>

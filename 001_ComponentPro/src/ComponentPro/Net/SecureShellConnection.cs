@@ -15,7 +15,7 @@ namespace ComponentPro.Net
     /// exchange, key exchange, host key check, encryption, MAC and compression, re-keying and the
     /// transport messages.
     /// </summary>
-    public class SecureShellConnection : IDisposable
+    public partial class SecureShellConnection : IDisposable
     {
         private const string ClientIdentification = "SSH-2.0-" + BuildInfo.ProductName + "_" + BuildInfo.Version;
         private const int MaxIdentificationLines = 50;
@@ -408,6 +408,8 @@ namespace ComponentPro.Net
                     newEncoder.EnableCompression();
                 if (compressionIn == "zlib")
                     newDecoder.EnableCompression();
+                delayedCompressionOut = compressionOut;
+                delayedCompressionIn = compressionIn;
                 encoder.Dispose();
                 decoder.Dispose();
                 encoder = newEncoder;

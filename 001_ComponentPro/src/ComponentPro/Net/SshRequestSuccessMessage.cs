@@ -44,5 +44,10 @@ namespace ComponentPro.Net
       {
          get { return values; }
       }
+
+      public object[] Results
+      {
+         get { return values; }
+      }
    }
 } // ComponentPro.Net

@@ -301,5 +301,44 @@ namespace ComponentPro.Net
             get { return outThroughput; }
             set { SetThroughput(value, Direction.Outbound); }
         }
+
+        public int c_PJE(byte[] buf, int offset, int length)
+        {
+            return DoRead(buf, offset, length);
+        }
+
+        public int c_WPD(byte[] buf, int offset, int length)
+        {
+            return DoWrite(buf, offset, length);
+        }
+
+        public SecureShellChannel c_UOA
+        {
+            get { return client; }
+        }
+
+        public int MaxReadSpeed
+        {
+            get { return InboundThroughput; }
+            set { InboundThroughput = value; }
+        }
+
+        public int MaxWriteSpeed
+        {
+            get { return OutboundThroughput; }
+            set { OutboundThroughput = value; }
+        }
+
+        public int linkMaxReadLength
+        {
+            get { return InboundThroughput; }
+            set { InboundThroughput = value; }
+        }
+
+        public int linkMaxWriteLength
+        {
+            get { return OutboundThroughput; }
+            set { OutboundThroughput = value; }
+        }
     }
 }
