@@ -41,7 +41,10 @@ namespace Tests.ComponentPro
                 "HostKeyAlgorithms +ssh-rsa,ssh-dss", "PubkeyAcceptedAlgorithms +ssh-rsa,ssh-dss",
                 "KexAlgorithms +diffie-hellman-group14-sha1,diffie-hellman-group1-sha1,diffie-hellman-group-exchange-sha1",
                 "PasswordAuthentication yes", "KbdInteractiveAuthentication yes", "UsePAM yes", "StrictModes no",
-                "Subsystem sftp internal-sftp", "") );
+                "Subsystem sftp internal-sftp", "Banner " + Path.Combine(Folder, "banner"),
+                "AuthorizedKeysFile " + Path.Combine(Folder, "authorized_keys"), "") );
+            File.WriteAllText(Path.Combine(Folder, "banner"), BannerText + "\n");
+            File.WriteAllText(Path.Combine(Folder, "authorized_keys"), "");
             string arguments = "-D -e -f " + config;
             foreach (string option in options)
                 arguments += " -o \"" + option + "\"";
@@ -53,6 +56,20 @@ namespace Tests.ComponentPro
                 try { using (new TcpClient(Host, Port)) break; }
                 catch (SocketException) when (i < 100 && !sshd.HasExited) { Thread.Sleep(50); }
             }
+        }
+
+        public const string BannerText = "Test server banner";
+
+        /// <summary>
+        /// Makes a client key pair with ssh-keygen (PEM) and lets the test user log in with it;
+        /// gives the private key's path.
+        /// </summary>
+        public string ClientKey(string type, string passphrase = "")
+        {
+            string path = Path.Combine(Folder, "id_" + type + "_" + Guid.NewGuid().ToString("N"));
+            Run("ssh-keygen", string.Format("-q -t {0} -m PEM -N \"{1}\" -f {2}", type, passphrase, path));
+            File.AppendAllText(Path.Combine(Folder, "authorized_keys"), File.ReadAllText(path + ".pub"));
+            return path;
         }
 
         public string HostKeyPath(string type)
@@ -68,7 +85,7 @@ namespace Tests.ComponentPro
             return Run("ssh-keygen", "-lf " + HostKeyPath(type) + ".pub").Split(' ')[1];
         }
 
-        private static string Run(string file, string arguments)
+        internal static string Run(string file, string arguments)
         {
             using (Process p = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
             {

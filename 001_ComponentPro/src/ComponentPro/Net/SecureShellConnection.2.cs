@@ -342,14 +342,25 @@ namespace ComponentPro.Net
             {
                 while (true)
                 {
-                    byte[] payload;
-                    int count = ReadPacket(out payload);
-                    byte[] message = new byte[count];
-                    Array.Copy(payload, message, count);
-                    if (!HandleTransportMessage(message) && !HandleGlobalMessage(message))
+                    byte[] message = ReadMessage();
+                    if (message != null)
                         return message;
                 }
             }
+        }
+
+        /// <summary>
+        /// Reads one packet; null when it was a transport or global message, handled here.
+        /// </summary>
+        private byte[] ReadMessage()
+        {
+            byte[] payload;
+            int count = ReadPacket(out payload);
+            byte[] message = new byte[count];
+            Array.Copy(payload, message, count);
+            if (HandleTransportMessage(message) || HandleGlobalMessage(message))
+                return null;
+            return message;
         }
 
         /// <summary>
@@ -392,7 +403,9 @@ namespace ComponentPro.Net
         {
             try
             {
-                byte[] message = ReceiveMessage();
+                byte[] message = ReadMessage();
+                if (message == null)
+                    return;
                 switch ((SshMessageType)message[0])
                 {
                     case SshMessageType.ChannelOpen:
