@@ -19,18 +19,19 @@ namespace Tests.ComponentPro
         private const string User = SshServerFixture.User;
         private const string Password = SshServerFixture.Password;
 
-        private static SecureShellConnection Connect(SshServerFixture server)
+        private static SecureShellConnection Connect(SshServerFixture server, bool compression = false)
         {
             SecureShellConnection connection = new SecureShellConnection(LoopbackSocket.Open(server.Host, server.Port));
             connection.Timeout = 20000;
+            connection.Parameters = new SecureShellConfig { EnableCompression = compression };
             connection.HostKeyVerifying += (s, e) => e.Accept = true;
             connection.Negotiate();
             return connection;
         }
 
-        private static SecureShellConnection LogIn(SshServerFixture server)
+        private static SecureShellConnection LogIn(SshServerFixture server, bool compression = false)
         {
-            SecureShellConnection connection = Connect(server);
+            SecureShellConnection connection = Connect(server, compression);
             connection.AuthenticateCore(User, Password, null, null, false, null, null);
             return connection;
         }
@@ -191,14 +192,18 @@ namespace Tests.ComponentPro
 
         /// <summary>
         /// A command's output, and its exit status once the channel is closed; the sftp subsystem answers SSH_FXP_INIT with its
-        /// version; a keep-alive on the idle connection comes back.
+        /// version; a keep-alive on the idle connection comes back. With compression sshd picks
+        /// zlib@openssh.com, which starts after the login.
         /// </summary>
-        [Fact]
-        public void ExecSubsystemAndKeepAlive()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ExecSubsystemAndKeepAlive(bool compression)
         {
             using (SshServerFixture server = new SshServerFixture())
-            using (SecureShellConnection connection = LogIn(server))
+            using (SecureShellConnection connection = LogIn(server, compression))
             {
+                Assert.Equal(compression, connection.Cipher.OutgoingCompressionEnabled);
                 SecureShellChannel channel = connection.OpenSession();
                 channel.RequestExec("echo hello; exit 3");
                 Assert.Equal("hello\n", ReadAll(channel));

@@ -403,10 +403,11 @@ namespace ComponentPro.Net
                     macIn.CreateMac(DeriveKey(hash, sharedSecret, exchangeHash, 'F', macIn.KeyLength)),
                     cipherIn.CreateTransform(DeriveKey(hash, sharedSecret, exchangeHash, 'D', cipherIn.KeyLength), DeriveKey(hash, sharedSecret, exchangeHash, 'B', cipherIn.IVLength)),
                     compressionIn != null);
-                // zlib starts at once; zlib@openssh.com waits for the user authentication.
-                if (compressionOut == "zlib")
+                // zlib starts at once; zlib@openssh.com waits for the user authentication, so
+                // after it (a re-keying) it starts at once too.
+                if (compressionOut == "zlib" || compressionOut != null && authenticated)
                     newEncoder.EnableCompression();
-                if (compressionIn == "zlib")
+                if (compressionIn == "zlib" || compressionIn != null && authenticated)
                     newDecoder.EnableCompression();
                 delayedCompressionOut = compressionOut;
                 delayedCompressionIn = compressionIn;
