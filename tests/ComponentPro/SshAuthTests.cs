@@ -129,10 +129,10 @@ namespace Tests.ComponentPro
         }
 
         /// <summary>
-        /// A key the server does not know is refused with code 13.
+        /// A key the server does not know and GSSAPI (off in sshd) are refused with code 13.
         /// </summary>
         [Fact]
-        public void UnknownKeyIsRefused()
+        public void RefusedCredentials()
         {
             using (SshServerFixture server = new SshServerFixture())
             using (SecureShellConnection connection = Connect(server))
@@ -141,6 +141,32 @@ namespace Tests.ComponentPro
                 File.WriteAllText(Path.Combine(server.Folder, "authorized_keys"), "");
                 SecureShellException error = Assert.Throws<SecureShellException>(() => connection.AuthenticateCore(User, null, new SecureShellPrivateKey(path, null), null, false, null, null));
                 Assert.Equal("13", error.ProtocolCode);
+                error = Assert.Throws<SecureShellException>(() => connection.AuthenticateCore("", null, null, new SecureShellGssApiCredentials(User, server.Host), false, null, null));
+                Assert.Equal("13", error.ProtocolCode);
+                Assert.Equal(SecureShellState.Ready, connection.State);
+            }
+        }
+
+        /// <summary>
+        /// When sshd wants a key and then a password, the key's partial success goes on with the
+        /// password; with the key alone the login stops after it.
+        /// </summary>
+        [Fact]
+        public void PartialSuccessGoesOn()
+        {
+            using (SshServerFixture server = new SshServerFixture("AuthenticationMethods=publickey,password"))
+            {
+                SecureShellPrivateKey key = new SecureShellPrivateKey(server.ClientKey("rsa"), null);
+                using (SecureShellConnection connection = Connect(server))
+                {
+                    SecureShellException error = Assert.Throws<SecureShellException>(() => connection.AuthenticateCore(User, null, key, null, false, null, null));
+                    Assert.Contains("'password'", error.Message);
+                }
+                using (SecureShellConnection connection = Connect(server))
+                {
+                    connection.AuthenticateCore(User, Password, key, null, false, null, null);
+                    Assert.True(connection.IsAuthenticated);
+                }
             }
         }
 
@@ -192,7 +218,7 @@ namespace Tests.ComponentPro
 
         /// <summary>
         /// A command's output, and its exit status once the channel is closed; the sftp subsystem answers SSH_FXP_INIT with its
-        /// version; a keep-alive on the idle connection comes back. With compression sshd picks
+        /// version (through a throttled channel, as Sftp reads it); a keep-alive on the idle connection comes back. With compression sshd picks
         /// zlib@openssh.com, which starts after the login.
         /// </summary>
         [Theory]
@@ -212,11 +238,12 @@ namespace Tests.ComponentPro
 
                 SecureShellChannel sftp = connection.OpenChannel(SecureShellChannelType.Session, 128 * 1024);
                 sftp.RequestSubsystem("sftp");
-                sftp.Send(new byte[] { 0, 0, 0, 5, 1, 0, 0, 0, 3 }, 0, 9);
+                ThrottledChannel throttled = new ThrottledChannel(sftp) { MaxReadSpeed = 1, MaxWriteSpeed = 1 };
+                throttled.c_WPD(new byte[] { 0, 0, 0, 5, 1, 0, 0, 0, 3 }, 0, 9);
                 byte[] reply = new byte[9];
                 int received = 0;
                 while (received < reply.Length)
-                    received += sftp.Receive(reply, received, reply.Length - received);
+                    received += throttled.c_PJE(reply, received, reply.Length - received);
                 Assert.Equal(2, reply[4]);
                 sftp.Close();
 
@@ -227,7 +254,7 @@ namespace Tests.ComponentPro
         }
 
         /// <summary>
-        /// A socket of ToSocketFactory reaches a loopback echo listener through direct-tcpip; a
+        /// A socket of ToSocketFactory, connected asynchronously, reaches a loopback echo listener through direct-tcpip; a
         /// refused port gives the server's reason.
         /// </summary>
         [Fact]
@@ -252,7 +279,7 @@ namespace Tests.ComponentPro
                 using (SecureShellConnection connection = LogIn(server))
                 {
                     ISocket socket = connection.ToSocketFactory().CreateSocket();
-                    socket.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                    socket.EndConnect(socket.BeginConnect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null, null));
                     byte[] data = Encoding.ASCII.GetBytes("ping");
                     socket.Send(data, 0, data.Length, SocketFlags.None);
                     byte[] answer = new byte[4];
