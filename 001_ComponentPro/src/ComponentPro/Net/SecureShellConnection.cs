@@ -15,7 +15,7 @@ namespace ComponentPro.Net
     /// exchange, key exchange, host key check, encryption, MAC and compression, re-keying and the
     /// transport messages.
     /// </summary>
-    public class SecureShellConnection : IDisposable
+    public partial class SecureShellConnection : IDisposable
     {
         private const string ClientIdentification = "SSH-2.0-" + BuildInfo.ProductName + "_" + BuildInfo.Version;
         private const int MaxIdentificationLines = 50;
@@ -403,11 +403,14 @@ namespace ComponentPro.Net
                     macIn.CreateMac(DeriveKey(hash, sharedSecret, exchangeHash, 'F', macIn.KeyLength)),
                     cipherIn.CreateTransform(DeriveKey(hash, sharedSecret, exchangeHash, 'D', cipherIn.KeyLength), DeriveKey(hash, sharedSecret, exchangeHash, 'B', cipherIn.IVLength)),
                     compressionIn != null);
-                // zlib starts at once; zlib@openssh.com waits for the user authentication.
-                if (compressionOut == "zlib")
+                // zlib starts at once; zlib@openssh.com waits for the user authentication, so
+                // after it (a re-keying) it starts at once too.
+                if (compressionOut == "zlib" || compressionOut != null && authenticated)
                     newEncoder.EnableCompression();
-                if (compressionIn == "zlib")
+                if (compressionIn == "zlib" || compressionIn != null && authenticated)
                     newDecoder.EnableCompression();
+                delayedCompressionOut = compressionOut;
+                delayedCompressionIn = compressionIn;
                 encoder.Dispose();
                 decoder.Dispose();
                 encoder = newEncoder;
