@@ -77,7 +77,7 @@ internal class MessageSigner
     /// The data is first passed through c_HMB.c_TMB with the algorithm's c_AQB value, then that
     /// result is signed with the stored hash algorithm.
     /// </summary>
-    public byte[] Sign(byte[] data)
+    public byte[] CreateSignature(byte[] data)
     {
         byte[] digitalSignature = c_HMB.c_TMB(algorithm.c_AQB(), data);
         SignatureHashAlgorithm signatureHashAlgorithm = algorithm.c_PVA();
@@ -102,7 +102,7 @@ internal class MessageSigner
     }
 
 
-    public AlgorithmIdentifier Algorithm
+    public AlgorithmIdentifier AlgorithmIdentifier
     {
         get
         {

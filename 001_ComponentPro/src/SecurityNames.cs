@@ -11,6 +11,11 @@ global using c_R1B = Org.ValsaNor.CryptoLib.Pkcs.ContentInfo;
 global using c_E4B = IssuerSerialNumber;
 global using c_C8 = ComponentPro.Security.Certificates.SerializationHelper;
 global using PkcsDataStore = ComponentPro.Security.Certificates.SerializationHelper;
+global using TbsCertList = c_YWB;
+global using c_AXB = RevokedCertificateCollection;
+global using c_MDA = ComponentPro.Security.Certificates.ExtensionCollection;
+global using c_SEA = Org.ValsaNor.CryptoLib.Pkcs.CertificationRequestAttributes;
+global using CertificateSigner = MessageSigner;
 
 // Namespaces the files import that hold no types of their own.
 namespace Org.ValsaNor.CryptoLib.Asn1 { }

@@ -107,31 +107,31 @@ internal class c_YWB : c_WGA {
         writer.c_AJB(c_XGA.c_ZQA, arrayList);
     }
 
-    public c_MDA c_NMA {
+    public c_MDA Extensions {
         get {
             return this.extensions;
         }
     }
 
-    public ComponentPro.Security.Cryptography.Pkcs.AlgorithmIdentifier c_HUB {
+    public ComponentPro.Security.Cryptography.Pkcs.AlgorithmIdentifier SignatureAlgorithm {
         get {
             return this.signatureAlgorithm;
         }
     }
 
-    public ComponentPro.Security.Certificates.DistinguishedName c_MUB {
+    public ComponentPro.Security.Certificates.DistinguishedName Issuer {
         get {
             return this.issuer.c_OMA;
         }
     }
 
-    public DateTime c_VWB {
+    public DateTime ThisUpdate {
         get {
             return this.thisUpdate.c_SAC();
         }
     }
 
-    public DateTime c_XWB {
+    public DateTime NextUpdate {
         get {
             // With no nextUpdate, one day is added to thisUpdate, so 08:00 on one day gives 08:00
             // the next.
@@ -142,7 +142,7 @@ internal class c_YWB : c_WGA {
         }
     }
 
-    public c_AXB c_EXB {
+    public c_AXB RevokedCertificates {
         get {
             return this.revokedCertificates;
         }

@@ -140,4 +140,29 @@ public class CertificateTests : IDisposable
         message.c_LEA(encoded);
         Assert.Equal(SignatureCertificateVerificationStatus.InvalidSignature, message.c_SHA(true, VerificationFlags.None).Status);
     }
+
+    [Fact]
+    public void CrlFromOpenSslParsed()
+    {
+        MakeChain();
+        OpenSsl("x509 -inform DER -in " + F("ca.der") + " -out " + F("ca.pem"));
+        File.WriteAllText(F("ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=" + F("index") + "\ncrlnumber=" + F("crlnumber") + "\ndefault_md=sha256\n");
+        File.WriteAllText(F("index"), "R\t300101000000Z\t240102030405Z,keyCompromise\t1234\tunknown\t/CN=host.example\n");
+        File.WriteAllText(F("crlnumber"), "05\n");
+        OpenSsl("ca -gencrl -config " + F("ca.cnf") + " -keyfile " + F("ca.key") + " -cert " + F("ca.pem") + " -crldays 7 -out " + F("crl.pem"));
+        OpenSsl("crl -in " + F("crl.pem") + " -outform DER -out " + F("crl.der"));
+        byte[] der = File.ReadAllBytes(F("crl.der"));
+
+        var crl = new Org.ValsaNor.CryptoLib.Pkcs.CertificateRevocationList(der);
+        Assert.Equal("CN=Test CA, O=Test Org, C=US", crl.Issuer.ToString());
+        Assert.Equal(5, crl.CrlNumber);
+        Assert.Equal(7.0, (crl.NextUpdate - crl.ThisUpdate).TotalDays);
+        Assert.Equal(SignatureHashAlgorithm.SHA256, crl.SignatureHashAlgorithm);
+        Assert.Equal(1, crl.RevokedCertificates.Count);
+        var revoked = new RevokedCertificate(new byte[] { 0x12, 0x34 }, new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), CertificateRevocationReason.KeyCompromise);
+        Assert.Equal(c_BHA.c_WQA(revoked), c_BHA.c_WQA(crl.RevokedCertificates[0]));
+        var key = (System.Security.Cryptography.RSACryptoServiceProvider)new System.Security.Cryptography.X509Certificates.X509Certificate2(F("ca.der")).PublicKey.Key;
+        Assert.True(key.VerifyHash(crl.GetTbsHash(), System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA256"), crl.GetSignature()));
+        Assert.Equal(der, crl.GetEncoded());
+    }
 }

@@ -124,7 +124,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		/// Only the DER bytes under "data" are serialized. All fields are NonSerialized and are
 		/// rebuilt by decoding, paired with SaveData.
 		/// </summary>
-		internal override void LoadData(PkcsDataStore store)
+		internal override void c_D8(PkcsDataStore store)
 		{
 			byte[] data = (byte[])store.c_U8("data", typeof(byte[]));
 			Asn1Helper.c_LEA(this, data);
@@ -222,7 +222,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 			writer.c_CRA(new IAsn1[] { m_TbsCertList, m_SignatureAlgorithm, m_Signature });
 		}
 
-		internal override void SaveData(PkcsDataStore store)
+		internal override void c_E8(PkcsDataStore store)
 		{
 			byte[] data = Asn1Writer.c_WQA(this);
 			store.c_R8("data", data);
