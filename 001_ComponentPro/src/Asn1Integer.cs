@@ -117,6 +117,11 @@ internal class Asn1Integer : c_TSB
     return number.c_YEA(true);
   }
 
+  public int c_E2A()
+  {
+    return ToInt32();
+  }
+
   public int ToInt32()
   {
     c_XEA number = new c_XEA(c_OMA, true);

@@ -15,7 +15,7 @@ internal class EncryptedContentInfo : c_WGA {
 		contentEncryptionAlgorithm = algorithm;
 	}
 
-	public EncryptedContentInfo Clone()
+	public EncryptedContentInfo c_JQB()
 	{
 		return new EncryptedContentInfo() {
 			contentType = this.contentType,
@@ -24,7 +24,7 @@ internal class EncryptedContentInfo : c_WGA {
 		};
 	}
 
-	internal c_QPB GetAlgorithmInfo()
+	internal c_QPB c_J0B()
 	{
 		return contentEncryptionAlgorithm.c_RQB();
 	}
@@ -89,7 +89,7 @@ internal class EncryptedContentInfo : c_WGA {
 	}
 
 
-	public byte[] EncryptedContent
+	public byte[] c_VYB
 	{
 		get
 		{
@@ -105,7 +105,7 @@ internal class EncryptedContentInfo : c_WGA {
 		}
 	}
 
-	public ComponentPro.Security.Cryptography.Pkcs.AlgorithmIdentifier ContentEncryptionAlgorithm
+	public ComponentPro.Security.Cryptography.Pkcs.AlgorithmIdentifier c_ZGB
 	{
 		get
 		{
@@ -113,7 +113,7 @@ internal class EncryptedContentInfo : c_WGA {
 		}
 	}
 
-	public c_UQA ContentType
+	public c_UQA c_WYB
 	{
 		get
 		{

@@ -7,16 +7,16 @@ internal abstract class RecipientInfoBase
 {
   private c_Q1B _message;
 
-  internal abstract RecipientInfoBase Clone();
-  internal abstract bool Validate(bool flag);
-  internal abstract void Prepare(c_D6 key, c_RUB options);
-  internal abstract byte[] Encode(bool flag);
+  internal abstract RecipientInfoBase c_JQB();
+  internal abstract bool c_V1B(bool flag);
+  internal abstract void c_F2B(c_D6 key, c_RUB options);
+  internal abstract byte[] c_CFA(bool flag);
 
   /// <summary>
   /// A null message is ignored. A recipient may be attached only once. A second attach throws, even
   /// with the same message.
   /// </summary>
-  internal virtual void Attach(c_Q1B message)
+  internal virtual void c_D2B(c_Q1B message)
   {
     if (message != null)
     {
@@ -26,13 +26,13 @@ internal abstract class RecipientInfoBase
     }
   }
 
-  public abstract c_G6 EncryptedKey { get; }
+  public abstract c_G6 c_Y4B { get; }
 
-  public abstract c_RHA KeyEncryptionOid { get; }
+  public abstract c_RHA c_L4B { get; }
 
-  public abstract byte[] KeyEncryptionParameters { get; }
+  public abstract byte[] c_A5B { get; }
 
-  internal abstract bool IsReady { get; }
+  internal abstract bool c_Z5 { get; }
 
   /// <summary>
   /// This stays null until Attach is given a non-null message.
@@ -45,12 +45,12 @@ internal abstract class RecipientInfoBase
   /// <summary>
   /// Gets the encryption algorithm.
   /// </summary>
-  public abstract AlgorithmIdentifier KeyEncryptionAlgorithm { get; }
+  public abstract AlgorithmIdentifier c_B5B { get; }
 
   /// <summary>
   /// Gets the subject identifier of the recipient.
   /// </summary>
-  public abstract SubjectIdentifier RecipientIdentifier { get; }
+  public abstract SubjectIdentifier c_X4B { get; }
 
-  internal abstract int Version { get; }
+  internal abstract int c_AB { get; }
 }

@@ -14,7 +14,13 @@ global using PkcsDataStore = ComponentPro.Security.Certificates.SerializationHel
 global using TbsCertList = c_YWB;
 global using c_AXB = RevokedCertificateCollection;
 global using c_MDA = ComponentPro.Security.Certificates.ExtensionCollection;
-global using c_SEA = Org.ValsaNor.CryptoLib.Pkcs.CertificationRequestAttributes;
+global using c_SEA = ComponentPro.Security.Certificates.ExtensionCollection;
+global using c_U1B = RecipientInfoBase;
+global using c_D0B = EncryptedContentInfo;
+global using c_WXB = Org.ValsaNor.CryptoLib.Pkcs.CertificationRequestAttributes;
+global using c_TXB = Org.ValsaNor.CryptoLib.Pkcs.TypeAndValue;
+global using c_GWB = c_LDA;
+global using EnvelopeState = ComponentPro.Security.Certificates.SerializationHelper;
 global using CertificateSigner = MessageSigner;
 
 // Namespaces the files import that hold no types of their own.

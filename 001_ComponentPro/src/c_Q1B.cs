@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
+using ComponentPro.Security.Certificates;
 using ComponentPro.Security.Cryptography.Pkcs;
 using ObjectIdentifier = ComponentPro.Security.Cryptography.ObjectIdentifier;
 
@@ -60,7 +61,7 @@ internal class c_Q1B : PkcsCore, c_WGA
 		}
 		unprotectedAttributes = new c_WXB();
 		foreach( c_TXB attribute in source.unprotectedAttributes ) {
-			unprotectedAttributes.c_DE(attribute.c_JQB());
+			unprotectedAttributes.c_DE(attribute.Copy());
 		}
 		if( source.symmetricKey != null ) {
 			symmetricKey = (Byte[]) source.symmetricKey.Clone();

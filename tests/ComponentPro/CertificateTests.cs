@@ -165,4 +165,26 @@ public class CertificateTests : IDisposable
         Assert.True(key.VerifyHash(crl.GetTbsHash(), System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA256"), crl.GetSignature()));
         Assert.Equal(der, crl.GetEncoded());
     }
+
+    [Fact]
+    public void CmsEnvelopeFromC_Q1BReadByOpenSsl()
+    {
+        var message = new c_Q1B(new SignedContent(System.Text.Encoding.ASCII.GetBytes("Enveloped message text")));
+        Assert.Throws<System.Security.Cryptography.CryptographicException>(() => message.c_WQA());
+        message.c_GEA();
+        File.WriteAllBytes(F("env.p7"), message.c_WQA());
+        Assert.Contains("des-ede3-cbc", OpenSsl("cms -cmsout -print -inform DER -in " + F("env.p7")));
+
+        var loaded = new c_Q1B();
+        loaded.c_LEA(File.ReadAllBytes(F("env.p7")));
+        Assert.True(loaded.c_K3B);
+        File.WriteAllBytes(F("env.bin"), loaded.c_T2B.c_VYB);
+        byte[] iv = c_DGA.c_AFA(loaded.c_ZGB.Parameters).c_OMA;
+        OpenSsl("enc -d -des-ede3-cbc -K " + BitConverter.ToString(message.c_C2B()).Replace("-", "") + " -iv " + BitConverter.ToString(iv).Replace("-", "") + " -in " + F("env.bin") + " -out " + F("env.txt"));
+        Assert.Equal("Enveloped message text", File.ReadAllText(F("env.txt")));
+        // Without a recipient the loaded message has no key; the sender's copy decrypts.
+        Assert.Throws<System.Security.Cryptography.CryptographicException>(() => loaded.c_CEA());
+        message.c_CEA();
+        Assert.Equal("Enveloped message text", System.Text.Encoding.ASCII.GetString(message.c_T2B.c_VYB));
+    }
 }

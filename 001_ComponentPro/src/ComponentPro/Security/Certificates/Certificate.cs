@@ -46,6 +46,14 @@ namespace ComponentPro.Security.Certificates
 		}
 
 		/// <summary>
+		/// The DER encoding.
+		/// </summary>
+		public byte[] c_J6()
+		{
+			return c_OMA;
+		}
+
+		/// <summary>
 		/// SHA-1 of the encoding, as certificate thumbprints are.
 		/// </summary>
 		public byte[] GetCertHash()

@@ -31,6 +31,29 @@ namespace ComponentPro.Security.Cryptography.Pkcs
             }
         }
 
+        /// <summary>
+        /// The identifier of a content-encryption cipher with its parameters.
+        /// </summary>
+        public AlgorithmIdentifier(c_QPB cipher)
+            : this(new ObjectIdentifier(cipher.Oid), cipher.Parameters)
+        {
+        }
+
+        /// <summary>
+        /// The content-encryption cipher this identifier names, with its IV.
+        /// </summary>
+        public c_QPB c_RQB()
+        {
+            return new c_QPB(Oid.Value, Parameters);
+        }
+
+        public AlgorithmIdentifier c_JQB()
+        {
+            AlgorithmIdentifier copy = new AlgorithmIdentifier();
+            c_MEA.c_LEA(copy, c_BHA.c_WQA(this));
+            return copy;
+        }
+
         public ObjectIdentifier Oid
         {
             get { return oid == null ? null : oid.c_RRA; }
