@@ -1,3 +1,4 @@
+using ComponentPro.Net;
 /// <summary>
 /// ReadByte and Read follow stream conventions; Write takes WriteFlags, so one call can also flush
 /// or close the channel.

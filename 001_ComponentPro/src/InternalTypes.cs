@@ -177,6 +177,12 @@ internal enum TlsMessageKind : int
     Renegotiation = 200706,
     Closed = 200707,
     ApplicationMessage = 262145,
+    c_VAD = ClientHello,
+    c_Y4B = Certificate,
+    c_J6C = CertificateRequest,
+    c_YED = ServerHelloDone,
+    c_QBD = ClientKeyExchange,
+    c_ZDD = Finished,
 }
 
 internal interface IBlockCipher
@@ -229,6 +235,14 @@ internal enum CertificateVerificationResult : int
     CertificateExpired = 45,
     UnknownCa = 48,
     CertificateUnknown = 46,
+    c_G7C = Accepted,
+    c_P7C = BadCertificate,
+    c_Q7C = BadCertificate,
+    c_N7C = UnsupportedCertificate,
+    c_L7C = CertificateRevoked,
+    c_M7C = CertificateExpired,
+    c_R7C = CertificateUnknown,
+    c_O7C = UnknownCa,
 }
 
 internal enum KeyExchangeStage : int

@@ -35,7 +35,7 @@ internal abstract class RecipientInfoBase
   internal abstract bool c_Z5 { get; }
 
   /// <summary>
-  /// This stays null until Attach is given a non-null message.
+  /// This stays null until c_D2B is given a non-null message.
   /// </summary>
   internal c_Q1B Message
   {

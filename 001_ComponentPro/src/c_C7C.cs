@@ -53,9 +53,9 @@ internal abstract class c_C7C
 	/// <summary>
 	/// Returns success for every certificate without checking it.
 	/// </summary>
-	public static readonly c_E7C c_V7C = new AcceptAllVerifier();
+	public static readonly c_E7C Empty = new AcceptAllVerifier();
 
-	public static readonly c_E7C c_Q7 = new DefaultVerifier();
+	public static readonly c_E7C Default = new DefaultVerifier();
 
 	private class AcceptAllVerifier : c_E7C
 	{

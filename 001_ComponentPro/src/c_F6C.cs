@@ -16,7 +16,7 @@ internal class c_F6C : c_G6C
 		certificateTypes = new byte[] { 1, 2 };
 		// The signature algorithm list exists only from TLS 1.2 on. Below that it stays null, and
 		// both c_FEA and c_YM then leave the list out.
-		if (protocol >= TlsSslProtocol.Tls12)
+		if (protocol >= TlsSslProtocol.TLS12)
 		{
 			signatureAlgorithms = new UInt16[]
 			{
@@ -49,7 +49,7 @@ internal class c_F6C : c_G6C
 		certificateTypes = new byte[length];
 		Array.Copy(buffer, position, certificateTypes, 0, length);
 		position += length;
-		if (protocol >= TlsSslProtocol.Tls12)
+		if (protocol >= TlsSslProtocol.TLS12)
 		{
 			if (start + count < position + 2)
 			{

@@ -21,6 +21,7 @@ namespace ComponentPro.Net {
         UnknownCa = 48,
         AccessDenied = 49,
         DecodeError = 50,
+        c_MN = DecodeError,
         DecryptError = 51,
         ExportRestriction = 60,
         ProtocolVersion = 70,

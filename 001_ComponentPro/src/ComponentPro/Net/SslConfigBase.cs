@@ -39,7 +39,7 @@ namespace ComponentPro.Net
 
         private int allowVulnerableSuites = 0; // not allowed
         private string commonName = null;
-        private DiffieHellmanParameters dhParams = null;
+        private DiffieHellmanParameters dhParams = default(DiffieHellmanParameters);
         private TlsSession m_Session = null;
         private string sessionTlsStateBlobRegistrySubkey = null;
         private RSAParameters m_tempRSAParams = default(RSAParameters);

@@ -60,7 +60,28 @@ namespace ComponentPro.Net
                 // Adds a placeholder with a null key so that Contains reports the key as taken
                 // before the real session exists. Hashtable.Add throws if the key is already
                 // present.
-                sessionCache.Add(key, new TlsSession(null, null, null, null, null, 0));
+                sessionCache.Add(key, new TlsSession(null, null, null, TlsCipherSuite.None, TlsCipherSuite.None, 0));
+            }
+        }
+
+        /// <summary>
+        /// Reads a session saved under the current user's registry subkey (binary SessionId and
+        /// MasterSecret, CipherSuite, AlternateCipherSuite and Version); null when the key or the
+        /// session id is missing.
+        /// </summary>
+        internal static TlsSession LoadSession(string registrySubkey)
+        {
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registrySubkey))
+            {
+                if (key == null)
+                    return null;
+                byte[] id = key.GetValue("SessionId") as byte[];
+                if (id == null || id.Length == 0)
+                    return null;
+                return new TlsSession(ToKey(id), id, key.GetValue("MasterSecret") as byte[],
+                    (TlsCipherSuite)Convert.ToInt64(key.GetValue("CipherSuite", 0L)),
+                    (TlsCipherSuite)Convert.ToInt64(key.GetValue("AlternateCipherSuite", 0L)),
+                    Convert.ToInt32(key.GetValue("Version", 0)));
             }
         }
 
