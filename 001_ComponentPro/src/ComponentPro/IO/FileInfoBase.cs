@@ -127,22 +127,22 @@ namespace ComponentPro.IO
       }
     }
 
-    internal FileInfoBase CreateChildInfo(string relPath)
+    internal FileInfoBase GetChildFile(string relPath)
     {
       string path = FileSystem.CombinePath(FullName, relPath);
       // If the child exists, its stored info is returned. Otherwise a fresh info object is built,
       // as a file here and as a folder in the next method.
       FileInfoBase item = FileSystem.GetItemInfoSync(path, GetItemInfoParts.All, null);
       if (item == null)
-        item = FileSystem.CreateFileInfo(path, false);
+        item = FileSystem.CreateFileInfo(path, true);
       return item;
     }
-    internal FileInfoBase CreateChildFolderInfo(string relPath)
+    internal FileInfoBase GetChildItem(string relPath)
     {
       string path = FileSystem.CombinePath(FullName, relPath);
       FileInfoBase item = FileSystem.GetItemInfoSync(path, GetItemInfoParts.All, null);
       if (item == null)
-        item = FileSystem.CreateFileInfo(path, true);
+        item = FileSystem.CreateFileInfo(path, false);
       return item;
     }
     #endregion //Virtual Methods
