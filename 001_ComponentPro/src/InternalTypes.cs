@@ -194,6 +194,7 @@ internal enum TlsMessageKind : int
     c_YED = ServerHelloDone,
     c_QBD = ClientKeyExchange,
     c_ZDD = Finished,
+    c_H8C = ChangeCipherSpec,
 }
 
 internal interface IBlockCipher

@@ -1,6 +1,8 @@
 // Other names the TLS code uses for existing types.
 global using c_T5C = AlertLevel;
 global using c_H6C = TlsMessageKind;
+global using c_U5C = TlsMessageKind;
+global using c_S5C = c_G6C;
 global using c_F7C = CertificateVerificationResult;
 global using CertificateChain = c_RHA;
 global using TlsCertificateValidator = c_E7C;
