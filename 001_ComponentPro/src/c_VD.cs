@@ -1,3 +1,6 @@
+// Scp names the SCP commands by the message types they stand for.
+global using ScpMessageType = ScpCommand;
+
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -5,6 +8,15 @@ using System.IO;
 using ComponentPro.Diagnostics;
 using ComponentPro.IO;
 using ComponentPro.Net;
+
+/// <summary>
+/// The side the remote scp takes: To receives files (scp -t), From sends them (scp -f).
+/// </summary>
+internal enum ScpDirection
+{
+    To,
+    From
+}
 
 /// <summary>
 /// Values are the wire bytes of each SCP reply or control line: the control-line letters' character
@@ -19,6 +31,10 @@ internal enum ScpCommand
     SetWarning = 1,
     SetFatalError = 2,
     SetSuccess = 0,
+    Ok = SetSuccess,
+    Directory = CreateDirectory,
+    EndDirectory = FinishDirectory,
+    File = CreateFile,
 };
 
 /// <summary>
@@ -144,7 +160,7 @@ internal class ScpMessage
     }
 
     /// <summary>
-    /// Status commands fall to the default "X"; Send writes them as a single raw byte and never
+    /// Status commands fall to the default "X"; SendResponse writes them as a single raw byte and never
     /// uses this text.
     /// </summary>
     public override string ToString()
@@ -214,15 +230,15 @@ internal class ScpChannel
         _buffer = new byte[BufferSize];
     }
 
-    public void Shutdown()
+    public void Close()
     {
         _channel.Shutdown();
     }
 
     // Sends one command
-    public void Send(ScpMessage message)
+    public void SendCommand(ScpMessage message)
     {
-        Send(message, false);
+        SendResponse(message, false);
     }
 
     /// <summary>
@@ -230,7 +246,7 @@ internal class ScpChannel
     /// replies OK. Returns the byte count written to the stream, which is smaller than the
     /// announced length when cancelled.
     /// </summary>
-    internal long Download(AsyncOperation asyncOperation, ref string targetPath, ScpMessage message, Stream stream, ProgressFileItem item)
+    internal long ReceiveFile(AsyncOperation asyncOperation, ref string targetPath, ScpMessage message, Stream stream, ProgressFileItem item)
     {
         long total = 0;
         byte[] buffer = new byte[16384];
@@ -278,14 +294,14 @@ internal class ScpChannel
         }
 
         // After the body the server sends its own status byte; anything but OK is a failure.
-        ScpMessage response = ReadMessage();
+        ScpMessage response = ReadResponse();
         if (response.Command != ScpCommand.SetSuccess)
         {
             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
         }
 
         // Send OK
-        Send(new ScpMessage(ScpCommand.SetSuccess));
+        SendCommand(new ScpMessage(ScpCommand.SetSuccess));
 
         return total;
     }
@@ -313,15 +329,15 @@ internal class ScpChannel
         return _channel.Receive(buffer, offset, count);
     }
 
-    internal ScpMessage ReadMessage()
+    internal ScpMessage ReadResponse()
     {
-        return ReadMessage(false);
+        return ReadResponse(false);
     }
 
     /// <summary>
     /// With allowClosed, a closed connection before any byte returns null instead of throwing.
     /// </summary>
-    internal ScpMessage ReadMessage(bool allowClosed)
+    internal ScpMessage ReadResponse(bool allowClosed)
     {
         // Receive command
         byte[] data = new byte[1];
@@ -479,7 +495,7 @@ internal class ScpChannel
     }
 
     // Sends one command
-    public void Send(ScpMessage message, bool flush)
+    public void SendResponse(ScpMessage message, bool flush)
     {
         _scp.c_FZW();
         try
@@ -526,13 +542,13 @@ internal class ScpChannel
     /// Announces the file with fixed mode 0644, streams the body, then exchanges OK status bytes
     /// with the server.
     /// </summary>
-    internal long Upload(AsyncOperation asyncOperation, string fileName, string targetPath, Stream stream, ProgressFileItem item)
+    internal long SendFile(AsyncOperation asyncOperation, string fileName, string targetPath, Stream stream, ProgressFileItem item)
     {
         long total = 0;
         byte[] buffer = new byte[8192];
 
-        Send(new ScpMessage(ScpCommand.CreateFile, "0644", item.Length, fileName));
-        ScpMessage res = ReadMessage();
+        SendCommand(new ScpMessage(ScpCommand.CreateFile, "0644", item.Length, fileName));
+        ScpMessage res = ReadResponse();
         if (res.Command != ScpCommand.SetSuccess)
         {
             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
@@ -581,8 +597,8 @@ internal class ScpChannel
         }
 
         // The OK byte marks the end of the body; the server then confirms with its own status.
-        Send(new ScpMessage(ScpCommand.SetSuccess));
-        res = ReadMessage();
+        SendCommand(new ScpMessage(ScpCommand.SetSuccess));
+        res = ReadResponse();
         if (res.Command != ScpCommand.SetSuccess)
         {
             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);

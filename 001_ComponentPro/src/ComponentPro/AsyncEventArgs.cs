@@ -15,5 +15,10 @@ namespace ComponentPro
         {
             AsyncOperation = asyncOperation;
         }
+
+        internal AsyncOperation AsyncOp
+        {
+            get { return AsyncOperation; }
+        }
     }
 }

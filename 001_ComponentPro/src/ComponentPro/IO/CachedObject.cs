@@ -27,6 +27,11 @@ namespace ComponentPro.IO
                 return value;
             }
         }
+
+        internal bool IsValueCreated
+        {
+            get { return value != null; }
+        }
     }
 
     /// <summary>
@@ -52,8 +57,11 @@ namespace ComponentPro.IO
             }
         }
 
+        // The copy is done: a stream that was opened is closed, so its data reaches the file.
         internal void ReleaseStream()
         {
+            if (cache != null && cache.IsValueCreated)
+                cache.Value.Dispose();
             cache = null;
         }
 

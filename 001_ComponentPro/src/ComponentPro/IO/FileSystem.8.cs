@@ -308,7 +308,7 @@ namespace ComponentPro.IO
 
         internal void ReleaseFileSystem(TransferEvents events, FileSystemTransferStatistics statistics, AsyncOperation asyncOp)
         {
-            ReleaseAborting();
+            EndTransfer(events, statistics, asyncOp);
         }
 
         internal void ReleaseAborting()

@@ -6,7 +6,7 @@ namespace ComponentPro.IO {
         Yes = 0,
         No = 1,
         TargetFirst = 2,
-        NotSupported = No,
+        NotSupported = Yes,
     }
 
     public enum FileChecksumType : int {

@@ -188,6 +188,13 @@ namespace ComponentPro.IO
             return false;
         }
 
+        // The operation of a transfer a file system runs itself; Cancel stops the item through it.
+        internal TransferContext Context
+        {
+            get { return FileSystemOperation as TransferContext; }
+            set { FileSystemOperation = value; }
+        }
+
         internal int childCount
         {
             get { return ChildrenCount; }

@@ -180,7 +180,9 @@ namespace ComponentPro.IO
 
             while (true)
             {
-                FileInfoBase existing = destination.GetItemInfoSync(item.DestinationFileInfo.FullName, GetItemInfoParts.All, asyncOp);
+                // A destination that cannot list (Scp) cannot tell an existing file: it is written over.
+                FileInfoBase existing = (destination.FileSystemFeatures & FileSystemFeatures.ListDirectory) == 0 ? null :
+                    destination.GetItemInfoSync(item.DestinationFileInfo.FullName, GetItemInfoParts.All, asyncOp);
                 if (existing == null || !existing.IsFile)
                     break;
                 if (item.SourceFileInfo.IsSameAs(existing))

@@ -29,12 +29,19 @@ namespace ComponentPro.IO
         public ProgressFileItem Item { get { return item; } }
     }
 
-    public class RemoteFileSystemStateChangedEventArgs : EventArgs
+    public class RemoteFileSystemStateChangedEventArgs : AsyncEventArgs
     {
         private readonly RemoteFileSystemState oldState;
         private readonly RemoteFileSystemState state;
 
         public RemoteFileSystemStateChangedEventArgs(RemoteFileSystemState oldState, RemoteFileSystemState newState)
+            : this(oldState, newState, null)
+        {
+        }
+
+        // The handlers run on the thread of the operation that changed the state.
+        internal RemoteFileSystemStateChangedEventArgs(RemoteFileSystemState oldState, RemoteFileSystemState newState, System.ComponentModel.AsyncOperation asyncOp)
+            : base(asyncOp)
         {
             this.oldState = oldState;
             state = newState;

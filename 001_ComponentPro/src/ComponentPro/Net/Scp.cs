@@ -394,6 +394,12 @@ namespace ComponentPro.Net
         internal void WriteTrace(TraceEventType eventType, TraceCategory category, string message, byte[] data, int offset, int count)
         { if (TraceListenerManager != null) TraceListenerManager.WriteLine(this.TraceSource ?? this, eventType, category.ToString(), message, data, offset, count); }
 
+        // The names ScpChannel calls: its trace, the check before each read or send, and the
+        // note that the server has answered (a working connection is no longer a fatal error).
+        internal void c_J7C(TraceEventType eventType, c_VZ category, string format, params object[] args) { WriteTrace(eventType, category, format, args); }
+        internal void c_FZW() { EnsureNotDisposed(); }
+        internal void c_DWM() { _encounteredFatalError = false; }
+
         #endregion
 
         #region Protected member methods
@@ -1692,7 +1698,7 @@ namespace ComponentPro.Net
                             // confirm that we are waiting
                             channel.SendResponse(new ScpMessage(ScpMessageType.Ok), false);
 
-                            string name = message.Name;
+                            string name = message.FileName;
                             if (name != null)
                             {
                                 // Names come from the server. Control characters and backslashes
@@ -1717,7 +1723,7 @@ namespace ComponentPro.Net
                                 }
                             }
 
-                            switch (message.Type)
+                            switch (message.Command)
                             {
                                 case ScpMessageType.Directory:
                                     if (name == null)
@@ -3798,7 +3804,7 @@ namespace ComponentPro.Net
                         // record). Any non-Ok reply aborts with a protocol error, and the channel
                         // is still closed in finally.
                         ScpMessage response = channel.ReadResponse();
-                        if (response.Type != ScpMessageType.Ok)
+                        if (response.Command != ScpMessageType.Ok)
                         {
                             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
                         }
@@ -3807,14 +3813,14 @@ namespace ComponentPro.Net
                         // follows closes it straight away, so it stays empty.
                         channel.SendCommand(new ScpMessage(ScpMessageType.Directory, DefaultDirectoryMode, 0, remotePath));
                         response = channel.ReadResponse();
-                        if (response.Type != ScpMessageType.Ok)
+                        if (response.Command != ScpMessageType.Ok)
                         {
                             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
                         }
 
                         channel.SendCommand(new ScpMessage(ScpMessageType.EndDirectory));
                         response = channel.ReadResponse();
-                        if (response.Type != ScpMessageType.Ok)
+                        if (response.Command != ScpMessageType.Ok)
                         {
                             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
                         }
@@ -3868,11 +3874,11 @@ namespace ComponentPro.Net
                     {
                         message = channel.ReadResponse();
                         channel.SendCommand(new ScpMessage(ScpMessageType.Ok));
-                    } while (message.Type == ScpMessageType.Ok);
+                    } while (message.Command == ScpMessageType.Ok);
 
                     // A single-file download must begin with a C (file) record. A directory or
                     // error record here ends the call.
-                    if (message.Type != ScpMessageType.File)
+                    if (message.Command != ScpMessageType.File)
                     {
                         throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
                     }
@@ -3948,7 +3954,7 @@ namespace ComponentPro.Net
                 try
                 {
                     ScpMessage response = channel.ReadResponse();
-                    if (response.Type != ScpMessageType.Ok)
+                    if (response.Command != ScpMessageType.Ok)
                     {
                         throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
                     }
@@ -3960,7 +3966,7 @@ namespace ComponentPro.Net
                     {
                         channel.SendCommand(new ScpMessage(ScpMessageType.EndDirectory));
                         response = channel.ReadResponse();
-                        if (response.Type != ScpMessageType.Ok)
+                        if (response.Command != ScpMessageType.Ok)
                         {
                             throw new ScpException("Unclassifiable SCP error.", ScpExceptionStatus.ProtocolError);
                         }

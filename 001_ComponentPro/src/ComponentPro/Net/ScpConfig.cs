@@ -9,7 +9,7 @@ namespace ComponentPro.Net
     [TypeConverter(typeof(ExpandableObjectConverter))]
     public class ScpConfig: SecureShellConfig
     {
-        internal SshOptions GetSshOptions()
+        internal SshOptions CreateOptions()
         {
             // This configuration adds no SSH options.
             return SshOptions.None;

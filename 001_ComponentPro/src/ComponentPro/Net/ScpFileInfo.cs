@@ -21,6 +21,8 @@ namespace ComponentPro.Net
         private int m_NameOffset;
         private readonly FileAttributes attributes;
         internal long Size;
+        // The name ScpChannel sets the size by once the server has announced it.
+        internal long c_JSB { get { return Size; } set { Size = value; } }
         private readonly DateTime lastWriteTime;
 
         public ScpFileInfo(FileSystem fileSystem, string path, FileAttributes attrs, long size, DateTime lastWriteTime)

@@ -27,6 +27,11 @@ namespace ComponentPro.IO.LongPath
 		{
 			return Path.GetDirectoryName(path);
 		}
+
+		internal static string Combine(string path1, string path2)
+		{
+			return Path.Combine(path1, path2);
+		}
 	}
 
 	/// <summary>
