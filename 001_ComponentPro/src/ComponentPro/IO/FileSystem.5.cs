@@ -219,9 +219,9 @@ namespace ComponentPro.IO
 								{
 									bytesTransferred = src.TransferDataFromFileToStreamSync(false, currentProgressFileItem, phStream, asyncOp);
 
-									// The stream is released from the placeholder before disposal
-									// so that disposing the placeholder does not close the cached
-									// destination stream.
+									// ReleaseStream closes the destination stream once the data is
+									// written, so its data reaches the file and disposing the
+									// placeholder does not close it again.
 									phStream.ReleaseStream();
 									copied = true;
 									break;

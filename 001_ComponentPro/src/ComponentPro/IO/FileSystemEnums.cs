@@ -6,6 +6,7 @@ namespace ComponentPro.IO {
         Yes = 0,
         No = 1,
         TargetFirst = 2,
+        // The copy engine's name for Yes: the file system hands out the stream itself.
         NotSupported = Yes,
     }
 
