@@ -36,7 +36,7 @@ namespace ComponentPro.IO
 
     /// <summary>
     /// Writes and reads through a cached stream, opened only when first used; disposing it
-    /// closes that stream unless it was released first.
+    /// closes that stream if it was opened, and so does ReleaseStream, which ends the copy.
     /// </summary>
     internal sealed class PlaceHolderStream : Stream
     {
@@ -80,7 +80,9 @@ namespace ComponentPro.IO
         {
             if (disposing && cache != null)
             {
-                cache.Value.Dispose();
+                // A stream never opened is not opened now just to be closed.
+                if (cache.IsValueCreated)
+                    cache.Value.Dispose();
                 cache = null;
             }
             base.Dispose(disposing);
