@@ -27,11 +27,16 @@ namespace ComponentPro.IO
                 return value;
             }
         }
+
+        internal bool IsValueCreated
+        {
+            get { return value != null; }
+        }
     }
 
     /// <summary>
     /// Writes and reads through a cached stream, opened only when first used; disposing it
-    /// closes that stream unless it was released first.
+    /// closes that stream if it was opened, and so does ReleaseStream, which ends the copy.
     /// </summary>
     internal sealed class PlaceHolderStream : Stream
     {
@@ -52,8 +57,11 @@ namespace ComponentPro.IO
             }
         }
 
+        // The copy is done: a stream that was opened is closed, so its data reaches the file.
         internal void ReleaseStream()
         {
+            if (cache != null && cache.IsValueCreated)
+                cache.Value.Dispose();
             cache = null;
         }
 
@@ -72,7 +80,9 @@ namespace ComponentPro.IO
         {
             if (disposing && cache != null)
             {
-                cache.Value.Dispose();
+                // A stream never opened is not opened now just to be closed.
+                if (cache.IsValueCreated)
+                    cache.Value.Dispose();
                 cache = null;
             }
             base.Dispose(disposing);

@@ -6,7 +6,8 @@ namespace ComponentPro.IO {
         Yes = 0,
         No = 1,
         TargetFirst = 2,
-        NotSupported = No,
+        // The copy engine's name for Yes: the file system hands out the stream itself.
+        NotSupported = Yes,
     }
 
     public enum FileChecksumType : int {
