@@ -13,7 +13,7 @@ internal class SftpAttrsPacket : c_QQC
 
 	private uint _requestId;
 
-	public SftpFileAttributes Attributes => _attributes;
+	public SftpFileAttributes c_YU => _attributes;
 
 	public uint RequestId => _requestId;
 

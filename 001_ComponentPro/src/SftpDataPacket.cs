@@ -9,9 +9,9 @@ internal class SftpDataPacket : c_QQC
 
 	private uint _requestId;
 
-	public byte[] Data => _data;
+	public byte[] c_P0 => _data;
 
-	public int Length => _length;
+	public int c_YM => _length;
 
 	public uint RequestId => _requestId;
 

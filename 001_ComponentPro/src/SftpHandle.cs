@@ -13,7 +13,7 @@ internal class SftpHandle
         _data = data;
     }
 
-    public byte[] Data
+    public byte[] c_OMA
     {
         get { return _data; }
     }

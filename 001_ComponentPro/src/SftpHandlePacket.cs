@@ -10,7 +10,7 @@ internal class SftpHandlePacket : c_QQC
 
 	private uint _requestId;
 
-	public byte[] Handle => _handle;
+	public byte[] c_OKA => _handle;
 
 	public uint RequestId => _requestId;
 

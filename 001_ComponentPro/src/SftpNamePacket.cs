@@ -13,7 +13,7 @@ internal class SftpNamePacket : c_QQC
 
 	private uint _requestId;
 
-	public SftpFileInfo[] Files => _files;
+	public SftpFileInfo[] c_DJB => _files;
 
 	public uint RequestId => _requestId;
 

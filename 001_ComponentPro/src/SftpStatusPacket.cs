@@ -12,9 +12,9 @@ internal class SftpStatusPacket : c_QQC
 
 	private uint _requestId;
 
-	public uint Code => _code;
+	public uint c_DYW => _code;
 
-	public string Message => _message;
+	public string c_M1D => _message;
 
 	public uint RequestId => _requestId;
 

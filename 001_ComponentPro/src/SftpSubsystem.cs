@@ -82,7 +82,7 @@ internal class SftpSubsystem
     /// When tryOnly is true, transport failures are swallowed. Status errors in the reply still
     /// throw.
     /// </summary>
-    public void Close(c_A2W handle, bool tryOnly, AsyncOperation asyncOperation)
+    public void c_WHB(c_A2W handle, bool tryOnly, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_BWW request = new c_BWW(requestId, handle.c_OMA);
@@ -107,7 +107,7 @@ internal class SftpSubsystem
       CheckReply(reply, null);
     }
 
-    public RemoteServerOs Open(ISocket socket, AsyncOperation asyncOperation)
+    public RemoteServerOs c_HND(ISocket socket, AsyncOperation asyncOperation)
     {
       this.socket = socket;
       return this.Open(RemoteServerOs.Unknown, asyncOperation);
@@ -202,7 +202,7 @@ internal class SftpSubsystem
       return os;
     }
 
-    public RemoteServerOs Open(c_YUW channel, RemoteServerOs defaultOs, AsyncOperation asyncOperation)
+    public RemoteServerOs c_HND(c_YUW channel, RemoteServerOs defaultOs, AsyncOperation asyncOperation)
     {
       this.channel = channel;
       return this.Open(defaultOs, asyncOperation);
@@ -220,7 +220,7 @@ internal class SftpSubsystem
       CheckReply(reply, null);
     }
 
-    public Nullable<Int32> Read(uint requestId, AsyncOperation asyncOperation)
+    public Nullable<Int32> c_K2W(uint requestId, AsyncOperation asyncOperation)
     {
       c_QQC reply = this.ReadReply(requestId, false, null);
       this.sftp.c_M6E(5, reply, asyncOperation);
@@ -235,7 +235,7 @@ internal class SftpSubsystem
       return dataReply.c_YM;
     }
 
-    public void WriteReply(uint requestId, AsyncOperation asyncOperation)
+    public void c_T2W(uint requestId, AsyncOperation asyncOperation)
     {
       c_QQC reply = this.ReadReply(requestId, false, null);
       this.sftp.c_M6E(6, reply, asyncOperation);
@@ -337,7 +337,7 @@ internal class SftpSubsystem
 
     #region SetStat and FSetStat Methods
 
-    public void SetStat(c_A2W handle, SftpFileAttributes attributes, AsyncOperation asyncOperation)
+    public void c_Q5W(c_A2W handle, SftpFileAttributes attributes, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_FWW request = new c_FWW(requestId, handle.c_OMA, attributes, this.serverVersion);
@@ -350,7 +350,7 @@ internal class SftpSubsystem
 
     #region Stat and FStat Methods
 
-    public SftpFileInfo Stat(c_A2W handle, c_JVW flags, bool throwIfDoesNotExists, AsyncOperation asyncOperation)
+    public SftpFileInfo c_R5W(c_A2W handle, c_JVW flags, bool throwIfDoesNotExists, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_JWW request = new c_JWW(requestId, handle.c_OMA, flags, this.serverVersion.c_AB);
@@ -384,10 +384,10 @@ internal class SftpSubsystem
 
     #region Remove Method
 
-    public void Remove(string path, AsyncOperation asyncOperation)
+    public void c_UE(string path, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
-      c_PWW request = new c_PWW(requestId, path, this.serverVersion);
+      c_PWW request = new c_PWW(requestId, path);
 
       c_QQC reply = this.GetReply(request, requestId, path, asyncOperation);
       CheckReply(reply, null);
@@ -397,7 +397,7 @@ internal class SftpSubsystem
 
     #region Open Method
 
-    public c_A2W Open(string path, c_WWW mode, bool throwIfNotFound, AsyncOperation asyncOperation)
+    public c_A2W c_EQ(string path, c_WWW mode, bool throwIfNotFound, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_VWW request = new c_VWW(requestId, path, mode, this.serverVersion);
@@ -414,7 +414,7 @@ internal class SftpSubsystem
       return new c_A2W(handleReply.c_OKA);
     }
 
-    public c_A2W OpenDir(string path, bool throwOnError, out c_BYW status, AsyncOperation asyncOperation)
+    public c_A2W c_Z1W(string path, bool throwOnError, out c_BYW status, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_AXW request = new c_AXW(requestId, path);
@@ -437,7 +437,7 @@ internal class SftpSubsystem
 
     #region Read Method
 
-    public byte[] Read(c_A2W handle, long offset, int length, AsyncOperation asyncOperation)
+    public byte[] c_HTC(c_A2W handle, long offset, int length, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_FXW request = new c_FXW(requestId, handle.c_OMA, offset, length);
@@ -458,7 +458,7 @@ internal class SftpSubsystem
 
     #region ReadDir Methods
 
-    public SftpFileInfo[] ReadDir(c_A2W handle, string path, AsyncOperation asyncOperation)
+    public SftpFileInfo[] c_L2W(c_A2W handle, string path, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_HXW request = new c_HXW(requestId, handle.c_OMA);
@@ -479,7 +479,7 @@ internal class SftpSubsystem
 
     #region Fully Qualified Path Methods
 
-    public string FullPath(string path, AsyncOperation asyncOperation)
+    public string c_W2W(string path, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_KXW request = new c_KXW(requestId, path);
@@ -498,7 +498,7 @@ internal class SftpSubsystem
       return names[0].FullName;
     }
 
-    public string RealPath(string path, bool failureIsError, AsyncOperation asyncOperation)
+    public string c_C2W(string path, bool failureIsError, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_LXW request = new c_LXW(requestId, path);
@@ -771,10 +771,10 @@ internal class SftpSubsystem
       return null;
     }
 
-    public void Make(string path, AsyncOperation asyncOperation)
+    public void c_B2W(string path, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
-      c_OXW request = new c_OXW(requestId, path);
+      c_OXW request = new c_OXW(requestId, path, this.serverVersion);
 
       c_QQC reply = this.GetReply(request, requestId, path, asyncOperation);
       CheckReply(reply, null);
@@ -782,7 +782,7 @@ internal class SftpSubsystem
 
     #region Rename Method
 
-    public void Rename(string oldName, string newName, bool tryPosix, AsyncOperation asyncOperation)
+    public void c_UMM(string oldName, string newName, bool tryPosix, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
 
@@ -800,11 +800,16 @@ internal class SftpSubsystem
       CheckReply(reply, null);
     }
 
+    public void c_V2W(string oldName, string newName, AsyncOperation asyncOperation)
+    {
+      this.c_UMM(oldName, newName, false, asyncOperation);
+    }
+
     #endregion Rename Method
 
     #region RmDir Methods
 
-    public void RmDir(string path, AsyncOperation asyncOperation)
+    public void c_U2W(string path, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_SXW request = new c_SXW(requestId, path);
@@ -883,7 +888,7 @@ internal class SftpSubsystem
       this.sftp.c_L6E(message, asyncOperation);
     }
 
-    public void SetStat(string path, SftpFileAttributes attributes, AsyncOperation asyncOperation)
+    public void c_X2W(string path, SftpFileAttributes attributes, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_UXW request = new c_UXW(requestId, path, attributes, this.serverVersion);
@@ -898,7 +903,7 @@ internal class SftpSubsystem
     /// The reply is not awaited here. The caller collects it through TryReadReply using the
     /// returned id.
     /// </summary>
-    public uint SendKeepAlive()
+    public uint c_F2W()
     {
       uint requestId = this.NextRequestId();
       c_LXW request = new c_LXW(requestId, ".");
@@ -912,7 +917,7 @@ internal class SftpSubsystem
 
     #region Read and Write Requests
 
-    public void RequestRead(c_A2W handle, long offset, int length, c_DZW readCallback, AsyncOperation asyncOperation)
+    public void c_J2W(c_A2W handle, long offset, int length, c_DZW readCallback, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       readCallback.c_AWW = requestId;
@@ -921,7 +926,7 @@ internal class SftpSubsystem
       this.SendRequest(request, requestId, readCallback, asyncOperation);
     }
 
-    public uint Write(c_A2W handle, long offset, byte[] buffer, int bufferOffset, int count, AsyncOperation asyncOperation)
+    public uint c_S2W(c_A2W handle, long offset, byte[] buffer, int bufferOffset, int count, AsyncOperation asyncOperation)
     {
       uint requestId = NextRequestId();
       c_QYW request = new c_QYW(requestId, handle.c_OMA, offset, buffer, bufferOffset, count);
@@ -932,7 +937,7 @@ internal class SftpSubsystem
 
     #endregion Read and Write Requests
 
-    public SftpFileInfo GetFileInfo(string path, bool resolveLinks, bool throwIfNotFound, bool throwIfAccessDenied, c_JVW flags, out c_BYW status, RemoteServerOs serverOs, string fullName, AsyncOperation asyncOperation)
+    public SftpFileInfo c_F9H(string path, bool resolveLinks, bool throwIfNotFound, bool throwIfAccessDenied, c_JVW flags, out c_BYW status, RemoteServerOs serverOs, string fullName, AsyncOperation asyncOperation)
     {
       uint requestId = NextRequestId();
       c_WXW request = new c_WXW(requestId, path, resolveLinks, flags, this.serverVersion.c_AB);
@@ -1003,7 +1008,7 @@ internal class SftpSubsystem
              ((uint)buffer[offset + 3] << 0);
     }
 
-    public bool TryReadReply(uint requestId)
+    public bool c_E2W(uint requestId)
     {
       c_QQC reply = this.ReadReply(requestId, true, null);
       if (reply == null)
@@ -1015,7 +1020,7 @@ internal class SftpSubsystem
       return true;
     }
 
-    public void WriteAndWait(c_A2W handle, long offset, byte[] buffer, int bufferOffset, int count, AsyncOperation asyncOperation)
+    public void c_CHA(c_A2W handle, long offset, byte[] buffer, int bufferOffset, int count, AsyncOperation asyncOperation)
     {
       uint requestId = this.NextRequestId();
       c_QQC request = new c_QYW(requestId, handle.c_OMA, offset, buffer, bufferOffset, count);
@@ -1041,7 +1046,7 @@ internal class SftpSubsystem
       }
     }
 
-    public int LastReplyTimestamp
+    public int c_TCL
     {
       get
       {
@@ -1049,7 +1054,7 @@ internal class SftpSubsystem
       }
     }
 
-    public int ReplyTimeout
+    public int c_RMD
     {
       set
       {

@@ -5,20 +5,20 @@ using System;
 /// </summary>
 internal class SftpTransferRequest
 {
-	public readonly int Size;
+	public readonly int c_VE;
 
-	public Exception Error;
+	public Exception c_LB;
 
-	public readonly SftpTransferState State;
+	public readonly SftpTransferState c_WZ;
 
-	public readonly long Offset;
+	public readonly long c_EZW;
 
-	public uint RequestId;
+	public uint c_AWW;
 
 	public SftpTransferRequest(SftpTransferState state, long offset, int size)
 	{
-		State = state;
-		Offset = offset;
-		Size = size;
+		c_WZ = state;
+		c_EZW = offset;
+		c_VE = size;
 	}
 }

@@ -5,19 +5,19 @@ using System.IO;
 /// </summary>
 internal class SftpTransferState
 {
-	public readonly bool IsWriting;
+	public readonly bool c_ZYW;
 
-	public int LastIndex;
+	public int c_AZW;
 
-	public readonly Stream Stream;
+	public readonly Stream c_YYW;
 
-	public bool Completed;
+	public bool c_BZW;
 
 	public SftpTransferState(Stream stream, bool isWriting)
 	{
-		Stream = stream;
-		IsWriting = isWriting;
+		c_YYW = stream;
+		c_ZYW = isWriting;
 		// -1 means no request has been handled yet.
-		LastIndex = -1;
+		c_AZW = -1;
 	}
 }

@@ -14,9 +14,9 @@ internal class SftpVersionPacket : c_QQC
 
 	private readonly Hashtable _extensions = new Hashtable();
 
-	public int Version => _version;
+	public int c_AB => _version;
 
-	public SftpServerBrand ServerBrand
+	public SftpServerBrand c_PYW
 	{
 		get
 		{
@@ -51,7 +51,7 @@ internal class SftpVersionPacket : c_QQC
 		}
 	}
 
-	public string GetExtension(string name)
+	public string c_NYW(string name)
 	{
 		// Returns null for an unknown extension name.
 		return _extensions[name] as string;

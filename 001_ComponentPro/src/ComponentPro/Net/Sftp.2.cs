@@ -101,7 +101,7 @@ namespace ComponentPro.Net
                 // from the tick value in c_CWM. Both values come from Environment.TickCount and
                 // are subtracted as ints, so the difference stays correct when the tick counter
                 // wraps.
-                if (sleepStart - c_CWM <= ReconnectionFailureDelay)
+                if (sleepStart - _lastConnectionRequestTimestamp <= ReconnectionFailureDelay)
                 {
                     c_J7C(TraceEventType.Information, c_VZ.Info, string.Format("Waiting for {0} seconds to reconnect...", (float)ReconnectionFailureDelay / 1000));
                     int sleepTime;
@@ -146,7 +146,7 @@ namespace ComponentPro.Net
                     // propagates to the caller.
                     if (attempts > ReconnectionMaxRetries || !c_LXM(ex, asyncOp))
                     {
-                        c_KYM = true;
+                        encounteredFatalError = true;
                         c_J7C(TraceEventType.Error, c_VZ.Info, "Reconnection fails. Error: " + ex.Message);
                         throw;
                     }
@@ -749,7 +749,7 @@ namespace ComponentPro.Net
             {
                 throw new System.ArgumentNullException("sourceStream");
             }
-            return c_KMM(sourceStream, this, remotePath, null);
+            return CompareFrom(sourceStream, this, remotePath, null);
         }
 
         /// <summary>
@@ -764,7 +764,7 @@ namespace ComponentPro.Net
             // unchecked.
             ValidatePath(remotePath, "remotePath");
             long remoteSize;
-            return c_KKM(new DiskFileSystem(), null, localPath, this, remotePath, out remoteSize, null);
+            return MoveFileToDifferentFileSystem(new DiskFileSystem(), null, localPath, this, remotePath, out remoteSize, null);
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace ComponentPro.Net
         public long ResumeDownloadFile(string remotePath, string localPath, out long remoteSize)
         {
             // The downloaded file's size is reported through remoteSize.
-            return c_KKM(this, null, remotePath, new DiskFileSystem(), localPath, out remoteSize, null);
+            return MoveFileToDifferentFileSystem(this, null, remotePath, new DiskFileSystem(), localPath, out remoteSize, null);
         }
 
         [System.ComponentModel.Description("Occurs when an asynchronous ResumeUploadFileAsync operation completes.")]
@@ -948,7 +948,7 @@ namespace ComponentPro.Net
         {
             c_CZM(remotePath, sourceStream, remoteOffset, length);
             // Reading starts at offset 0 of the given stream.
-            return c_YJM(sourceStream, 0, this, null, remotePath, remoteOffset, length, null);
+            return CopyFrom(sourceStream, 0, this, null, remotePath, remoteOffset, length, null);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace ComponentPro.Net
 			// Arguments are validated here, before anything is queued, so bad input throws
 			// synchronously on the caller's thread instead of surfacing later through the
 			// callback.
-			Sftp.c_OZM(sourceFileSystem, sourcePath, "sourcePath", sourceFilesToTransfer, remotePath, options, 0);
+			ValidateTransferParameters(sourceFileSystem, sourcePath, "sourcePath", sourceFilesToTransfer, remotePath, options, 0);
 			// The worker reads this array by position: source file system, source path,
 			// include-base flag, item list, destination file system, destination path, options.
 			// For an upload this instance goes in the destination slot; the download overloads put
@@ -246,7 +246,7 @@ namespace ComponentPro.Net
 			FileSystem localFileSystem = new DiskFileSystem();
 			// The parameter name "localPath" is passed so a validation error names the argument
 			// the caller actually supplied.
-			Sftp.c_NZM(remotePath, remoteFilesToTransfer, localFileSystem, localPath, "localPath", options, 0);
+			ValidateTransferParameters(remotePath, remoteFilesToTransfer, localFileSystem, localPath, "localPath", options, 0);
 			// Same positional layout as the upload array, with this instance in the source slot
 			// and the disk file system as destination.
 			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
@@ -450,7 +450,7 @@ namespace ComponentPro.Net
 		{
 			// Unlike the disk overloads, the caller owns the destination file system, and its
 			// argument name is reported as "destinationDirectoryPath" on validation failure.
-			Sftp.c_NZM(remotePath, remoteFilesToTransfer, destinationFileSystem, destinationDirectoryPath, "destinationDirectoryPath", options, 0);
+			ValidateTransferParameters(remotePath, remoteFilesToTransfer, destinationFileSystem, destinationDirectoryPath, "destinationDirectoryPath", options, 0);
 			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
 			{
 				this,
@@ -620,7 +620,7 @@ namespace ComponentPro.Net
 		/// exists and is a directory. c_VUW is assigned last, so a failed check leaves the previous
 		/// directory in place.
 		/// </summary>
-		private void SetCurrentDirectoryCore(string path, AsyncOperation asyncOperation)
+		private void c_OXM(string path, AsyncOperation asyncOperation)
 		{
 			try
 			{
@@ -889,7 +889,7 @@ namespace ComponentPro.Net
 		/// Paths are resolved and the session captured under the lock, but the server round trip
 		/// runs outside it so other calls are not blocked during network I/O.
 		/// </summary>
-		private void RenameCore(string oldPath, string newPath, ProgressFileItem progressItem, AsyncOperation asyncOperation)
+		private void c_AYM(string oldPath, string newPath, ProgressFileItem progressItem, AsyncOperation asyncOperation)
 		{
 			try
 			{
@@ -925,7 +925,7 @@ namespace ComponentPro.Net
 		/// Relative paths are joined with the current directory c_VUW. For example, "/home/" + "a"
 		/// and "/home" + "a" both give "/home/a". Paths starting with "/" are used as given.
 		/// </summary>
-		internal string CreateDirectoryCore(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
+		internal string c_PXM(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
 		{
 			try
 			{
@@ -972,7 +972,7 @@ namespace ComponentPro.Net
 		/// Same pattern as rename: the absolute path and session are taken under the lock, and the
 		/// delete request runs outside it.
 		/// </summary>
-		internal void DeletePathCore(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
+		internal void c_TXM(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
 		{
 			try
 			{

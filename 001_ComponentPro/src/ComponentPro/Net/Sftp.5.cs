@@ -22,7 +22,7 @@ namespace ComponentPro.Net
 		/// asked and stay at "/". Trailing slashes are removed, and a result of only slashes keeps
 		/// "/".
 		/// </summary>
-		private void DetectWorkingDirectory(AsyncOperation asyncOp)
+		private void c_X1W(AsyncOperation asyncOp)
 		{
 			c_VUW = "/";
 			switch (c_D0W)
@@ -49,7 +49,7 @@ namespace ComponentPro.Net
 					break;
 			}
 		}
-		private bool RemoteDirectoryExists(string path, AsyncOperation asyncOp)
+		private bool c_SXM(string path, AsyncOperation asyncOp)
 		{
 			SftpFileInfo info = GetFileInfoCore(path, false, true, false, asyncOp);
 			if (info != null)
@@ -83,7 +83,7 @@ namespace ComponentPro.Net
 				Monitor.Exit(obj);
 			}
 		}
-		private bool RemoteFileExists(string path, AsyncOperation asyncOp)
+		private bool c_RXM(string path, AsyncOperation asyncOp)
 		{
 			SftpFileInfo info = GetFileInfoCore(path, false, true, false, asyncOp);
 			return (info != null) && info.IsFile;
@@ -249,7 +249,7 @@ namespace ComponentPro.Net
 		/// order. A negative length reads until the server reports end of file. Returns the number
 		/// of bytes read, which can be less than requested after cancellation.
 		/// </summary>
-		internal long ReadFileData(bool isDownload, ProgressFileItem item, Stream output, AsyncOperation asyncOp)
+		internal long c_BYM(bool isDownload, ProgressFileItem item, Stream output, AsyncOperation asyncOp)
 		{
 			long length = item.c_V1K;
 			long offset = item.SourceOffset;
@@ -577,7 +577,7 @@ namespace ComponentPro.Net
 			}
 		}
 
-		internal SftpFileInfoCollection ListDirectoryCore(string path, string baseDirectory, SearchCondition condition, ListDirFlags flags, AsyncOperation asyncOp)
+		internal SftpFileInfoCollection c_ZXM(string path, string baseDirectory, SearchCondition condition, ListDirFlags flags, AsyncOperation asyncOp)
 		{
 			bool includeDirs = !((flags & ListDirFlags.AlwaysIncludeDirs) == 0);
 			bool filesFirst = !((flags & ListDirFlags.ForMultiFileOperation) == 0);
@@ -642,7 +642,7 @@ namespace ComponentPro.Net
 							{
 								if (c_D0W == SftpServerBrand.GlobalScapeNew || c_D0W == SftpServerBrand.GlobalScapeOld || c_D0W == SftpServerBrand.CoreFTP)
 								{
-									if (items[0].FullName.EndsWith("/" + GetFileName(path)) && RemoteFileExists(path, asyncOp))
+									if (items[0].FullName.EndsWith("/" + GetFileName(path)) && c_RXM(path, asyncOp))
 										items[0].UpdateFullName(GetDirectoryName(items[0].FullName));
 								}
 							}
@@ -731,7 +731,7 @@ namespace ComponentPro.Net
 			}
 		}
 
-		internal string[] GetNameListCore(string path, SearchCondition condition, AsyncOperation asyncOp)
+		internal string[] c_TUW(string path, SearchCondition condition, AsyncOperation asyncOp)
 		{
 			object obj;
 			c_V1W client;
@@ -1041,7 +1041,7 @@ namespace ComponentPro.Net
 		/// Clears every piece of session state under the lock, so a later connect starts from
 		/// scratch.
 		/// </summary>
-		private void ResetState()
+		private void FreeTransferResources()
 		{
 			object obj;
 			Monitor.Enter(obj = c_Q);

@@ -55,7 +55,7 @@ namespace ComponentPro.Net
         protected internal override Exception ProcessException(Exception x)
         {
             if (XTrace.ShouldLog(TraceListenerManager, TraceEventType.Error))
-                logger(TraceEventType.Error, verbosity.Info, x.ToString());
+                c_J7C(TraceEventType.Error, verbosity.Info, x.ToString());
 
             // Any failure after Dispose, other than ObjectDisposedException, is reported as an
             // operation that failed because of disposal, so it is not mistaken for a network
@@ -75,23 +75,23 @@ namespace ComponentPro.Net
         /// An SSH-level failure leaves the session unusable, so the session is shut down before the
         /// exception is handed back to the caller to throw.
         /// </summary>
-        Exception ConvertSftpException(SecureShellException ex, AsyncOperation asyncOp)
+        Exception c_QQD(SecureShellException ex, AsyncOperation asyncOp)
         {
             ProcessException(ex);
-            ShutdownSession(asyncOp, false);
+            c_XW(asyncOp, false);
             return new SftpException(ex);
         }
 
-        Exception ConvertSftpException(SocketException ex, AsyncOperation asyncOp)
+        Exception c_QQD(SocketException ex, AsyncOperation asyncOp)
         {
             ProcessException(ex);
-            ShutdownSession(asyncOp, false);
+            c_XW(asyncOp, false);
             return new SftpException(SocketExceptionHelper.GetSocketErrorMessage(ex), ex, SftpExceptionStatus.SocketError);
         }
 
         #endregion
 
-        bool ProcessListItem(out bool skipSubdir, SftpFileInfo fi, string folder, c_EWK asyncOp,
+        bool c_N2W(out bool skipSubdir, SftpFileInfo fi, string folder, c_EWK asyncOp,
                              SearchCondition cond, bool recursive, string listLine)
         {
             if (asyncOp != null)
@@ -102,7 +102,7 @@ namespace ComponentPro.Net
                     // lock the cancel request uses.
                     if (asyncOp.CancelTokenSource != 0)
                     {
-                        logger(TraceEventType.Debug, verbosity.Info, "Cancelling operation.");
+                        c_J7C(TraceEventType.Debug, verbosity.Info, "Cancelling operation.");
                         throw new FileSystemOperationCanceledException("The operation was canceled.", fi);
                     }
                 }
@@ -134,7 +134,7 @@ namespace ComponentPro.Net
             return !e.Cancel;
         }
 
-        internal long Upload(ProgressFileItem asyncItem,
+        internal long c_CYM(ProgressFileItem asyncItem,
             Stream stream, AsyncOperation asyncOp)
         {
             long acc = 0, length = asyncItem.Length;
@@ -197,7 +197,7 @@ namespace ComponentPro.Net
                 else
                 {
                     _MaxSendQueue = 0;
-                    logger(TraceEventType.Debug, verbosity.Info, "Request queuing is disabled in config.");
+                    c_J7C(TraceEventType.Debug, verbosity.Info, "Request queuing is disabled in config.");
                 }
 
                 Queue _requestIDs = new Queue();
@@ -366,7 +366,7 @@ namespace ComponentPro.Net
                         chkSum.TransformFinalBlock(new byte[0], 0, 0);
                         byte[] result = chkSum.Hash;
 
-                        logger(TraceEventType.Debug, verbosity.Info, "Calculated SHA-1 checksum of data uploaded to '{0}' is '{1}'",
+                        c_J7C(TraceEventType.Debug, verbosity.Info, "Calculated SHA-1 checksum of data uploaded to '{0}' is '{1}'",
                                 destPath, BitConverter.ToString(result).Replace("-", "").ToLower(CultureInfo.InvariantCulture));
                     }
                 }
@@ -383,8 +383,8 @@ namespace ComponentPro.Net
                     _SFTP.c_WHB(handle, true, asyncOp);
                 }
             }
-            catch (SocketException ex) { throw ConvertSftpException(ex, asyncOp); }
-            catch (SecureShellException ex) { throw ConvertSftpException(ex, asyncOp); }
+            catch (SocketException ex) { throw c_QQD(ex, asyncOp); }
+            catch (SecureShellException ex) { throw c_QQD(ex, asyncOp); }
             catch (Exception ex)
             {
                 ProcessException(ex);
@@ -422,8 +422,8 @@ namespace ComponentPro.Net
                 }
                 _SFTP.c_U2W(remotePath, asyncOp);
             }
-            catch (SocketException ex) { throw ConvertSftpException(ex, asyncOp); }
-            catch (SecureShellException ex) { throw ConvertSftpException(ex, asyncOp); }
+            catch (SocketException ex) { throw c_QQD(ex, asyncOp); }
+            catch (SecureShellException ex) { throw c_QQD(ex, asyncOp); }
             catch (Exception ex)
             {
                 ProcessException(ex);
@@ -453,8 +453,8 @@ namespace ComponentPro.Net
                 _SFTP.c_V2W(oldRemotePath,
                        newRemotePath, asyncOp);
             }
-            catch (SocketException ex) { throw ConvertSftpException(ex, asyncOp); }
-            catch (SecureShellException ex) { throw ConvertSftpException(ex, asyncOp); }
+            catch (SocketException ex) { throw c_QQD(ex, asyncOp); }
+            catch (SecureShellException ex) { throw c_QQD(ex, asyncOp); }
             catch (Exception ex)
             {
                 ProcessException(ex);
@@ -486,8 +486,8 @@ namespace ComponentPro.Net
                 if (serverPath.Length == 0) serverPath = "/";
                 return serverPath;
             }
-            catch (SocketException ex) { throw ConvertSftpException(ex, asyncOp); }
-            catch (SecureShellException ex) { throw ConvertSftpException(ex, asyncOp); }
+            catch (SocketException ex) { throw c_QQD(ex, asyncOp); }
+            catch (SecureShellException ex) { throw c_QQD(ex, asyncOp); }
             catch (Exception ex)
             {
                 ProcessException(ex);
@@ -502,7 +502,7 @@ namespace ComponentPro.Net
         /// <param name="path">Path that attribute will set on that.</param>
         /// <param name="attributes">Attributes to set.</param>
         /// <param name="asyncOp">Current async operation investigating.</param>
-        private void SetAttributesLowLevel(string path, SftpFileAttributes attributes,
+        private void c_UUW(string path, SftpFileAttributes attributes,
             AsyncOperation asyncOp)
         {
             try
@@ -516,8 +516,8 @@ namespace ComponentPro.Net
                 }
                 _SFTP.c_X2W(path, attributes, asyncOp);
             }
-            catch (SocketException ex) { throw ConvertSftpException(ex, asyncOp); }
-            catch (SecureShellException ex) { throw ConvertSftpException(ex, asyncOp); }
+            catch (SocketException ex) { throw c_QQD(ex, asyncOp); }
+            catch (SecureShellException ex) { throw c_QQD(ex, asyncOp); }
             catch (Exception ex)
             {
                 ProcessException(ex);
@@ -525,7 +525,7 @@ namespace ComponentPro.Net
             }
         }
 
-        internal void SetLastWriteTimeLowLevel(string path, DateTime lastWriteTime,
+        internal void c_XXM(string path, DateTime lastWriteTime,
             AsyncOperation asyncOp)
         {
             try
@@ -541,8 +541,8 @@ namespace ComponentPro.Net
                 attrs.LastWriteTime = lastWriteTime;
                 _SFTP.c_X2W(path, attrs, asyncOp);
             }
-            catch (SocketException ex) { throw ConvertSftpException(ex, asyncOp); }
-            catch (SecureShellException ex) { throw ConvertSftpException(ex, asyncOp); }
+            catch (SocketException ex) { throw c_QQD(ex, asyncOp); }
+            catch (SecureShellException ex) { throw c_QQD(ex, asyncOp); }
             catch (Exception ex)
             {
                 ProcessException(ex);
@@ -551,7 +551,7 @@ namespace ComponentPro.Net
         }
 
         // Changes the state and raises the StateChanged event.
-        void SetState(RemoteFileSystemState s, AsyncOperation asyncOp)
+        void c_FDF(RemoteFileSystemState s, AsyncOperation asyncOp)
         {
             if (c_J != s)
             {
@@ -568,7 +568,7 @@ namespace ComponentPro.Net
         /// the Disconnected state unless the object is disposed. Errors are logged and never
         /// thrown, so this can be called from exception paths.
         /// </summary>
-        void ShutdownSession(AsyncOperation asyncOp, bool releaseSSH)
+        void c_XW(AsyncOperation asyncOp, bool releaseSSH)
         {
             try
             {
@@ -594,7 +594,7 @@ namespace ComponentPro.Net
                     }
                     catch (SecureShellException ex)
                     {
-                        logger(TraceEventType.Error, verbosity.Info, "Error while closing the SSH channel: {0}", ex);
+                        c_J7C(TraceEventType.Error, verbosity.Info, "Error while closing the SSH channel: {0}", ex);
                     }
                 }
 
@@ -618,9 +618,9 @@ namespace ComponentPro.Net
                 SecureShellException sex = ex as SecureShellException;
                 if (sex != null &&
                     sex.Status != SecureShellExceptionStatus.ConnectionClosed)
-                    logger(TraceEventType.Error, verbosity.Info, ex.Message);
+                    c_J7C(TraceEventType.Error, verbosity.Info, ex.Message);
                 else
-                    logger(TraceEventType.Error, verbosity.Info, "Error while shutting down the SSH session: {0}", ex);
+                    c_J7C(TraceEventType.Error, verbosity.Info, "Error while shutting down the SSH session: {0}", ex);
             }
 
             var ds = this.c_EKD;
@@ -638,11 +638,11 @@ namespace ComponentPro.Net
             // A disposed object keeps its Disposed state, so cleanup after Dispose does not move
             // it back to Disconnected.
             if (c_J != RemoteFileSystemState.Disposed)
-                SetState(RemoteFileSystemState.Disconnected, asyncOp);
+                c_FDF(RemoteFileSystemState.Disconnected, asyncOp);
             FreeTransferResources();
         }
 
-        void LowLevelConnect(AsyncOperation asyncOp)
+        void c_W1W(AsyncOperation asyncOp)
         {
             int bufSize = 128 * 1024;
 
@@ -660,7 +660,7 @@ namespace ComponentPro.Net
 
             c_JFL = new c_V1W(this, c_VEC, c_D0W);
 
-            c_JFL.sftpPacketSize = c_RKD;
+            c_JFL.c_RMD = c_RKD;
 
             // The server type gives a first guess at the OS, which c_HND may then revise.
             RemoteServerOs detectedOs;
@@ -693,7 +693,7 @@ namespace ComponentPro.Net
             InitializeFileTransfer(asyncOp);
         }
 
-        string RealPathLowLevel2(string serverPath, AsyncOperation asyncOp)
+        string c_Y1W(string serverPath, AsyncOperation asyncOp)
         {
             string newPath = null;
 
@@ -729,7 +729,7 @@ namespace ComponentPro.Net
             return newPath;
         }
 
-        internal string GetFullPath(string path, string relative, bool fixSlashes)
+        internal string c_RAM(string path, string relative, bool fixSlashes)
         {
             // A relative path is resolved against the stored current directory.
             if (!FileSystemPath.IsFullPath(path, this.DirectorySeparators))
@@ -739,7 +739,7 @@ namespace ComponentPro.Net
 
         #region SetAttributes
 
-        internal void ApplyFileProperties(string destPath, FileInfoBase sourceFile, AsyncOperation asyncOp)
+        internal void c_M9W(string destPath, FileInfoBase sourceFile, AsyncOperation asyncOp)
         {
             if (RestoreFileProperties)
             {
@@ -770,7 +770,7 @@ namespace ComponentPro.Net
                     }
                     catch (Exception x)
                     {
-                        logger(TraceEventType.Debug, verbosity.Info, "The '{0}' operation is not supported.. Error: " + x.Message, "SetAttributes - Set File Time");
+                        c_J7C(TraceEventType.Debug, verbosity.Info, "The '{0}' operation is not supported.. Error: " + x.Message, "SetAttributes - Set File Time");
                     }
                 }
             }
@@ -778,19 +778,19 @@ namespace ComponentPro.Net
         #endregion
 
 
-        internal void ProcessCommand(c_QQC packet, AsyncOperation asyncOp)
+        internal void c_L6E(c_QQC packet, AsyncOperation asyncOp)
         {
             if (XTrace.ShouldLog(TraceListenerManager, TraceEventType.Information))
             { 
                 // Packets with code 5 or 6 are logged at Debug level so that frequent traffic does
                 // not flood the Information log.
                 TraceEventType traceType = (packet.c_AVA == 5 || packet.c_AVA == 6) ? TraceEventType.Debug : TraceEventType.Information;
-                logger(traceType, verbosity.Command, packet.ToString());
+                c_J7C(traceType, verbosity.Command, packet.ToString());
             }
             OnCommandResponse(new CommandResponseEventArgs(packet.ToString(), null, asyncOp));
         }
 
-        internal void ProcessResponse(byte type, c_QQC packet, AsyncOperation asyncOp)
+        internal void c_M6E(byte type, c_QQC packet, AsyncOperation asyncOp)
         {
             if (XTrace.ShouldLog(TraceListenerManager, TraceEventType.Information))
             {
@@ -808,29 +808,29 @@ namespace ComponentPro.Net
                         traceType = TraceEventType.Debug;
                 }
 
-                logger(traceType, verbosity.Response, packet.ToString());
+                c_J7C(traceType, verbosity.Response, packet.ToString());
             }
             OnCommandResponse(new CommandResponseEventArgs(null, packet.ToString(), asyncOp));
         }
 
-        internal long _Stat_Size(string pathname, AsyncOperation asyncOp)
+        internal long c_YXM(string pathname, AsyncOperation asyncOp)
         {
-            return Stat_(pathname, true, true, false, asyncOp).Length;
+            return GetFileInfoCore(pathname, true, true, false, asyncOp).Length;
         }
 
-        internal DateTime _Stat_LastWriteTime(string pathname, AsyncOperation asyncOp)
+        internal DateTime c_WXM(string pathname, AsyncOperation asyncOp)
         {
-            return Stat_(pathname, true, true, false, asyncOp).LastWriteTime;
+            return GetFileInfoCore(pathname, true, true, false, asyncOp).LastWriteTime;
         }
 
-        internal FileInfoBase _Stat_Info(string pathname, AsyncOperation asyncOp)
+        internal FileInfoBase c_VXM(string pathname, AsyncOperation asyncOp)
         {
-            return Stat_(pathname, false, false, true, asyncOp);
+            return GetFileInfoCore(pathname, false, false, true, asyncOp);
         }
         #endregion
         #region Constructors
 
-        void __Ctor()
+        void Initialize()
         {
             LicFileProSFTP.CheckLicense();
 
@@ -1077,7 +1077,7 @@ namespace ComponentPro.Net
         /// </summary>
         public void KeepAlive()
         {
-            DoKeepAlive((AsyncOperation)null);
+            KeepAlive((AsyncOperation)null);
         }
 
         void KeepAlive(AsyncOperation asyncOp)

@@ -1404,7 +1404,7 @@ namespace ComponentPro.Net
 		/// of its event argument.</remarks>
 		public ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, AsyncCompletedEventHandler callback, object userState)
 		{
-			VerifyServerName(ref serverName, serverPort);
+			ValidateServerArgument(ref serverName, serverPort);
 
 			return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 8, serverName, serverPort);
 		}

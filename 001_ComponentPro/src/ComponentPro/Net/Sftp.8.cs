@@ -154,39 +154,39 @@ namespace ComponentPro.Net
 					return sftp.ChangePassword( ( string )args[ 0 ], ( string )args[ 1 ], ( string )args[ 2 ] );
 
 				case AsyncMethodID.LogonPassword :
-					sftp.LogonPasswordSync( ( string )args[ 0 ], ( string )args[ 1 ], ( SecureShellPrivateKey )args[ 2 ], ( KeyboardInteractiveAuthenticationEventHandler )args[ 3 ], asyncOp );
+					sftp.AuthenticateCore( ( string )args[ 0 ], ( string )args[ 1 ], ( SecureShellPrivateKey )args[ 2 ], ( KeyboardInteractiveAuthenticationEventHandler )args[ 3 ], asyncOp );
 					return null;
 
 				case AsyncMethodID.LogonGssApi :
-					sftp.LogonGssApiSync( ( SecureShellGssApiCredentials )args[ 0 ], asyncOp );
+					sftp.AuthenticateCore( ( SecureShellGssApiCredentials )args[ 0 ], asyncOp );
 					return null;
 
 				case AsyncMethodID.DoConnect :
 					// The connect options are read from the instance when the operation runs, not
 					// passed in args, so a Config change made after the call starts but before
 					// this line still takes effect.
-					sftp.DoConnectSync( ( string )args[ 0 ], ( int )args[ 1 ], sftp.c_R7E, asyncOp );
+					sftp.ConnectCore( ( string )args[ 0 ], ( int )args[ 1 ], sftp.c_R7E, asyncOp );
 					return null;
 
 				case AsyncMethodID.DoDisconnect :
-					sftp.DoDisconnectSync( asyncOp );
+					sftp.CloseConnectionSync( asyncOp );
 					return null;
 
 				case AsyncMethodID.AttachConnection :
-					sftp.AttachConnectionSync( ( SecureShellConnection )args[ 0 ], asyncOp );
+					sftp.AttachSession( ( SecureShellConnection )args[ 0 ], asyncOp );
 					return null;
 
 				case AsyncMethodID.GetStream :
-					return sftp.GetStreamSync( ( string )args[ 0 ], ( SftpOpenModes )args[ 1 ], ( bool )args[ 2 ], asyncOp );
+					return sftp.OpenWriteStream( ( string )args[ 0 ], ( SftpOpenModes )args[ 1 ], ( bool )args[ 2 ], asyncOp );
 
 				case AsyncMethodID.GetUploadStream :
-					return sftp.GetUploadStreamSync( ( string )args[ 0 ], ( SeekOrigin )args[ 1 ], ( long )args[ 2 ], asyncOp );
+					return sftp.OpenUploadStream( ( string )args[ 0 ], ( SeekOrigin )args[ 1 ], ( long )args[ 2 ], asyncOp );
 
 				case AsyncMethodID.GetDownloadStream :
-					return sftp.GetDownloadStreamSync( ( string )args[ 0 ], ( SeekOrigin )args[ 1 ], ( long )args[ 2 ], asyncOp );
+					return sftp.OpenReadStream( ( string )args[ 0 ], ( SeekOrigin )args[ 1 ], ( long )args[ 2 ], asyncOp );
 
 				case AsyncMethodID.GetRemoteWorkingDirectory :
-					sftp.GetRemoteWorkingDirectorySync( asyncOp );
+					sftp.c_X1W( asyncOp );
 					return null;
 
 				// Local file to remote: DiskFileSystem is the source and this instance the target,
@@ -195,7 +195,7 @@ namespace ComponentPro.Net
 					// The committed length is required by the signature but not returned to the
 					// caller.
 					long committedLength;
-					return CopyTransferToFileSync(
+					return MoveFileToDifferentFileSystem(
 						new DiskFileSystem(),
 						null,
 						( string )args[ 0 ],
@@ -205,7 +205,7 @@ namespace ComponentPro.Net
 						asyncOp );
 
 				case AsyncMethodID.CopyFromStream :
-					return CopyTransferFromStreamSync(
+					return CompareFrom(
 						( Stream )args[ 0 ],
 						sftp,
 						( string )args[ 1 ],
@@ -215,7 +215,7 @@ namespace ComponentPro.Net
 				// remote path and args[1] the local path.
 				case AsyncMethodID.CopyToFile :
 					long dummy;
-					return CopyTransferToFileSync(
+					return MoveFileToDifferentFileSystem(
 						sftp,
 						null,
 						( string )args[ 0 ],
@@ -241,7 +241,7 @@ namespace ComponentPro.Net
 				// For CopyToStream the stream is args[1] and the remote path args[0], the reverse
 				// of CopyFromStream.
 				case AsyncMethodID.CopyToStream :
-					return CopyTransferToStreamSync(
+					return CopyFrom(
 						( Stream )args[ 1 ],
 						0,
 						sftp,
@@ -273,13 +273,13 @@ namespace ComponentPro.Net
 						asyncOp );
 
 				case AsyncMethodID.SetFileAttributes :
-					sftp.SetAttributesSync( ( string )args[ 0 ], ( SftpFileAttributes )args[ 1 ], asyncOp );
+					sftp.c_UUW( ( string )args[ 0 ], ( SftpFileAttributes )args[ 1 ], asyncOp );
 					return null;
 
 				case AsyncMethodID.ListNames:
 					// Async listing always skips symbolic links and does not resolve them; only
 					// the first six values come from args.
-					return sftp.ListNamesSync( ( string )args[ 0 ], ( IEnumerable )args[ 1 ], ( SftpFileAttributes )args[ 2 ], ( bool )args[ 3 ], (bool)args[ 4 ], (SearchCondition)args[ 5 ], SymlinksResolveAction.Skip, 0, false, asyncOp );
+					return sftp.SetMultipleFilesAttributesInternal( ( string )args[ 0 ], ( IEnumerable )args[ 1 ], ( SftpFileAttributes )args[ 2 ], ( bool )args[ 3 ], (bool)args[ 4 ], (SearchCondition)args[ 5 ], SymlinksResolveAction.Skip, 0, false, asyncOp );
 
 				case AsyncMethodID.GetSymlinkPath:
 					return sftp.GetSymlinkPathSync( ( string)args[ 0 ], asyncOp );
@@ -410,7 +410,7 @@ namespace ComponentPro.Net
 			// thread, so bad combinations throw before any background work starts.
 			SftpOpenModes openModes;
 			bool appendMode;
-			ResolveOpenMode( remotePath, mode, access, out openModes, out appendMode );
+			EnsureFileOpenMode( remotePath, mode, access, out openModes, out appendMode );
 
 			return CPlusPlusHelper.StartAsyncOperation<Stream>(
 				this,
@@ -815,7 +815,7 @@ namespace ComponentPro.Net
 		{
 			// Streams for the base class's copy logic always start at an offset from the beginning
 			// of the file.
-			return GetUploadStreamSync( file.FullName, SeekOrigin.Begin, offset, asyncOp );
+			return OpenUploadStream( file.FullName, SeekOrigin.Begin, offset, asyncOp );
 		}
 
 		/// <summary>
@@ -827,7 +827,7 @@ namespace ComponentPro.Net
 		/// <returns>A readable <see cref="Stream"/> to read file content.</returns>
 		protected internal override Stream GetStreamForReading( FileInfoBase file, long offset, AsyncOperation asyncOp )
 		{
-			return GetDownloadStreamSync( file.FullName, SeekOrigin.Begin, offset, asyncOp );
+			return OpenReadStream( file.FullName, SeekOrigin.Begin, offset, asyncOp );
 		}
 
 		/// <summary>
@@ -838,7 +838,7 @@ namespace ComponentPro.Net
 		{
 			get
 			{
-				return c_EWM;
+				return _permittedFeaturesMask;
 			}
 		}
 
@@ -949,7 +949,7 @@ namespace ComponentPro.Net
                         c_HRD.Timeout = value;
 
                     if( c_JFL != null )
-                        c_JFL.Timeout = value;
+                        c_JFL.c_RMD = value;
 
                     if( c_EKD != null )
                         c_EKD.Timeout = value;
@@ -1071,7 +1071,7 @@ namespace ComponentPro.Net
                     c_VEC = value;
 
                     if( c_JFL != null )
-                        c_JFL.Encoding = value;
+                        c_JFL.TextFileEncoding = value;
 
                     if( c_HRD != null )
                         c_HRD.Encoding = value;
@@ -1217,7 +1217,7 @@ namespace ComponentPro.Net
             if( attributes == null )
                 throw new ArgumentNullException( "attributes" );
 
-            SetAttributesSync( remotePath, attributes, null );
+            c_UUW( remotePath, attributes, null );
         }
 
         /// <summary>
@@ -1256,7 +1256,7 @@ namespace ComponentPro.Net
             // combinations throw on the calling thread.
             StreamUtil.CheckArguments( origin, offset, "offset" );
 
-            return GetUploadStreamSync( remotePath, origin, offset, null );
+            return OpenUploadStream( remotePath, origin, offset, null );
         }
 
         /// <summary>
@@ -1281,7 +1281,7 @@ namespace ComponentPro.Net
             ValidatePath( remotePath, "remotePath" );
             StreamUtil.CheckArguments( origin, offset, "offset" );
 
-            return GetDownloadStreamSync( remotePath, origin, offset, null );
+            return OpenReadStream( remotePath, origin, offset, null );
         }
 
         /// <summary>

@@ -51,30 +51,30 @@ namespace ComponentPro.Net
       /// after opening.
       /// </summary>
       private void EnsureFileOpenMode(string remotePath, FileMode mode, FileAccess access,
-          out TransferFlags flags, out bool truncate)
+          out SftpOpenModes flags, out bool truncate)
       {
           ValidatePath(remotePath, "remotePath");
-          CheckFileOpenParameters(mode, access);
-          flags = TransferFlags.None;
+          CheckFileModeAndAccess(mode, access);
+          flags = SftpOpenModes.None;
           truncate = false;
           // Every mode except Open and Truncate adds SSH_FXF_CREAT. Create also truncates,
           // CreateNew adds SSH_FXF_EXCL so an existing file fails, and Append writes at the end.
           switch (mode)
           {
               case FileMode.Append:
-                  flags |= TransferFlags.SSH_FXF_APPEND | TransferFlags.SSH_FXF_CREAT;
+                  flags |= SftpOpenModes.SSH_FXF_APPEND | SftpOpenModes.SSH_FXF_CREAT;
                   break;
 
               case FileMode.Create:
-                  flags |= TransferFlags.SSH_FXF_CREAT | TransferFlags.SSH_FXF_TRUNC;
+                  flags |= SftpOpenModes.SSH_FXF_CREAT | SftpOpenModes.SSH_FXF_TRUNC;
                   break;
 
               case FileMode.CreateNew:
-                  flags |= TransferFlags.SSH_FXF_CREAT | TransferFlags.SSH_FXF_EXCL;
+                  flags |= SftpOpenModes.SSH_FXF_CREAT | SftpOpenModes.SSH_FXF_EXCL;
                   break;
 
               case FileMode.OpenOrCreate:
-                  flags |= TransferFlags.SSH_FXF_CREAT;
+                  flags |= SftpOpenModes.SSH_FXF_CREAT;
                   break;
 
               // No SSH_FXF_TRUNC is set here. The file must already exist, because CREAT is
@@ -95,15 +95,15 @@ namespace ComponentPro.Net
           switch (access)
           {
               case FileAccess.Read:
-                  flags |= TransferFlags.SSH_FXF_READ;
+                  flags |= SftpOpenModes.SSH_FXF_READ;
                   return;
 
               case FileAccess.ReadWrite:
-                  flags |= TransferFlags.SSH_FXF_READ | TransferFlags.SSH_FXF_WRITE;
+                  flags |= SftpOpenModes.SSH_FXF_READ | SftpOpenModes.SSH_FXF_WRITE;
                   return;
 
               case FileAccess.Write:
-                  flags |= TransferFlags.SSH_FXF_WRITE;
+                  flags |= SftpOpenModes.SSH_FXF_WRITE;
                   return;
 
               default:
@@ -120,12 +120,12 @@ namespace ComponentPro.Net
       /// <returns>The <see cref="Stream"/> representing the file under the file system.</returns>
       public Stream GetStream(string remotePath, FileMode mode, FileAccess access)
       {
-          TransferFlags flags;
+          SftpOpenModes flags;
           bool truncate;
           EnsureFileOpenMode(remotePath, mode, access, out flags, out truncate);
           // The validated flags and the separate truncate request are handed on together. Dropping
           // truncate would open a FileMode.Truncate file without clearing it.
-          return GetStreamInternal(remotePath, flags, truncate, null);
+          return OpenWriteStream(remotePath, flags, truncate, null);
       }
 
       /// <summary>
@@ -284,12 +284,12 @@ namespace ComponentPro.Net
       private TimeSpan GetServerTimeDifference(AsyncOperation operation)
       {
           // Fails early if not connected, before any local temp file is created.
-          this.CheckConnectionAndLogIn();
+          this.EnsureAuthenticated();
           string tempFilePath = Path.GetTempFileName();
           // The writer is only used to create and close the file, so the uploaded file is empty.
           // The Trace call records the explanatory text in the log, not in the file.
           StreamWriter writer = new StreamWriter(tempFilePath, true);
-          Trace(TraceEventType.Debug, TraceEvent.Info, "This is a temp file was uploaded by the UltimateSftp component\r\nThe file is used to compute the time difference between this server and a client PC and should be deleted within seconds.\r\nThe user who uploaded it was {0} at {1} (client time).", c_TFD, DateTime.Now.ToLongTimeString());
+          c_J7C(TraceEventType.Debug, TraceEvent.Info, "This is a temp file was uploaded by the UltimateSftp component\r\nThe file is used to compute the time difference between this server and a client PC and should be deleted within seconds.\r\nThe user who uploaded it was {0} at {1} (client time).", c_TFD, DateTime.Now.ToLongTimeString());
           writer.Close();
           bool oldRestoreFileProperties = this.RestoreFileProperties;
           try
@@ -710,7 +710,7 @@ namespace ComponentPro.Net
                   try
                   {
                       client = (Sftp)state.client.Clone();
-                      client.EnsureFileSystem(state.client, state.client.connectionSettings, state.client.loginSettings);
+                      client.EnsureFileSystem(state.client, state.client.c_BXM, state.client.c_CXM);
                       try
                       {
                           // A failure to change to the caller's directory is ignored. Relative
@@ -745,7 +745,7 @@ namespace ComponentPro.Net
 
           private void Download(ref Stream input)
           {
-              int blockSize = client.Settings.DownloadBlockSize;
+              int blockSize = client.c_R7E.DownloadBlockSize;
               byte[] buffer = new byte[blockSize];
               // The stream is reopened after a retryable read error. The old stream is closed
               // first, and reading resumes at offset + downloaded.
@@ -1005,7 +1005,7 @@ namespace ComponentPro.Net
           {
               // The base call runs first, then the attributes are sent for the current filePath.
               base.DoTransfer();
-              ((Sftp)fileSystem).ChangeRemoteFilePermissions(filePath, attributes, operation);
+              ((Sftp)fileSystem).c_UUW(filePath, attributes, operation);
               return TransferConfirmAction.TransferCompleted;
           }
 

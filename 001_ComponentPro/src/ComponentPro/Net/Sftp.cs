@@ -18,24 +18,24 @@ namespace ComponentPro.Net
     [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible")]
     public partial class Sftp : FileSystem, IRemoteFileSystem, IDisposable, ITraceSource, ISecureShellClient
     {
-        internal const string SourceComponentName = "Sftp";
+        internal const string c_YTA = "Sftp";
 
         public const int DefaultPort = 22;
 
-        RemoteFileSystemState _state;
+        RemoteFileSystemState c_J;
         
         AsyncCompletedEventHandler keepAliveCompleted;
         ExtendedAsyncCompletedEventHandler<TimeSpan> getServerTimeDifferenceCompleted;
         ExtendedAsyncCompletedEventHandler<Stream> getDownloadStreamCompleted;
         ExtendedAsyncCompletedEventHandler<Stream> getUploadStreamCompleted;
 
-        int _serverPort;
-        string _userName;
-        string _serverName;
+        int c_SFD;
+        string c_TFD;
+        string c_RFD;
         ExtendedAsyncCompletedEventHandler<string[]> listRawNameCompleted;
-        SearchCondition[] _asciiFileSearchConditions;
-        int _reconnectionMaxRetries;
-        int _reconnectionFailureDelay = 5000; //5 seconds
+        SearchCondition[] c_ZVM;
+        int c_AWM;
+        int c_BWM = 5000; //5 seconds
 
         int _lastConnectionRequestTimestamp;
 
@@ -44,72 +44,71 @@ namespace ComponentPro.Net
         EventHandler<ReconnectingEventArgs> reconnecting;
         EventHandler<ReconnectedEventArgs> reconnected;
 
-        ExtendedAsyncCompletedEventHandler<long> uploadProgressCompleted;
-        ExtendedAsyncCompletedEventHandler<long> uploadStreamCompleted;
-        ExtendedAsyncCompletedEventHandler<long> downloadProgressCompleted;
-        ExtendedAsyncCompletedEventHandler<long> downloadStreamCompleted;
-        ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> downloadCompleted;
-        ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> uploadCompleted;
+        ExtendedAsyncCompletedEventHandler<long> ki;
+        ExtendedAsyncCompletedEventHandler<long> kk;
+        ExtendedAsyncCompletedEventHandler<long> kj;
+        ExtendedAsyncCompletedEventHandler<long> kl;
+        ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> kn;
+        ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> km;
 
-        SecureShellChannel _channel;
-        SftpSubsystem _subsystem;
-        bool connected;
+        SecureShellChannel c_PTD;
+        SftpSubsystem c_JFL;
+        bool c_Y7E;
         bool authenticated;
-        ISocketFactory _socketFactory;
-        SshUtility sshUtility;
+        ISocketFactory c_K0D;
         uint messageSendingSequenceNumber;
         /// <summary>
         /// Starts as no value; null means no server id has been assigned yet.
         /// </summary>
-        int? serverId = new int?();
-        int? requestId;
+        int? c_JBL = new int?();
+        int? c_GBL;
         int messageReceiveSequenceNumber;
         int messageCount;
         bool resumedConnection;
         string _serverVersion;
-        SftpServerBrand sftpServerBrand;
-        RemoteServerOs serverOs;
-        SecureShellConnection _connection;
-        ISocket sshDataSocket;
-        ISocket _proxySocket;
-        FileTransferType activeTransferType;
+        SftpServerBrand c_D0W;
+        RemoteServerOs c_X0M;
+        SecureShellConnection c_HRD;
+        ISocket c_EKD;
+        ISocket c_C0W;
+        FileTransferType c_B3W;
 
-        object _sync = new object();
+        object c_Q = new object();
 
         /// <summary>
         /// Default send timeout in milliseconds.
         /// </summary>
-        int _sendTimeout = 60000; //60 seconds
-        SftpConfig connectionArgs;
+        int c_RKD = 60000; //60 seconds
+        SftpConfig c_R7E;
         
         ExtendedAsyncCompletedEventHandler<string> getUniqueIdCompleted;
-        ExtendedAsyncCompletedEventHandler<SecureShellChangePasswordResult> changePasswordCompleted;
-        AsyncCompletedEventHandler connectCompleted;
-        AsyncCompletedEventHandler disconnectCompleted;
-        AsyncCompletedEventHandler authenticateCompleted;
-        AsyncCompletedEventHandler resumeConnectionCompleted;
+        ExtendedAsyncCompletedEventHandler<SecureShellChangePasswordResult> kp;
+        AsyncCompletedEventHandler kr;
+        AsyncCompletedEventHandler ks;
+        AsyncCompletedEventHandler kq;
+        AsyncCompletedEventHandler kt;
 
-        EventHandler<BannerEventArgs> banner;
-        EventHandler<HostKeyVerifyingEventArgs> verifyHostKey;
-        KeyboardInteractiveAuthenticationEventHandler keyboardInteractiveAuthentication;
-        EventHandler<PasswordChangeRequestEventArgs> passwordChangeRequest;
-        EventHandler<CommandResponseEventArgs> commandResponse;
+        EventHandler<BannerEventArgs> ku;
+        EventHandler<HostKeyVerifyingEventArgs> kv;
+        KeyboardInteractiveAuthenticationEventHandler kw;
+        EventHandler<PasswordChangeRequestEventArgs> kx;
+        EventHandler<CommandResponseEventArgs> ky;
 
-        EventHandler<RemoteFileSystemStateChangedEventArgs> stateChanged;
+        EventHandler<RemoteFileSystemStateChangedEventArgs> kz;
 
         bool _changePasswordRequested;
         AsyncCompletedEventHandler readyForOperation;
 
-        ExtendedAsyncCompletedEventHandler<Stream> beginFileWriteCompleted;
-        AsyncCompletedEventHandler endFileWriteCompleted;
-        ExtendedAsyncCompletedEventHandler<string> listRawLineCompleted;
-        EventHandler<SftpListItemReceivedEventArgs> listItemReceived;
+        ExtendedAsyncCompletedEventHandler<Stream> lb;
+        AsyncCompletedEventHandler lc;
+        ExtendedAsyncCompletedEventHandler<string> ld;
+        EventHandler<SftpListItemReceivedEventArgs> le;
 
-        object[] _sshMessageQueue;
+        object[] c_BXM;
 
-        object[] _serverTargetApiDataChannelResponseList;
+        object[] c_CXM;
 
-        ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> multipartCompletedAc;
+        ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> lf;
 
         /// <summary>
         /// Features this instance allows. PathNormalization sets and clears the
@@ -145,7 +144,7 @@ namespace ComponentPro.Net
             container.Add(this);
         }
 
-        Encoding _textEncoding = EncodingUtil.DefaultEncoding;
+        Encoding c_VEC = EncodingUtil.DefaultEncoding;
 
         /// <summary>
         /// Assigning under _sync keeps the factory from being swapped while other code that holds
@@ -153,9 +152,9 @@ namespace ComponentPro.Net
         /// </summary>
         public void SetSocketFactory(ISocketFactory factory)
         {
-            lock (_sync)
+            lock (c_Q)
             {
-                _socketFactory = factory;
+                c_K0D = factory;
             }
         }
 
@@ -325,7 +324,7 @@ namespace ComponentPro.Net
         {
             // Busy means any state other than Ready, Disconnected or Disposed, so a connecting or
             // transferring instance counts as busy.
-            get { return _state != RemoteFileSystemState.Ready && _state != RemoteFileSystemState.Disconnected && _state != RemoteFileSystemState.Disposed; }
+            get { return c_J != RemoteFileSystemState.Ready && c_J != RemoteFileSystemState.Disconnected && c_J != RemoteFileSystemState.Disposed; }
         }
 
         /// <summary>
@@ -337,7 +336,7 @@ namespace ComponentPro.Net
         {
             connected = false;
             nativeErrorCode = 0;
-            if (_state == RemoteFileSystemState.Disposed) return new ObjectDisposedException(SourceComponentName);
+            if (c_J == RemoteFileSystemState.Disposed) return new ObjectDisposedException(c_YTA);
 
             if (!IsConnected) return null;
 
@@ -367,36 +366,36 @@ namespace ComponentPro.Net
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool IsConnected
         {
-            get { return connected; }
+            get { return c_Y7E; }
         }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool IsAuthenticated
         {
-            // Authentication is judged by sshUtility being set, not by the authenticated field.
-            get { return sshUtility != null; }
+            // Authentication is judged by the SFTP session being set, not by the authenticated field.
+            get { return c_JFL != null; }
         }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public int ServerPort
         {
-            get { return _serverPort; }
+            get { return c_SFD; }
         }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string UserName
         {
-            get { return _userName; }
+            get { return c_TFD; }
         }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string ServerName
         {
-            get { return _serverName; }
+            get { return c_RFD; }
         }
 
         [Description("Occurs when an asynchronous ListRawNameAsync operation completes.")]
@@ -445,8 +444,8 @@ namespace ComponentPro.Net
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public SearchCondition[] AsciiFileSearchConditions
         {
-            get { return _asciiFileSearchConditions; }
-            set { _asciiFileSearchConditions = value; }
+            get { return c_ZVM; }
+            set { c_ZVM = value; }
         }
 
         [Category("Reconnection")]
@@ -454,14 +453,14 @@ namespace ComponentPro.Net
         [DefaultValue(0)]
         public int ReconnectionMaxRetries
         {
-            get { return _reconnectionMaxRetries; }
+            get { return c_AWM; }
             set
             {
                 // Only 0 to 100 retries are accepted; 0 turns reconnection off.
                 if (value < 0 || value > 100)
                     throw new ArgumentOutOfRangeException("value", "Argument is out of range of valid values.");
 
-                _reconnectionMaxRetries = value;
+                c_AWM = value;
             }
         }
 
@@ -470,7 +469,7 @@ namespace ComponentPro.Net
         [Category("Reconnection")]
         public int ReconnectionFailureDelay
         {
-            get { return _reconnectionFailureDelay; }
+            get { return c_BWM; }
             set
             {
                 // The upper bound can never be exceeded by an int, so in practice only negative
@@ -478,7 +477,7 @@ namespace ComponentPro.Net
                 if (value < 0 || value > int.MaxValue)
                     throw new ArgumentOutOfRangeException("value", "Argument is out of range of valid values.");
 
-                _reconnectionFailureDelay  = value;
+                c_BWM  = value;
             }
         }
 
@@ -519,8 +518,8 @@ namespace ComponentPro.Net
             set
             {
                 base.TraceSource = value;
-                if (_connection != null)
-                    _connection.CoreTraceSource = value;
+                if (c_HRD != null)
+                    c_HRD.CoreTraceSource = value;
             }
         }
 
@@ -537,12 +536,12 @@ namespace ComponentPro.Net
             set
             {
                 base.TraceListenerManager = value;
-                if (_connection != null)
-                    _connection.CoreTraceListeners = value;
+                if (c_HRD != null)
+                    c_HRD.CoreTraceListeners = value;
             }
         }
 
-        internal void TraceData(TraceEventType eventType, CommandType id, string message)
+        internal void c_J7C(TraceEventType eventType, c_VZ id, string message)
         {
             // Without a listener manager, tracing does nothing. The instance itself serves as the
             // source when no TraceSource is set.
@@ -550,13 +549,13 @@ namespace ComponentPro.Net
                 TraceListenerManager.WriteLine(TraceSource ?? this, eventType, id.ToString(), message);
         }
 
-        internal void TraceData(TraceEventType eventType, CommandType id, string format, params object[] args)
+        internal void c_J7C(TraceEventType eventType, c_VZ id, string format, params object[] args)
         {
             if (TraceListenerManager != null)
                 TraceListenerManager.WriteLine(TraceSource ?? this, eventType, id.ToString(), format, args);
         }
 
-        internal void TraceData(TraceEventType eventType, CommandType id, string message, byte[] dataBuffer, int offset, int count)
+        internal void c_J7C(TraceEventType eventType, c_VZ id, string message, byte[] dataBuffer, int offset, int count)
         {
             if (TraceListenerManager != null)
                 TraceListenerManager.WriteLine(TraceSource ?? this, eventType, id.ToString(), message, dataBuffer, offset, count);

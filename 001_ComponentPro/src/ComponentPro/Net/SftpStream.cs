@@ -198,7 +198,7 @@ namespace ComponentPro.Net
 	    }
 
         /// <summary>Moves to the end of the file and switches to append mode.</summary>
-        internal void PrepareForAppend()
+        internal void c_R2W()
         {
             // The current size is read from the server, and writing starts there.
             _position = _sftp.c_R5W(_handle, c_JVW.c_KVW, true, null).Length;

@@ -13,6 +13,7 @@ namespace ComponentPro.Net
       private string linkPath;
 
       public SftpSymlinkPacketRequest(uint id, string path1, string path2, bool getPath1)
+          : base((byte)PacketType.Symlink)
       {
           this.id = id;
           if (getPath1)
@@ -33,14 +34,14 @@ namespace ComponentPro.Net
               this.id, this.targetPath, this.linkPath);
       }
 
-      public override void Encode(SftpPacketWriter writer)
+      public override void c_CHA(SftpPacketWriter writer)
       {
-          SftpPacketRequest.Encode(writer, (byte)PacketType.SSH_FXP_SYMLINK);
-          SftpPacketRequest.Encode(writer, this.id);
+          SftpPacketRequest.c_CHA(writer, (byte)PacketType.Symlink);
+          SftpPacketRequest.c_CHA(writer, this.id);
           // The target is written before the link path. Swapping the two would create the link in
           // the wrong place.
-          SftpPacketRequest.Encode(writer, this.targetPath);
-          SftpPacketRequest.Encode(writer, this.linkPath);
+          SftpPacketRequest.c_CHA(writer, this.targetPath);
+          SftpPacketRequest.c_CHA(writer, this.linkPath);
       }
   }
 }
