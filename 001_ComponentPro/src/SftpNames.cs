@@ -1,3 +1,4 @@
+global using EnumerationStatus = ComponentPro.IO.ControllingAsyncOpWrapper;
 global using c_V1W = SftpSubsystem;
 global using c_A2W = SftpHandle;
 global using c_DZW = SftpTransferRequest;

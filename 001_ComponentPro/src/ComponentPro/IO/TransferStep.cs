@@ -53,6 +53,19 @@ namespace ComponentPro.IO
             this.errorCode = errorCode;
         }
 
+        // Whether the step restores the source's file properties on the item it works on.
+        internal bool restoreFileProperties;
+
+        // A step given a file info instead of a path works on the info's path.
+        internal TransferStep(string path, FileInfoBase fileInfo, bool isSourcePath, bool restoreFileProperties, AsyncOperation asyncOp,
+            FileSystem fileSystem, ProgressFileItem item, TransferConfirmNextActions extraActions, TransferState startState,
+            TransferState endState, TransferState errorState, TransferConfirmReason confirmReason, FileSystemExceptionStatus errorCode)
+            : this(path ?? (fileInfo == null ? null : fileInfo.FullName), isSourcePath, asyncOp, fileSystem, item, extraActions,
+                startState, endState, errorState, confirmReason, errorCode)
+        {
+            this.restoreFileProperties = restoreFileProperties;
+        }
+
         // The item the step works on next; its path replaces any path given before.
         internal ProgressFileItem c_F4K
         {

@@ -138,8 +138,8 @@ namespace ComponentPro.Net
                 }
                 catch (Exception ex)
                 {
-                    // c_DWM runs on every failed attempt, before the retry limit is checked.
-                    c_DWM();
+                    // RecordConnectionTime runs on every failed attempt, before the retry limit is checked.
+                    RecordConnectionTime();
                     attempts++;
                     // Stop retrying once the limit is passed, or when the new error is not a
                     // connection loss. In that case the new error, not the original one,

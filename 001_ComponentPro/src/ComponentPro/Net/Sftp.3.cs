@@ -94,7 +94,7 @@ namespace ComponentPro.Net
         /// </summary>
         private ExtendedAsyncResult<long> DownloadFileAsyncCore(string remotePath, string localPath, long remoteOffset, long localOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
         {
-            ValidateDownloadFileParameters(remotePath, localPath, remoteOffset, localOffset, length);
+            c_MWM(remotePath, localPath, remoteOffset, localOffset, length);
             // Parameters are checked synchronously first, so an invalid path or offset throws here
             // and nothing is queued. The argument array order (remote path, local path, remote
             // offset, local offset, length) differs from the public signature only in naming, not
@@ -107,7 +107,7 @@ namespace ComponentPro.Net
         /// </summary>
         private ExtendedAsyncResult<long> DownloadFileAsyncCore(string remotePath, Stream outputStream, long remoteOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
         {
-            ValidateDownloadFileParameters(remotePath, outputStream, remoteOffset, length);
+            c_MWM(remotePath, outputStream, remoteOffset, length);
             // The stream variant carries no local offset, so its array holds four values; keep it
             // in step with the code passed alongside it, which differs from the file-path variant.
             return AsyncOperationHelper.ExecuteAsync<long>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 18, new object[] { remotePath, outputStream, remoteOffset, length });
@@ -400,7 +400,7 @@ namespace ComponentPro.Net
             // ValidateRemoteAbsolutePath may rewrite remotePath through the ref argument, and its
             // return value decides whether the directory's own name becomes the first level under
             // the destination.
-            bool includeBaseDirectory = ValidateRemoteAbsolutePath(ref remotePath);
+            bool includeBaseDirectory = IsBaseDirectoryNameMissing(ref remotePath);
             return Download(remotePath, includeBaseDirectory, null, localPath, options, threads, waitForThreads);
         }
 
@@ -420,7 +420,7 @@ namespace ComponentPro.Net
             TransferOptions options = new TransferOptions(null, FileOverwriteMode.Overwrite);
             // The path is rewritten by ref before it is used, so the downstream call sees the
             // adjusted path, not the caller's.
-            bool includeBaseDirectory = ValidateRemoteAbsolutePath(ref remotePath);
+            bool includeBaseDirectory = IsBaseDirectoryNameMissing(ref remotePath);
             return Download(remotePath, includeBaseDirectory, null, localPath, options, threads, waitForThreads);
         }
 
@@ -495,7 +495,7 @@ namespace ComponentPro.Net
         {
             // The path adjustment must happen before the call below, which receives the modified
             // remotePath and the flag it produced.
-            bool includeBaseDirectory = ValidateRemoteAbsolutePath(ref remotePath);
+            bool includeBaseDirectory = IsBaseDirectoryNameMissing(ref remotePath);
             return Download(remotePath, includeBaseDirectory, null, localPath, options, 0, false);
         }
 
@@ -535,7 +535,7 @@ namespace ComponentPro.Net
         {
             // The base-directory flag comes from the path itself rather than from the caller; use
             // the overload below to choose it explicitly.
-            bool includeBaseDirectory = ValidateRemoteAbsolutePath(ref remotePath);
+            bool includeBaseDirectory = IsBaseDirectoryNameMissing(ref remotePath);
             return Download(remotePath, includeBaseDirectory, localPath, recursive, fileExistsAction, symlinksResolveAction);
         }
 
@@ -578,7 +578,7 @@ namespace ComponentPro.Net
             TransferOptions options = new TransferOptions(searchCondition, FileOverwriteMode.Overwrite);
             // Options are built before the path is adjusted; the order does not matter as the two
             // do not depend on each other.
-            bool includeBaseDirectory = ValidateRemoteAbsolutePath(ref remotePath);
+            bool includeBaseDirectory = IsBaseDirectoryNameMissing(ref remotePath);
             return Download(remotePath, includeBaseDirectory, null, localPath, options, 0, false);
         }
 
@@ -729,7 +729,7 @@ namespace ComponentPro.Net
         {
             // Local paths are checked through DiskFileSystem.Default rather than this instance, so
             // the local rules for absolute paths apply; localPath may be rewritten by ref.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return Upload(localPath, includeBaseDirectory, null, remotePath, options, threads, waitForThreads);
         }
 
@@ -750,7 +750,7 @@ namespace ComponentPro.Net
             TransferOptions options = new TransferOptions(null, FileOverwriteMode.Overwrite);
             // Same local path adjustment as the other upload overloads; the returned flag controls
             // whether the local directory's name is created under remotePath.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return Upload(localPath, includeBaseDirectory, null, remotePath, options, threads, waitForThreads);
         }
 
@@ -769,7 +769,7 @@ namespace ComponentPro.Net
             TransferOptions options = new TransferOptions(searchCondition, FileOverwriteMode.Overwrite);
             // localPath is rewritten before the upload call; the blocking path passes 0 threads
             // and false for waitForThreads.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return Upload(localPath, includeBaseDirectory, null, remotePath, options, 0, false);
         }
 
@@ -789,7 +789,7 @@ namespace ComponentPro.Net
         {
             // The flag from the path check is forwarded to the overload that builds options from
             // recursive and fileExistsAction.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return Upload(localPath, includeBaseDirectory, remotePath, recursive, fileExistsAction);
         }
 
@@ -898,7 +898,7 @@ namespace ComponentPro.Net
         {
             // The adjusted localPath and its base-directory flag replace the caller's values
             // before uploading.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return Upload(localPath, includeBaseDirectory, null, remotePath, options, 0, false);
         }
 
@@ -995,7 +995,7 @@ namespace ComponentPro.Net
         {
             // The local path check happens before any validation in the core overload, so a
             // rewritten localPath is what gets validated and scheduled.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return UploadAsync(localPath, includeBaseDirectory, null, remotePath, options, callback, userState);
         }
 
@@ -1050,7 +1050,7 @@ namespace ComponentPro.Net
         {
             // localPath is adjusted by ref, then passed with its flag into the overload that
             // builds TransferOptions.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return UploadAsync(localPath, includeBaseDirectory, remotePath, recursive, fileExistsAction, callback, userState);
         }
 
@@ -1168,7 +1168,7 @@ namespace ComponentPro.Net
             TransferOptions options = new TransferOptions(searchCondition, FileOverwriteMode.Overwrite);
             // The path is adjusted after the options are made; the search condition may be null,
             // which means no filtering.
-            bool includeBaseDirectory = DiskFileSystem.Default.ValidateRemoteAbsolutePath(ref localPath);
+            bool includeBaseDirectory = DiskFileSystem.Default.IsBaseDirectoryNameMissing(ref localPath);
             return UploadAsync(localPath, includeBaseDirectory, null, remotePath, options, callback, userState);
         }
 

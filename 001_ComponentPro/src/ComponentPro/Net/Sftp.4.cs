@@ -107,7 +107,7 @@ namespace ComponentPro.Net
 			// c_R2K may rewrite remotePath through the ref parameter, and its result decides
 			// whether the base directory itself is transferred. The call must come before the
 			// delegation so the adjusted path is the one passed on.
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, null, localPath, options, callback, userState);
 		}
 
@@ -151,7 +151,7 @@ namespace ComponentPro.Net
 		{
 			// Same path adjustment as the options-based overload: remotePath may change here and
 			// the include-base flag comes from it.
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, localPath, recursive, fileExistsAction, symlinksResolveAction, callback, userState);
 		}
 
@@ -310,7 +310,7 @@ namespace ComponentPro.Net
 			// This overload always overwrites existing local files. Only the search condition
 			// comes from the caller.
 			TransferOptions options = new TransferOptions(searchCondition, FileOverwriteMode.Overwrite);
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, null, localPath, options, callback, userState);
 		}
 
@@ -352,7 +352,7 @@ namespace ComponentPro.Net
 			// With no search condition and overwrite mode, every item under remotePath is
 			// downloaded and existing files are replaced.
 			TransferOptions options = new TransferOptions(null, FileOverwriteMode.Overwrite);
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, null, localPath, options, callback, userState);
 		}
 
@@ -827,7 +827,7 @@ namespace ComponentPro.Net
 				connection.Encoding = this.c_VEC;
 				// Connection options come from c_R7E even when a separate config was passed. The
 				// config only supplies Parameters.
-				connection.Options = this.c_R7E.c_HZW();
+				connection.Options = this.c_R7E.GetSshOptions();
 				connection.Negotiate();
 				this.c_HRD = connection;
 				// c_B0W is true here, unlike in AttachSession, because this instance created the

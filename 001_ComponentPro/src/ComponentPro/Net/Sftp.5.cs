@@ -122,7 +122,7 @@ namespace ComponentPro.Net
 				if (c_J == RemoteFileSystemState.Disposed)
 					throw new ObjectDisposedException(c_YTA);
 
-				c_K7E();
+				EnsureConnected();
 			}
 			finally
 			{
@@ -263,7 +263,7 @@ namespace ComponentPro.Net
 				c_V1W client;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 
 					c_HWK(asyncOp);
@@ -542,7 +542,7 @@ namespace ComponentPro.Net
 				string absolutePath;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					absolutePath = c_RAM(null, path, true);
 				}
@@ -558,7 +558,7 @@ namespace ComponentPro.Net
 				SftpFileInfo info = client.c_F9H(absolutePath, quiet, statLink, useAttributes, c_JVW.c_WVW, out result, c_X0M, includePath ? absolutePath : null, asyncOp);
 
 				if (info != null)
-					info.c_M2W(c_D0W, c_R7E.TreatUnknownItemsAsFiles);
+					info.FixAttributesForServer(c_D0W, c_R7E.TreatUnknownItemsAsFiles);
 
 				return info;
 			}
@@ -590,7 +590,7 @@ namespace ComponentPro.Net
 				c_EWK state;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					state = c_HWK(asyncOp);
 
@@ -741,7 +741,7 @@ namespace ComponentPro.Net
 				Monitor.Enter(obj = c_Q);
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					state = c_HWK(asyncOp);
 
@@ -852,7 +852,7 @@ namespace ComponentPro.Net
 				c_EWK state;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					state = c_HWK(asyncOp);
 
@@ -898,7 +898,7 @@ namespace ComponentPro.Net
 							{
 								if (name.Length > 2 || name[0] != '.' || (name.Length == 2 && name[1] != '.'))
 								{
-									string line = info.c_O2W(now);
+									string line = info.ToListingLine(now);
 									bool skip;
 									more = c_N2W(out skip, info, line, state, condition, false, null);
 									if (!skip)
@@ -1090,7 +1090,7 @@ namespace ComponentPro.Net
 			SecureShellConnection connection;
 			try
 			{
-				c_K7E();
+				EnsureConnected();
 				connection = c_HRD;
 			}
 			finally
@@ -1135,7 +1135,7 @@ namespace ComponentPro.Net
 						credentials.TargetName = ServerName;
 					}
 
-					c_HRD.Options = c_R7E.c_HZW();
+					c_HRD.Options = c_R7E.GetSshOptions();
 
 					c_HRD.c_PVD("", null, null, credentials, false, null, asyncOp);
 
@@ -1195,7 +1195,7 @@ namespace ComponentPro.Net
 						throw new InvalidOperationException("Already authenticated to the server.");
 					}
 
-					c_HRD.Options = c_R7E.c_HZW();
+					c_HRD.Options = c_R7E.GetSshOptions();
 
 					c_HRD.c_PVD(userName, password, privateKey, null, false, keyboardInteractiveHandler, asyncOp);
 
@@ -1285,7 +1285,7 @@ namespace ComponentPro.Net
 				c_V1W client;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					path = GetAbsolutePath(path);
 				}

@@ -108,7 +108,7 @@ namespace ComponentPro.Net
                 }
             }
 
-            fi.ParseEx(c_D0W, c_R7E.TreatUnknownItemsAsFiles);
+            fi.FixAttributesForServer(c_D0W, c_R7E.TreatUnknownItemsAsFiles);
 
             // In a recursive listing, directories skip the search condition so that subdirectories
             // are still descended into; files, and every item in a flat listing, must match the
@@ -167,7 +167,7 @@ namespace ComponentPro.Net
                 // lock.
                 lock (c_Q)
                 {
-                    CheckConnectionStatus();
+                    EnsureAuthenticated();
                     _SFTP = c_JFL;
                     destPath = GetAbsolutePath(asyncItem.DestinationFileInfo.FullName);
                 }
@@ -416,7 +416,7 @@ namespace ComponentPro.Net
                 c_V1W _SFTP;
                 lock (c_Q)
                 {
-                    CheckConnectionStatus();
+                    EnsureAuthenticated();
                     _SFTP = c_JFL;
                     remotePath = GetAbsolutePath(remotePath);
                 }
@@ -445,7 +445,7 @@ namespace ComponentPro.Net
                 c_V1W _SFTP;
                 lock (c_Q)
                 {
-                    CheckConnectionStatus();
+                    EnsureAuthenticated();
                     _SFTP = c_JFL;
                     oldRemotePath = GetAbsolutePath(oldRemotePath);
                     newRemotePath = GetAbsolutePath(newRemotePath);
@@ -469,7 +469,7 @@ namespace ComponentPro.Net
                 c_V1W _SFTP;
                 lock (c_Q)
                 {
-                    CheckConnectionStatus();
+                    EnsureAuthenticated();
                     _SFTP = c_JFL;
                     serverPath = GetAbsolutePath(serverPath);
                 }
@@ -510,7 +510,7 @@ namespace ComponentPro.Net
                 c_V1W _SFTP;
                 lock (c_Q)
                 {
-                    CheckConnectionStatus();
+                    EnsureAuthenticated();
                     _SFTP = c_JFL;
                     path = GetAbsolutePath(path);
                 }
@@ -533,7 +533,7 @@ namespace ComponentPro.Net
                 c_V1W _SFTP;
                 lock (c_Q)
                 {
-                    CheckConnectionStatus();
+                    EnsureAuthenticated();
                     _SFTP = c_JFL;
                     path = GetAbsolutePath(path);
                 }
@@ -559,7 +559,7 @@ namespace ComponentPro.Net
                 c_J = s;
 
                 OnStateChanged(new RemoteFileSystemStateChangedEventArgs
-                (old, s, asyncOp));
+                (old, s));
             }
         }
 
@@ -690,7 +690,7 @@ namespace ComponentPro.Net
                 c_X0M = detectedOs;
             }
 
-            InitializeFileTransfer(asyncOp);
+            c_X1W(asyncOp);
         }
 
         string c_Y1W(string serverPath, AsyncOperation asyncOp)
@@ -721,7 +721,7 @@ namespace ComponentPro.Net
             }
 
             if (newPath == null)
-                newPath = RealPathManual(serverPath);
+                newPath = c_RAM(null, serverPath, true);
 
             // serverPath cannot end with / unless it is the root.
             newPath = newPath.TrimEnd(new char[] { '/' });
@@ -762,11 +762,11 @@ namespace ComponentPro.Net
 
                 // The request is sent only if at least one time was set; a failure is logged and
                 // the transfer still counts as successful.
-                if (filePropertiesSettings.Flags != SftpFileAttributesFlags.None)
+                if (filePropertiesSettings.Flags != 0)
                 {
                     try
                     {
-                        SetRemoteAttributes(destPath, filePropertiesSettings, asyncOp);
+                        c_UUW(destPath, filePropertiesSettings, asyncOp);
                     }
                     catch (Exception x)
                     {
@@ -1002,7 +1002,7 @@ namespace ComponentPro.Net
         internal void Connect(string serverName, int serverPort, SecureShellConfig ssh)
         {
             ValidateServerArgument(ref serverName, serverPort);
-            Connect(serverName, serverPort, ssh, null);
+            ConnectCore(serverName, serverPort, ssh, null);
         }
 
         void IRemoteFileSystem.Connect(params object[] parameters)
@@ -1069,7 +1069,7 @@ namespace ComponentPro.Net
         /// </remarks>
         public void Disconnect()
         {
-            Disconnect(null);
+            CloseConnectionSync(null);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace ComponentPro.Net
 				{
 					throw new ArgumentException("There is one parameter. First parameter should be an instance of the SecureShellGssApiCredentials class", "parameters");
 				}
-				this.Authenticate(credentials, null);
+				this.AuthenticateCore(credentials, null);
 			}
 			else
 			{
@@ -45,7 +45,7 @@ namespace ComponentPro.Net
                     string pw = parameters[1] as string;
                     ki = parameters[1] as KeyboardInteractiveAuthenticationEventHandler;
                     key = parameters[1] as SecureShellPrivateKey;
-                    Authenticate(userName, pw, key, ki, null);
+                    AuthenticateCore(userName, pw, key, ki, null);
 				}
 				else if (parameters.Length == 3)
 				{
@@ -59,7 +59,7 @@ namespace ComponentPro.Net
 					ki = parameters [2] as KeyboardInteractiveAuthenticationEventHandler;
                     if (key != null || ki != null)
                     {
-                        Authenticate(userName, pw, key, ki, null);
+                        AuthenticateCore(userName, pw, key, ki, null);
                         return;
                     }
 
@@ -84,7 +84,7 @@ namespace ComponentPro.Net
 					ki = parameters[3] as KeyboardInteractiveAuthenticationEventHandler;
 					if (key != null)
 					{
-						Authenticate(userName, password, key, ki, null);
+						AuthenticateCore(userName, password, key, ki, null);
 						return;
 					}
 
@@ -130,7 +130,7 @@ namespace ComponentPro.Net
 				throw new ArgumentNullException("password");
 			}
 
-			Authenticate(userName, password, null, null, null);
+			AuthenticateCore(userName, password, null, null, null);
 		}
 
 		/// <summary>
@@ -178,7 +178,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("keyboardInteractiveAuthenticationHandler");
             }
 
-            Authenticate(userName, password, null, keyboardInteractiveAuthenticationHandler, null);
+            AuthenticateCore(userName, password, null, keyboardInteractiveAuthenticationHandler, null);
         }
 
 		/// <summary>
@@ -256,7 +256,7 @@ namespace ComponentPro.Net
 			{
 				key = new SecureShellPrivateKey(privateKeyFilePath, passphrase);
 			}
-			Authenticate(userName, password, key, null, null);
+			AuthenticateCore(userName, password, key, null, null);
 		}
 
 		/// <summary>
@@ -292,7 +292,7 @@ namespace ComponentPro.Net
             {
                 key = new SecureShellPrivateKey(privateKeyStream, passphrase);
             }
-            Authenticate(userName, password, key, null, null);
+            AuthenticateCore(userName, password, key, null, null);
 		}
 
 		/// <summary>
@@ -320,7 +320,7 @@ namespace ComponentPro.Net
 		    {
                 throw new ArgumentNullException("privateKey");
 		    }
-            Authenticate(userName, null, privateKey, null, null);
+            AuthenticateCore(userName, null, privateKey, null, null);
 		}
 
 		/// <summary>
@@ -349,7 +349,7 @@ namespace ComponentPro.Net
             {
                 throw new ArgumentException("Either private key or password must be specified.");
             }
-            Authenticate(userName, password, privateKey, null, null);
+            AuthenticateCore(userName, password, privateKey, null, null);
 		}
 
 		/// <summary>
@@ -364,7 +364,7 @@ namespace ComponentPro.Net
 				throw new ArgumentNullException("credentials");
 			}
 
-			Authenticate(credentials, null);
+			AuthenticateCore(credentials, null);
 		}
 
 
@@ -395,7 +395,7 @@ namespace ComponentPro.Net
 			{
 				throw new InvalidOperationException("Not authenticated to the server.");
 			}
-			ReuseConnection(connection, null);
+			AttachSession(connection, null);
 		}
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace ComponentPro.Net
 			{
                 throw new InvalidOperationException("Not authenticated to the server.");
 			}
-			ReuseConnection(sshClient.Connection, null);
+			AttachSession(sshClient.Connection, null);
 		}
 
 		#endregion
@@ -484,7 +484,7 @@ namespace ComponentPro.Net
                 {
                     throw new InvalidOperationException("Not authenticated to the server.");
                 }
-                ReuseConnection(value, null);
+                AttachSession(value, null);
             }
         }
 

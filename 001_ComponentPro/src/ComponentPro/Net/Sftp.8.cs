@@ -97,12 +97,12 @@ namespace ComponentPro.Net
 			c_C6M = FileSystem.EnsureFileSystemConnection( this, conn, authn );
 		}
 
-		internal override void ProcessTransferException(
+		internal override void RunningLoopDone(
 			EnumerationStatus innerStatus,
 			FileSystemTransferStatistics statistics,
 			AsyncOperation asyncOp )
 		{
-			base.ProcessTransferException( innerStatus, statistics, asyncOp );
+			base.RunningLoopDone( innerStatus, statistics, asyncOp );
 
 			// Cleanup after a failed transfer runs only when LoopsTotal is zero; while loops
 			// remain, the connection is kept open for them.
@@ -738,17 +738,17 @@ namespace ComponentPro.Net
 		{
             // The path is made absolute against the current remote directory before the info
             // object is built.
-            path = NormalizePath( null, path, false );
+            path = c_RAM( null, path, false );
 
             uint attributes = 0;
 			// Only the directory flag is set; every other attribute starts at zero because nothing
 			// was read from the server.
 			if( !isFile )
-				attributes |= ( uint )SftpFileAttributeFlags.Directory;
+				attributes |= ( uint )SftpFileType.Directory;
 
 			SftpFileAttributes attrs = new SftpFileAttributes( attributes );
 			// A size of -1 marks the size as unknown, since no server request is made here.
-			attrs.FileSize = -1;
+			attrs.Size = -1;
 
 			SftpFileInfo fileInfo = new SftpFileInfo( this, path, attrs );
 			return fileInfo;
@@ -1123,7 +1123,7 @@ namespace ComponentPro.Net
         {
             // Relative paths are resolved against the current remote directory; absolute paths are
             // normalized as given.
-            return NormalizePath( null, path, false );
+            return c_RAM( null, path, false );
         }
 
         /// <summary>

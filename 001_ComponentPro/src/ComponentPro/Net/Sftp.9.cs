@@ -188,7 +188,7 @@ namespace ComponentPro.Net
       /// <returns>Raw names of files and directories in the current working directory.</returns>
       public string[] ListRawName()
       {
-          return ListRawNameSync(null, null, null);
+          return GetRawListCore(null, null, null);
       }
 
       /// <summary>
@@ -198,7 +198,7 @@ namespace ComponentPro.Net
       /// <returns>Raw names of files and directories in the specified path.</returns>
       public string[] ListRawName(string path)
       {
-          return ListRawNameSync(path, null, null);
+          return GetRawListCore(path, null, null);
       }
 
       /// <summary>
@@ -210,7 +210,7 @@ namespace ComponentPro.Net
       /// <returns>Raw names of files and directories in the specified path.</returns>
       public string[] ListRawName(string path, SearchCondition searchCondition)
       {
-          return ListRawNameSync(path, searchCondition, null);
+          return GetRawListCore(path, searchCondition, null);
       }
 
       /// <summary>
@@ -418,9 +418,9 @@ namespace ComponentPro.Net
           MultiFileOperationOptions options = new MultiFileOperationOptions(buildTree, recursive, searchCondition, resolveAction);
           SetMultipleFilesAttributesControl controls = new SetMultipleFilesAttributesControl(attributes,
               true, operation, this, null);
-          return CopyMultipleFiles(MultipleFilesOperationType.SetAttributes, this, remotePath, false, filesToSet, options,
+          return ProcessMultipleFiles(OperationKind.Primary, this, remotePath, false, filesToSet, options,
               threadId, ignoreCurrentDir,
-              controls, controls, controls, TransferOperationKind.SetMultipleFileAttributes, operation);
+              controls, controls, controls, MultiFileProcessMode.None, operation);
       }
 
       /// <summary>
@@ -477,7 +477,7 @@ namespace ComponentPro.Net
           CheckSetMultipleFilesAttributesParameters(remotePath, filesToSet, attributes);
           // The argument array order must match what the async worker callback unpacks: path,
           // files, attributes, buildTree, recursive, condition, resolve action.
-          return AsyncProcessManager.BeginCoreOperation<FileSystemTransferStatistics>(this, callback, userState, setMultipleFilesAttributesAsyncWorkerCallback,
+          return AsyncProcessManager.BeginCoreOperation<FileSystemTransferStatistics>(this, callback, userState, m_DISPATCHER,
               (int)TransferControl.SetMultipleFileAttributes,
               new object[] { remotePath, filesToSet, attributes, buildTree, recursive, 
                   searchCondition, SymlinksResolveAction.Skip });
@@ -994,7 +994,7 @@ namespace ComponentPro.Net
           public SetMultipleFilesAttributesControl(SftpFileAttributes attributes, bool restoreFileProperties, AsyncOperation operation,
               FileSystem fileSystem, ProgressFileItem fileItem)
               : base(null, null, true, restoreFileProperties,
-              operation, fileSystem, fileItem, TransferConfirmNextActions.None,
+              operation, fileSystem, fileItem, (TransferConfirmNextActions)0,
               TransferState.SettingFilePermission, TransferState.FilePermissionSet, TransferState.SetFilePermissionFailed,
               TransferConfirmReason.SetFilePermissionsFailed, FileSystemExceptionStatus.CannotSetFilePermissions)
           {
@@ -1009,7 +1009,7 @@ namespace ComponentPro.Net
               return TransferConfirmAction.TransferCompleted;
           }
 
-          public override string GetFriendlyErrorMessage()
+          internal override string GetErrorMessage()
           {
               return string.Format("Unable to {0} file or directory '{1}'.", "set file attributes", filePath);
           }

@@ -239,7 +239,7 @@ namespace ComponentPro.Net
         public ExtendedAsyncResult<Stream> GetDownloadStreamAsync(string remotePath, SeekOrigin origin, long offset, ExtendedAsyncCompletedEventHandler<Stream> callback, object userState)
         {//validate parameter
             ValidatePath(remotePath, "remotePath");
-            Args.CheckPositionRange(origin, offset, "offset");
+            StreamUtil.CheckArguments(origin, offset, "offset");
 
             return CommandAsyncHelper.BeginExecute<Stream>(this, callback, userState, OnAsyncComplete, 
                 CommandType.Download, remotePath, origin, offset);
@@ -341,7 +341,7 @@ namespace ComponentPro.Net
             if (!IsConnected) return null;
 
             // Probes the socket; a null result means the connection is still alive.
-            SocketException socketException = CheckClientLivenessAndReturnReceiveException(null);
+            SocketException socketException = CheckConnection(null);
             if (socketException == null)
             {
                 connected = true;
@@ -586,25 +586,25 @@ namespace ComponentPro.Net
             if (parts <= 0)
                 throw new ArgumentOutOfRangeException("parts");
 
-            CheckMultipartDownloadArgument(remotePath, localPath, remoteOffset, localOffset, length);
+            c_MWM(remotePath, localPath, remoteOffset, localOffset, length);
 
             // Runs before any remote call below, so that a connection left in a fatal state is
             // re-established first.
-            CheckFatalErrorStateAndForceReconnect();
+            c_SUW(null);
 
             ManualResetEvent ar = new ManualResetEvent(false);
 
-            MultiPartDownloadContext context = new MultiPartDownloadContext();
-            context.ar = ar;
-            context.fileSystem = this;
+            MultiPartDownloadState context = new MultiPartDownloadState();
+            context.completedEvent = ar;
+            context.client = this;
             // Records the current remote directory for the part threads to use.
-            context.originalWorkDir = this.GetCurrentDirectorySync(null);
+            context.currentDirectory = this.GetCurrentDirectorySync(null);
             context.useMultipleConnections = useMultipleConnections;
-            context.downloadCompletedEventHandler = downloadCompletedEventHandler;
+            context.completedHandler = downloadCompletedEventHandler;
 
             context.errorHandler = errorHandler;
 
-            context.transferStat = FileSystemTransferStatistics.GetStatistics(
+            context.fileItem = FileSystemTransferStatistics.CreateProgressItem(
                 null, this, null,
                 remotePath, null,
                 remoteOffset,
@@ -615,27 +615,27 @@ namespace ComponentPro.Net
 
             // The range runs from remoteOffset to the end of the remote file, so an offset past
             // the end gives a negative total.
-            context.totalLength = GetFileLengthSync(remotePath, null) - remoteOffset;
+            context.totalBytes = GetFileLengthSync(remotePath, null) - remoteOffset;
             // A length of -1 means "to the end of the file"; any other length only shortens the
             // range and never extends it past the end.
-            if (length != -1 && length < context.totalLength) context.totalLength = length;
+            if (length != -1 && length < context.totalBytes) context.totalBytes = length;
             // Integer division drops the remainder here; the last part picks it up below so that
             // no byte is skipped.
-            context.partLength = context.totalLength / parts;
-            context.threads = new MultiPartDownloadThread[parts];
+            long partLength = context.totalBytes / parts;
+            context.workers = new MultiPartDownloadWorker[parts];
 
             bool threadStarted = false;
             for (int i = 0; i < parts; i++)
             {
                 Stream stream = null;
 
-                MultiPartDownloadThread item = new MultiPartDownloadThread(context, i, remotePath);
-                context.threads[i] = item;
+                MultiPartDownloadWorker item = new MultiPartDownloadWorker(context, i, remotePath);
+                context.workers[i] = item;
 
                 // Part i starts partLength*i bytes into the remote range, and the local stream
                 // below uses the same step from localOffset, so the bytes land at matching
                 // positions.
-                item.remoteOffset = remoteOffset + context.partLength*i;
+                item.offset = remoteOffset + partLength*i;
 
                 bool writeFailed = false;
                 // This loop runs again only when the error handler sets Retry; any other path
@@ -647,7 +647,7 @@ namespace ComponentPro.Net
                         // Every part opens its own write stream on the same local file, each
                         // positioned at its own offset.
                         stream = DiskFileSystem.Default.GetStreamForWriting(DiskFileSystem.Default.CreateFileInfo(localPath, true),
-                            localOffset + context.partLength * i, null);
+                            localOffset + partLength * i, null);
                     }
                     catch (Exception ex)
                     {
@@ -668,9 +668,9 @@ namespace ComponentPro.Net
                         // A part that cannot open its stream counts as finalized with a fatal
                         // error and never starts a thread, so the completion logic does not wait
                         // for it.
-                        item.exception = ex;
-                        context.fatalError = true;
-                        context.finalized++;
+                        item.error = ex;
+                        context.failed = true;
+                        context.finishedCount++;
                         writeFailed = true;
                         break;
                     }
@@ -681,17 +681,17 @@ namespace ComponentPro.Net
                 if (writeFailed)
                     continue;
 
-                item.stream = stream;
+                item.output = stream;
 
                 // The last part takes whatever the earlier parts leave. Example: totalLength 10 in
                 // 3 parts gives partLength 3, so the last part is 10 - 3*2 = 4 bytes.
                 if (i == (parts -1))
-                    item.length = (context.totalLength) - (context.partLength * (parts - 1));
+                    item.length = (context.totalBytes) - (partLength * (parts - 1));
                 else
-                    item.length = context.partLength;
+                    item.length = partLength;
 
                 // Each part runs on its own thread, and the threads share the context object.
-                Thread t = new Thread(item.ThreadProc);
+                Thread t = new Thread(item.Run);
                 t.Start();
                 threadStarted = true;
             }
@@ -715,8 +715,8 @@ namespace ComponentPro.Net
             Exception[] exceptions = new Exception[parts];
             for (int i = 0; i < parts; i++)
             {
-                MultiPartDownloadThread mpdt = context.threads[i];
-                exceptions[i] = mpdt.exception;
+                MultiPartDownloadWorker mpdt = context.workers[i];
+                exceptions[i] = mpdt.error;
             }
 
             MultiPartDownloadResult ret = new MultiPartDownloadResult(0, exceptions);
@@ -731,7 +731,7 @@ namespace ComponentPro.Net
         {
             // Fatal errors skip the transfer-confirm event, so handlers are not asked to confirm
             // an operation that cannot continue.
-            if (e.Exception != null && IsFatalError(e.Exception, e.AsyncOp))
+            if (e.Exception != null && c_LXM(e.Exception, e.AsyncOperation))
                 return;
 
             base.OnTransferConfirm(e);
@@ -766,7 +766,7 @@ namespace ComponentPro.Net
 
         public bool IsFatalError(Exception ex)
         {
-            return IsFatalError(ex, null);
+            return c_LXM(ex, null);
         }
 
         bool encounteredFatalError;

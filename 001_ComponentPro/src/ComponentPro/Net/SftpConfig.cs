@@ -389,6 +389,15 @@ namespace ComponentPro.Net
             }
         }
 
+        // Set to skip the open-as-directory check that stands in for a failed stat on some servers.
+        internal bool c_D3W { get; set; }
+
+        // Set when an upload from offset 0 must not truncate the remote file first.
+        public bool UseSeekableInStream { get; set; }
+
+        // Set to upload in fixed 4096-byte blocks.
+        public bool DisableCompression { get; set; }
+
         /// <summary>
         /// Shallow copy. Fields declared here are all value types, so changing the clone leaves
         /// this instance unchanged.

@@ -26,6 +26,11 @@ namespace ComponentPro.Net
         private const uint SSH_FX_WRITE_PROTECT = 12;
         private const uint SSH_FX_NO_MEDIA = 13;
 
+        internal enum StatusCode : uint
+        {
+            NO_SUCH_FILE = SSH_FX_NO_SUCH_FILE,
+        }
+
         public SftpExceptionStatus Status
         {
             get
@@ -149,13 +154,18 @@ namespace ComponentPro.Net
         }
 
         internal SftpException(SocketException inner, SftpExceptionStatus status)
-            : this(BaseSocket.GetSocketMessage(inner), inner, status)
+            : this(SocketExceptionHelper.GetSocketErrorMessage(inner), inner, status)
         {
         }
 
         /// <summary>
         /// Always gets status UnknownError through the chained constructor.
         /// </summary>
+        internal SftpException(c_BYW status)
+            : this(status.c_DYW, status.c_M1D)
+        {
+        }
+
         internal SftpException(SftpErrorInfo info)
             : this(info.Message, info.InnerException)
         {

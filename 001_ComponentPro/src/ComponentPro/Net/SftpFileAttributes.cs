@@ -358,7 +358,7 @@ namespace ComponentPro.Net
         ///   Writes the file attributes to a buffer suitable for sending
         ///   to an SFTP server.
         /// </summary>
-        internal void WriteTo(c_K8C buffer, c_GWW versionInfo)
+        internal void c_CHA(c_K8C buffer, c_GWW versionInfo)
         {
             int version = versionInfo.c_AB;
             
