@@ -364,7 +364,7 @@ internal class SftpSubsystem
 
       CheckReply(reply, typeof(c_XVW));
       c_XVW statusReply = (c_XVW)reply;
-      return new SftpFileInfo(null, null, statusReply.c_YU);
+      return new SftpFileInfo(this.sftp, "", statusReply.c_YU);
     }
 
     #endregion Stat and FStat Methods
@@ -484,7 +484,8 @@ internal class SftpSubsystem
       uint requestId = this.NextRequestId();
       c_KXW request = new c_KXW(requestId, path);
 
-      c_QQC reply = this.GetReply(request, requestId, path, asyncOperation);
+      // The link target comes back as the server gives it, not joined to the link's path.
+      c_QQC reply = this.GetReply(request, requestId, null, asyncOperation);
 
       CheckReply(reply, typeof(c_RWW));
 

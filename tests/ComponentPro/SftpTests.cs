@@ -63,16 +63,201 @@ namespace Tests.ComponentPro
             Assert.Throws<LicenseException>(() => new Sftp());
         }
 
-        [Fact]
-        public void Smoke()
+        private static byte[] Data(int length)
         {
+            byte[] data = new byte[length];
+            new Random(length).NextBytes(data);
+            return data;
+        }
+
+        /// <summary>
+        /// Runs the jobs in a fresh folder in the test user's home and removes it afterwards
+        /// (recursive DeleteDirectory).
+        /// </summary>
+        private static void InFolder(Action<SshServerFixture, Sftp, string, string> jobs)
+        {
+            string local = Path.Combine(Path.GetTempPath(), "sftp-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(local);
             using (SshServerFixture server = new SshServerFixture())
             using (Sftp sftp = Connect(server))
             {
-                Assert.True(sftp.IsAuthenticated);
-                string[] names = sftp.ListName();
-                Assert.NotNull(names);
+                string dir = sftp.CreateDirectory("sftp-test-" + Guid.NewGuid().ToString("N"));
+                try
+                {
+                    jobs(server, sftp, dir, local);
+                }
+                finally
+                {
+                    sftp.DeleteDirectory(dir, true);
+                    Assert.False(sftp.DirectoryExists(dir));
+                    Directory.Delete(local, true);
+                }
             }
+        }
+
+        /// <summary>
+        /// Host key check by the HostKeyVerifying event, logins by password, key and
+        /// keyboard-interactive; a refused host key stops the connect; sshd refuses a password
+        /// change, after which the password login works; KeepAlive and Disconnect.
+        /// </summary>
+        [Fact]
+        public void ConnectAndAuthenticate()
+        {
+            using (SshServerFixture server = new SshServerFixture("KbdInteractiveAuthentication=yes"))
+            {
+                HostKeyVerifyingEventArgs seen = null;
+                using (Sftp sftp = Connect(server, c => { }))
+                {
+                    sftp.HostKeyVerifying += (s, e) => seen = e;
+                    Assert.True(sftp.IsConnected);
+                    Assert.False(sftp.IsAuthenticated);
+                    Assert.Equal(SecureShellChangePasswordResult.Failure, sftp.ChangePassword(User, Password, "Other-Pass-2"));
+                    sftp.Authenticate(User, Password);
+                    Assert.True(sftp.IsAuthenticated);
+                    sftp.KeepAlive();
+                    sftp.Disconnect();
+                    Assert.False(sftp.IsConnected);
+                    Assert.False(sftp.IsAuthenticated);
+                }
+
+                string key = server.ClientKey("rsa");
+                using (Sftp sftp = Connect(server, c => c.Authenticate(User, new SecureShellPrivateKey(key, null))))
+                    Assert.NotEmpty(sftp.ListName());
+
+                KeyboardInteractiveRequest prompt = null;
+                using (Sftp sftp = Connect(server, c => c.Authenticate(User, (s, e) => { prompt = e.Requests[0]; prompt.Response = Password; })))
+                    Assert.True(sftp.IsAuthenticated);
+                Assert.True(prompt.IsSecret);
+
+                Sftp refusing = NewSftp();
+                refusing.HostKeyVerifying += (s, e) => { seen = e; e.Accept = false; };
+                Assert.ThrowsAny<Exception>(() => refusing.Connect(server.Host, server.Port));
+                Assert.False(refusing.IsConnected);
+                Assert.StartsWith("ssh-", seen.HostKeyAlgorithm);
+                Assert.NotNull(seen.Fingerprint);
+            }
+        }
+
+        /// <summary>
+        /// Upload and download by path and stream, listing with ListItemReceived, rename, exists,
+        /// length, times, permissions, symlinks, streams, a missing path.
+        /// </summary>
+        [Fact]
+        public void FileJobs()
+        {
+            InFolder((server, sftp, dir, local) =>
+            {
+                byte[] data = Data(100000);
+                string localFile = Path.Combine(local, "a.bin");
+                File.WriteAllBytes(localFile, data);
+                Assert.True(sftp.DirectoryExists(dir));
+
+                Assert.Equal(data.Length, sftp.UploadFile(localFile, dir + "/a.bin"));
+                Assert.Equal(5, sftp.UploadFile(new MemoryStream(Encoding.ASCII.GetBytes("hello")), dir + "/b.txt"));
+                Assert.True(sftp.FileExists(dir + "/a.bin"));
+                Assert.False(sftp.FileExists(dir + "/none"));
+                Assert.False(sftp.DirectoryExists(dir + "/a.bin"));
+                Assert.Equal(data.Length, sftp.GetFileLength(dir + "/a.bin"));
+
+                string back = Path.Combine(local, "back.bin");
+                Assert.Equal(data.Length, sftp.DownloadFile(dir + "/a.bin", back));
+                Assert.Equal(data, File.ReadAllBytes(back));
+                MemoryStream output = new MemoryStream();
+                sftp.DownloadFile(dir + "/b.txt", output);
+                Assert.Equal("hello", Encoding.ASCII.GetString(output.ToArray()));
+
+                sftp.Rename(dir + "/b.txt", dir + "/c.txt");
+                Assert.False(sftp.FileExists(dir + "/b.txt"));
+
+                int received = 0;
+                sftp.ListItemReceived += (s, e) => received++;
+                FileInfoCollection items = sftp.ListDirectory(dir);
+                Assert.Equal(new[] { "a.bin", "c.txt" }, items.Cast<FileInfoBase>().Select(i => i.Name).OrderBy(n => n).ToArray());
+                Assert.Equal(2, received);
+                Assert.Equal(new[] { "a.bin", "c.txt" }, sftp.ListName(dir).OrderBy(n => n).ToArray());
+                string[] raw = sftp.ListRawName(dir);
+                Assert.Equal(2, raw.Length);
+                Assert.Contains(raw, l => l.EndsWith(" c.txt") && l.Contains(" 5 "));
+
+                DateTime time = new DateTime(2020, 5, 6, 7, 8, 9, DateTimeKind.Local);
+                sftp.SetLastWriteTime(dir + "/c.txt", time);
+                Assert.Equal(time, sftp.GetLastWriteTime(dir + "/c.txt"));
+
+                sftp.SetFileAttributes(dir + "/c.txt", new SftpFileAttributes { Permissions = SftpFilePermissions.OwnerRead | SftpFilePermissions.OwnerWrite | SftpFilePermissions.GroupRead });
+                Assert.Equal("640", SshServerFixture.Run("stat", "-c %a " + dir + "/c.txt").Trim());
+
+                sftp.CreateSymlink(dir + "/link", "c.txt");
+                Assert.Equal("c.txt", sftp.GetSymlinkPath(dir + "/link"));
+
+                using (Stream s = sftp.GetStream(dir + "/d.txt", FileMode.Create, FileAccess.ReadWrite))
+                {
+                    s.Write(Encoding.ASCII.GetBytes("0123456789"), 0, 10);
+                    s.Seek(2, SeekOrigin.Begin);
+                    byte[] two = new byte[3];
+                    Assert.Equal(3, s.Read(two, 0, 3));
+                    Assert.Equal("234", Encoding.ASCII.GetString(two));
+                }
+                using (Stream s = sftp.GetUploadStream(dir + "/d.txt", SeekOrigin.End, 0))
+                    s.Write(Encoding.ASCII.GetBytes("AB"), 0, 2);
+                using (Stream s = sftp.GetDownloadStream(dir + "/d.txt", SeekOrigin.Begin, 8))
+                    Assert.Equal("89AB", new StreamReader(s).ReadToEnd());
+
+                SftpException missing = Assert.Throws<SftpException>(() => sftp.DownloadFile(dir + "/none", new MemoryStream()));
+                Assert.Equal(SftpExceptionStatus.ProtocolError, missing.Status);
+                Assert.Equal(SftpErrorCode.NoSuchFile, missing.Code);
+
+                Assert.True(Math.Abs(sftp.GetServerTimeDifference().TotalMinutes) < 1);
+                // The recursive delete skips symlinks, so the link goes first.
+                sftp.DeleteFile(dir + "/link");
+                sftp.DeleteFile(dir + "/a.bin");
+                Assert.False(sftp.FileExists(dir + "/a.bin"));
+            });
+        }
+
+        /// <summary>
+        /// Resuming an upload and a download from part-copied files, ASCII mode (CR LF to LF up,
+        /// LF to CR LF down, once), and a folder tree up and down.
+        /// </summary>
+        [Fact]
+        public void ResumeAsciiAndTree()
+        {
+            InFolder((server, sftp, dir, local) =>
+            {
+                byte[] data = Data(70000);
+                string localFile = Path.Combine(local, "full.bin");
+                File.WriteAllBytes(localFile, data);
+                sftp.UploadFile(new MemoryStream(data, 0, 30000), dir + "/up.bin");
+                Assert.Equal(40000, sftp.ResumeUploadFile(localFile, dir + "/up.bin"));
+                sftp.UploadFile(localFile, dir + "/down.bin");
+                string part = Path.Combine(local, "part.bin");
+                File.WriteAllBytes(part, data.Take(25000).ToArray());
+                long size;
+                Assert.Equal(45000, sftp.ResumeDownloadFile(dir + "/down.bin", part, out size));
+                Assert.Equal(data.Length, size);
+                Assert.Equal(data, File.ReadAllBytes(part));
+                Assert.Equal(data, File.ReadAllBytes(dir + "/up.bin"));
+
+                sftp.TransferType = FileTransferType.Ascii;
+                sftp.UploadFile(new MemoryStream(Encoding.ASCII.GetBytes("a\r\nb\nc")), dir + "/text.txt");
+                Assert.Equal("a\nb\nc", File.ReadAllText(dir + "/text.txt"));
+                File.WriteAllText(dir + "/text.txt", "a\nb\r\nc");
+                MemoryStream text = new MemoryStream();
+                sftp.DownloadFile(dir + "/text.txt", text);
+                Assert.Equal("a\r\nb\r\nc", Encoding.ASCII.GetString(text.ToArray()));
+                sftp.TransferType = FileTransferType.Binary;
+
+                string tree = Path.Combine(local, "tree");
+                Directory.CreateDirectory(Path.Combine(tree, "sub", "deep"));
+                File.WriteAllText(Path.Combine(tree, "one.txt"), "one");
+                File.WriteAllText(Path.Combine(tree, "sub", "deep", "two.txt"), "two");
+                sftp.Upload(tree, dir);
+                Assert.True(sftp.FileExists(dir + "/tree/sub/deep/two.txt"));
+                string copy = Path.Combine(local, "copy");
+                Directory.CreateDirectory(copy);
+                sftp.Download(dir + "/tree", copy);
+                Assert.Equal("one", File.ReadAllText(Path.Combine(copy, "tree", "one.txt")));
+                Assert.Equal("two", File.ReadAllText(Path.Combine(copy, "tree", "sub", "deep", "two.txt")));
+            });
         }
     }
 }

@@ -219,10 +219,8 @@ namespace ComponentPro.IO
 								{
 									bytesTransferred = src.TransferDataFromFileToStreamSync(false, currentProgressFileItem, phStream, asyncOp);
 
-									// The stream is released from the placeholder before disposal
-									// so that disposing the placeholder does not close the cached
-									// destination stream.
-									phStream.ReleaseStream();
+									// Disposing the placeholder closes the destination stream,
+									// opening it first when nothing was written (an empty file).
 									copied = true;
 									break;
 								}

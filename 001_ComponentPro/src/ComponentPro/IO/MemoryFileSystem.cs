@@ -216,8 +216,9 @@ namespace ComponentPro.IO
       while (!currentFileProgressItem.CheckForCancellation())
       {
         // At most Length minus the bytes copied so far is requested. For example, with Length
-        // 40000 the reads ask for 16384, 16384 and then 7232.
-        long len = Math.Min(currentFileProgressItem.Length - totalTransferred, transferBufferSize);
+        // 40000 the reads ask for 16384, 16384 and then 7232. An unknown length (-1) reads whole
+        // buffers until the source ends.
+        long len = currentFileProgressItem.Length < 0 ? transferBufferSize : Math.Min(currentFileProgressItem.Length - totalTransferred, transferBufferSize);
         int transferred = src.Read(transferBuffer, 0, (int)len);
         if (transferred == 0)
           break;
