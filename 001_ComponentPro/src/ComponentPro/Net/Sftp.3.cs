@@ -397,7 +397,7 @@ namespace ComponentPro.Net
         /// 
         public FileSystemTransferStatistics Download(String remotePath, String localPath, TransferOptions options, int threads, bool waitForThreads)
         {
-            // ValidateRemoteAbsolutePath may rewrite remotePath through the ref argument, and its
+            // IsBaseDirectoryNameMissing may rewrite remotePath through the ref argument, and its
             // return value decides whether the directory's own name becomes the first level under
             // the destination.
             bool includeBaseDirectory = IsBaseDirectoryNameMissing(ref remotePath);

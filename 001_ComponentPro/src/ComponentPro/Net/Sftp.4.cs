@@ -104,7 +104,7 @@ namespace ComponentPro.Net
 		/// <returns>An <see cref="ExtendedAsyncResult" /> object that represents the asynchronous operation.</returns>
 		public ExtendedAsyncResult<FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, TransferOptions options, ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> callback, object userState)
 		{
-			// c_R2K may rewrite remotePath through the ref parameter, and its result decides
+			// IsBaseDirectoryNameMissing may rewrite remotePath through the ref parameter, and its result decides
 			// whether the base directory itself is transferred. The call must come before the
 			// delegation so the adjusted path is the one passed on.
 			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);

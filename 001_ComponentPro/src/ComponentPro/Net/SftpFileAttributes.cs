@@ -310,7 +310,7 @@ namespace ComponentPro.Net
 
             _userId = unchecked((uint)userId);
             _groupId = unchecked((uint)groupId);
-            // Setting this flag makes WriteTo send the IDs. In v4 they are sent as decimal name
+            // Setting this flag makes c_CHA send the IDs. In v4 they are sent as decimal name
             // strings.
             _flags |= c_JVW.c_MVW;
         }
@@ -334,7 +334,7 @@ namespace ComponentPro.Net
 
             _ownerName = user;
             _groupName = group;
-            // Setting this flag makes WriteTo send the names in v4. The v3 branch of WriteTo does
+            // Setting this flag makes c_CHA send the names in v4. The v3 branch of WriteTo does
             // not send them.
             _flags |= c_JVW.c_SVW;
         }
@@ -606,7 +606,7 @@ namespace ComponentPro.Net
             get { return (SftpFilePermissions) (_permissions & 0xFFF); }
             set {
                 _permissions = (uint) value;
-                // Setting this flag makes WriteTo send the full mode value.
+                // Setting this flag makes c_CHA send the full mode value.
                 _flags |= c_JVW.c_LVW;
             }
         }
@@ -623,7 +623,7 @@ namespace ComponentPro.Net
             
             set {
                 _size = value;
-                // Setting this flag makes WriteTo send the size, for example when truncating
+                // Setting this flag makes c_CHA send the size, for example when truncating
                 // through SetLength.
                 _flags |= c_JVW.c_KVW;
             }
