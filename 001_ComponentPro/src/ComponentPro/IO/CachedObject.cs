@@ -36,7 +36,7 @@ namespace ComponentPro.IO
 
     /// <summary>
     /// Writes and reads through a cached stream, opened only when first used; disposing it
-    /// closes that stream if it was opened, and so does ReleaseStream, which ends the copy.
+    /// closes that stream if it was opened; ReleaseStream, which ends the copy, always closes it.
     /// </summary>
     internal sealed class PlaceHolderStream : Stream
     {
@@ -57,10 +57,11 @@ namespace ComponentPro.IO
             }
         }
 
-        // The copy is done: a stream that was opened is closed, so its data reaches the file.
+        // The copy is done: the stream is closed, so its data reaches the file; one never opened
+        // (nothing was written) is opened first, so an empty file is created.
         internal void ReleaseStream()
         {
-            if (cache != null && cache.IsValueCreated)
+            if (cache != null)
                 cache.Value.Dispose();
             cache = null;
         }

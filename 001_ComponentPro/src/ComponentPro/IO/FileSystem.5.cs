@@ -220,8 +220,8 @@ namespace ComponentPro.IO
 									bytesTransferred = src.TransferDataFromFileToStreamSync(false, currentProgressFileItem, phStream, asyncOp);
 
 									// ReleaseStream closes the destination stream once the data is
-									// written, so its data reaches the file and disposing the
-									// placeholder does not close it again.
+									// written (opening it first when nothing was written, so an empty
+									// file is created), and disposing the placeholder does not close it again.
 									phStream.ReleaseStream();
 									copied = true;
 									break;

@@ -37,7 +37,7 @@ namespace ComponentPro.Net
 			// Arguments are validated here, before anything is queued, so bad input throws
 			// synchronously on the caller's thread instead of surfacing later through the
 			// callback.
-			Sftp.c_OZM(sourceFileSystem, sourcePath, "sourcePath", sourceFilesToTransfer, remotePath, options, 0);
+			ValidateTransferParameters(sourceFileSystem, sourcePath, "sourcePath", sourceFilesToTransfer, remotePath, options, 0);
 			// The worker reads this array by position: source file system, source path,
 			// include-base flag, item list, destination file system, destination path, options.
 			// For an upload this instance goes in the destination slot; the download overloads put
@@ -104,10 +104,10 @@ namespace ComponentPro.Net
 		/// <returns>An <see cref="ExtendedAsyncResult" /> object that represents the asynchronous operation.</returns>
 		public ExtendedAsyncResult<FileSystemTransferStatistics> DownloadAsync(string remotePath, string localPath, TransferOptions options, ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> callback, object userState)
 		{
-			// c_R2K may rewrite remotePath through the ref parameter, and its result decides
+			// IsBaseDirectoryNameMissing may rewrite remotePath through the ref parameter, and its result decides
 			// whether the base directory itself is transferred. The call must come before the
 			// delegation so the adjusted path is the one passed on.
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, null, localPath, options, callback, userState);
 		}
 
@@ -151,7 +151,7 @@ namespace ComponentPro.Net
 		{
 			// Same path adjustment as the options-based overload: remotePath may change here and
 			// the include-base flag comes from it.
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, localPath, recursive, fileExistsAction, symlinksResolveAction, callback, userState);
 		}
 
@@ -246,7 +246,7 @@ namespace ComponentPro.Net
 			FileSystem localFileSystem = new DiskFileSystem();
 			// The parameter name "localPath" is passed so a validation error names the argument
 			// the caller actually supplied.
-			Sftp.c_NZM(remotePath, remoteFilesToTransfer, localFileSystem, localPath, "localPath", options, 0);
+			ValidateTransferParameters(remotePath, remoteFilesToTransfer, localFileSystem, localPath, "localPath", options, 0);
 			// Same positional layout as the upload array, with this instance in the source slot
 			// and the disk file system as destination.
 			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
@@ -310,7 +310,7 @@ namespace ComponentPro.Net
 			// This overload always overwrites existing local files. Only the search condition
 			// comes from the caller.
 			TransferOptions options = new TransferOptions(searchCondition, FileOverwriteMode.Overwrite);
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, null, localPath, options, callback, userState);
 		}
 
@@ -352,7 +352,7 @@ namespace ComponentPro.Net
 			// With no search condition and overwrite mode, every item under remotePath is
 			// downloaded and existing files are replaced.
 			TransferOptions options = new TransferOptions(null, FileOverwriteMode.Overwrite);
-			bool includeBaseDirectory = this.c_R2K(ref remotePath);
+			bool includeBaseDirectory = this.IsBaseDirectoryNameMissing(ref remotePath);
 			return this.DownloadAsync(remotePath, includeBaseDirectory, null, localPath, options, callback, userState);
 		}
 
@@ -450,7 +450,7 @@ namespace ComponentPro.Net
 		{
 			// Unlike the disk overloads, the caller owns the destination file system, and its
 			// argument name is reported as "destinationDirectoryPath" on validation failure.
-			Sftp.c_NZM(remotePath, remoteFilesToTransfer, destinationFileSystem, destinationDirectoryPath, "destinationDirectoryPath", options, 0);
+			ValidateTransferParameters(remotePath, remoteFilesToTransfer, destinationFileSystem, destinationDirectoryPath, "destinationDirectoryPath", options, 0);
 			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
 			{
 				this,
@@ -620,7 +620,7 @@ namespace ComponentPro.Net
 		/// exists and is a directory. c_VUW is assigned last, so a failed check leaves the previous
 		/// directory in place.
 		/// </summary>
-		private void SetCurrentDirectoryCore(string path, AsyncOperation asyncOperation)
+		private void c_OXM(string path, AsyncOperation asyncOperation)
 		{
 			try
 			{
@@ -827,7 +827,7 @@ namespace ComponentPro.Net
 				connection.Encoding = this.c_VEC;
 				// Connection options come from c_R7E even when a separate config was passed. The
 				// config only supplies Parameters.
-				connection.Options = this.c_R7E.c_HZW();
+				connection.Options = this.c_R7E.GetSshOptions();
 				connection.Negotiate();
 				this.c_HRD = connection;
 				// c_B0W is true here, unlike in AttachSession, because this instance created the
@@ -889,7 +889,7 @@ namespace ComponentPro.Net
 		/// Paths are resolved and the session captured under the lock, but the server round trip
 		/// runs outside it so other calls are not blocked during network I/O.
 		/// </summary>
-		private void RenameCore(string oldPath, string newPath, ProgressFileItem progressItem, AsyncOperation asyncOperation)
+		private void c_AYM(string oldPath, string newPath, ProgressFileItem progressItem, AsyncOperation asyncOperation)
 		{
 			try
 			{
@@ -925,7 +925,7 @@ namespace ComponentPro.Net
 		/// Relative paths are joined with the current directory c_VUW. For example, "/home/" + "a"
 		/// and "/home" + "a" both give "/home/a". Paths starting with "/" are used as given.
 		/// </summary>
-		internal string CreateDirectoryCore(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
+		internal string c_PXM(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
 		{
 			try
 			{
@@ -972,7 +972,7 @@ namespace ComponentPro.Net
 		/// Same pattern as rename: the absolute path and session are taken under the lock, and the
 		/// delete request runs outside it.
 		/// </summary>
-		internal void DeletePathCore(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
+		internal void c_TXM(string path, ProgressFileItem progressItem, AsyncOperation asyncOperation)
 		{
 			try
 			{

@@ -22,7 +22,7 @@ namespace ComponentPro.Net
 		/// asked and stay at "/". Trailing slashes are removed, and a result of only slashes keeps
 		/// "/".
 		/// </summary>
-		private void DetectWorkingDirectory(AsyncOperation asyncOp)
+		private void c_X1W(AsyncOperation asyncOp)
 		{
 			c_VUW = "/";
 			switch (c_D0W)
@@ -49,7 +49,7 @@ namespace ComponentPro.Net
 					break;
 			}
 		}
-		private bool RemoteDirectoryExists(string path, AsyncOperation asyncOp)
+		private bool c_SXM(string path, AsyncOperation asyncOp)
 		{
 			SftpFileInfo info = GetFileInfoCore(path, false, true, false, asyncOp);
 			if (info != null)
@@ -83,7 +83,7 @@ namespace ComponentPro.Net
 				Monitor.Exit(obj);
 			}
 		}
-		private bool RemoteFileExists(string path, AsyncOperation asyncOp)
+		private bool c_RXM(string path, AsyncOperation asyncOp)
 		{
 			SftpFileInfo info = GetFileInfoCore(path, false, true, false, asyncOp);
 			return (info != null) && info.IsFile;
@@ -122,7 +122,7 @@ namespace ComponentPro.Net
 				if (c_J == RemoteFileSystemState.Disposed)
 					throw new ObjectDisposedException(c_YTA);
 
-				c_K7E();
+				EnsureConnected();
 			}
 			finally
 			{
@@ -249,7 +249,7 @@ namespace ComponentPro.Net
 		/// order. A negative length reads until the server reports end of file. Returns the number
 		/// of bytes read, which can be less than requested after cancellation.
 		/// </summary>
-		internal long ReadFileData(bool isDownload, ProgressFileItem item, Stream output, AsyncOperation asyncOp)
+		internal long c_BYM(bool isDownload, ProgressFileItem item, Stream output, AsyncOperation asyncOp)
 		{
 			long length = item.c_V1K;
 			long offset = item.SourceOffset;
@@ -263,7 +263,7 @@ namespace ComponentPro.Net
 				c_V1W client;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 
 					c_HWK(asyncOp);
@@ -542,7 +542,7 @@ namespace ComponentPro.Net
 				string absolutePath;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					absolutePath = c_RAM(null, path, true);
 				}
@@ -558,7 +558,7 @@ namespace ComponentPro.Net
 				SftpFileInfo info = client.c_F9H(absolutePath, quiet, statLink, useAttributes, c_JVW.c_WVW, out result, c_X0M, includePath ? absolutePath : null, asyncOp);
 
 				if (info != null)
-					info.c_M2W(c_D0W, c_R7E.TreatUnknownItemsAsFiles);
+					info.FixAttributesForServer(c_D0W, c_R7E.TreatUnknownItemsAsFiles);
 
 				return info;
 			}
@@ -577,7 +577,7 @@ namespace ComponentPro.Net
 			}
 		}
 
-		internal SftpFileInfoCollection ListDirectoryCore(string path, string baseDirectory, SearchCondition condition, ListDirFlags flags, AsyncOperation asyncOp)
+		internal SftpFileInfoCollection c_ZXM(string path, string baseDirectory, SearchCondition condition, ListDirFlags flags, AsyncOperation asyncOp)
 		{
 			bool includeDirs = !((flags & ListDirFlags.AlwaysIncludeDirs) == 0);
 			bool filesFirst = !((flags & ListDirFlags.ForMultiFileOperation) == 0);
@@ -590,7 +590,7 @@ namespace ComponentPro.Net
 				c_EWK state;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					state = c_HWK(asyncOp);
 
@@ -642,7 +642,7 @@ namespace ComponentPro.Net
 							{
 								if (c_D0W == SftpServerBrand.GlobalScapeNew || c_D0W == SftpServerBrand.GlobalScapeOld || c_D0W == SftpServerBrand.CoreFTP)
 								{
-									if (items[0].FullName.EndsWith("/" + GetFileName(path)) && RemoteFileExists(path, asyncOp))
+									if (items[0].FullName.EndsWith("/" + GetFileName(path)) && c_RXM(path, asyncOp))
 										items[0].UpdateFullName(GetDirectoryName(items[0].FullName));
 								}
 							}
@@ -731,7 +731,7 @@ namespace ComponentPro.Net
 			}
 		}
 
-		internal string[] GetNameListCore(string path, SearchCondition condition, AsyncOperation asyncOp)
+		internal string[] c_TUW(string path, SearchCondition condition, AsyncOperation asyncOp)
 		{
 			object obj;
 			c_V1W client;
@@ -741,7 +741,7 @@ namespace ComponentPro.Net
 				Monitor.Enter(obj = c_Q);
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					state = c_HWK(asyncOp);
 
@@ -852,7 +852,7 @@ namespace ComponentPro.Net
 				c_EWK state;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					state = c_HWK(asyncOp);
 
@@ -898,7 +898,7 @@ namespace ComponentPro.Net
 							{
 								if (name.Length > 2 || name[0] != '.' || (name.Length == 2 && name[1] != '.'))
 								{
-									string line = info.c_O2W(now);
+									string line = info.ToListingLine(now);
 									bool skip;
 									more = c_N2W(out skip, info, line, state, condition, false, null);
 									if (!skip)
@@ -1041,7 +1041,7 @@ namespace ComponentPro.Net
 		/// Clears every piece of session state under the lock, so a later connect starts from
 		/// scratch.
 		/// </summary>
-		private void ResetState()
+		private void FreeTransferResources()
 		{
 			object obj;
 			Monitor.Enter(obj = c_Q);
@@ -1090,7 +1090,7 @@ namespace ComponentPro.Net
 			SecureShellConnection connection;
 			try
 			{
-				c_K7E();
+				EnsureConnected();
 				connection = c_HRD;
 			}
 			finally
@@ -1135,7 +1135,7 @@ namespace ComponentPro.Net
 						credentials.TargetName = ServerName;
 					}
 
-					c_HRD.Options = c_R7E.c_HZW();
+					c_HRD.Options = c_R7E.GetSshOptions();
 
 					c_HRD.c_PVD("", null, null, credentials, false, null, asyncOp);
 
@@ -1195,7 +1195,7 @@ namespace ComponentPro.Net
 						throw new InvalidOperationException("Already authenticated to the server.");
 					}
 
-					c_HRD.Options = c_R7E.c_HZW();
+					c_HRD.Options = c_R7E.GetSshOptions();
 
 					c_HRD.c_PVD(userName, password, privateKey, null, false, keyboardInteractiveHandler, asyncOp);
 
@@ -1285,7 +1285,7 @@ namespace ComponentPro.Net
 				c_V1W client;
 				try
 				{
-					c_EDF();
+					EnsureAuthenticated();
 					client = c_JFL;
 					path = GetAbsolutePath(path);
 				}
