@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
+using global::ComponentPro;
 using global::ComponentPro.Diagnostics;
 using global::ComponentPro.IO;
 using global::ComponentPro.Net;
@@ -257,6 +260,139 @@ namespace Tests.ComponentPro
                 sftp.Download(dir + "/tree", copy);
                 Assert.Equal("one", File.ReadAllText(Path.Combine(copy, "tree", "one.txt")));
                 Assert.Equal("two", File.ReadAllText(Path.Combine(copy, "tree", "sub", "deep", "two.txt")));
+            });
+        }
+
+        /// <summary>
+        /// ConnectAsync, AuthenticateAsync, UploadFileAsync, DownloadFileAsync and
+        /// ListDirectoryAsync, each completing through its event.
+        /// </summary>
+        [Fact]
+        public void AsyncJobsCompleteThroughTheirEvents()
+        {
+            using (SshServerFixture server = new SshServerFixture())
+            using (Sftp sftp = NewSftp())
+            {
+                BlockingCollection<AsyncCompletedEventArgs> done = new BlockingCollection<AsyncCompletedEventArgs>();
+                Func<AsyncCompletedEventArgs> next = () =>
+                {
+                    AsyncCompletedEventArgs e;
+                    Assert.True(done.TryTake(out e, 20000));
+                    Assert.Null(e.Error);
+                    return e;
+                };
+                sftp.HostKeyVerifying += (s, e) => e.Accept = true;
+                sftp.ConnectCompleted += (s, e) => done.Add(e);
+                sftp.AuthenticateCompleted += (s, e) => done.Add(e);
+                sftp.UploadFileCompleted += (s, e) => done.Add(e);
+                sftp.DownloadFileCompleted += (s, e) => done.Add(e);
+                sftp.ListDirectoryCompleted += (s, e) => done.Add(e);
+
+                sftp.ConnectAsync(server.Host, server.Port);
+                next();
+                Assert.True(sftp.IsConnected);
+                sftp.AuthenticateAsync(User, Password);
+                next();
+                Assert.True(sftp.IsAuthenticated);
+
+                string dir = sftp.CreateDirectory("sftp-async-" + Guid.NewGuid().ToString("N"));
+                try
+                {
+                    byte[] data = Data(50000);
+                    sftp.UploadFileAsync(new MemoryStream(data), dir + "/a.bin");
+                    Assert.Equal(data.Length, ((ExtendedAsyncCompletedEventArgs<long>)next()).Result);
+                    MemoryStream back = new MemoryStream();
+                    sftp.DownloadFileAsync(dir + "/a.bin", back);
+                    Assert.Equal(data.Length, ((ExtendedAsyncCompletedEventArgs<long>)next()).Result);
+                    Assert.Equal(data, back.ToArray());
+                    sftp.ListDirectoryAsync(dir);
+                    FileInfoCollection items = ((ExtendedAsyncCompletedEventArgs<FileInfoCollection>)next()).Result;
+                    Assert.Equal("a.bin", items.Cast<FileInfoBase>().Single().Name);
+                }
+                finally
+                {
+                    sftp.DeleteDirectory(dir, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// SetMultipleFilesAttributes on a folder, recursively: the permissions of the files and
+        /// the subfolder in it and of the file in the subfolder as stat shows them.
+        /// </summary>
+        [Fact]
+        public void SetMultipleFilesAttributesOnAFolder()
+        {
+            InFolder((server, sftp, dir, local) =>
+            {
+                sftp.CreateDirectory(dir + "/sub");
+                foreach (string name in new[] { "/a.txt", "/b.txt", "/sub/c.txt" })
+                    sftp.UploadFile(new MemoryStream(Encoding.ASCII.GetBytes(name)), dir + name);
+                SftpFileAttributes attributes = new SftpFileAttributes { Permissions = SftpFilePermissions.OwnerRead | SftpFilePermissions.OwnerWrite | SftpFilePermissions.OwnerExecute | SftpFilePermissions.GroupRead };
+                sftp.SetMultipleFilesAttributes(dir, attributes, true, null);
+                foreach (string name in new[] { "/a.txt", "/b.txt", "/sub", "/sub/c.txt" })
+                    Assert.Equal("740", SshServerFixture.Run("stat", "-c %a " + dir + name).Trim());
+            });
+        }
+
+        /// <summary>
+        /// A multi-part download on the one connection puts the parts together; on several
+        /// connections each further part needs a clone of the client, which stops at the licence
+        /// check: the error handler hears of it as a connection error and the result carries it.
+        /// </summary>
+        [Fact]
+        public void MultiPartDownload()
+        {
+            InFolder((server, sftp, dir, local) =>
+            {
+                byte[] data = Data(300001);
+                sftp.UploadFile(new MemoryStream(data), dir + "/big.bin");
+                string target = Path.Combine(local, "big.bin");
+                MultiPartDownloadResult completed = null;
+                MultiPartDownloadResult result = sftp.MultiPartDownload(dir + "/big.bin", target, 3, null, r => completed = r);
+                Assert.Same(result, completed);
+                Assert.Null(result.Errors);
+                Assert.Equal(data.Length, result.BytesDownloaded);
+                Assert.Equal(data, File.ReadAllBytes(target));
+
+                List<MultiPartDownloadErrorEventArgs> errors = new List<MultiPartDownloadErrorEventArgs>();
+                result = sftp.MultiPartDownload(dir + "/big.bin", Path.Combine(local, "two.bin"), 0, 0, -1, 2, true, true, e => errors.Add(e), null);
+                MultiPartDownloadErrorEventArgs error = errors.Single();
+                Assert.Equal(MultiPartDownloadErrorType.Connection, error.ErrorType);
+                Assert.Equal(1, error.ThreadId);
+                Assert.IsType<LicenseException>(error.Exception);
+                Assert.Null(result.Errors[0]);
+                Assert.Same(error.Exception, result.Errors[1]);
+                Assert.True(sftp.IsAuthenticated);
+            });
+        }
+
+        /// <summary>
+        /// A dropped connection (sshd's session processes killed) is found by the next job:
+        /// ReconnectionErrorChecking, Reconnecting and Reconnected are raised, the client connects
+        /// and logs in again and the job is done; with reconnection off the job fails.
+        /// </summary>
+        [Fact]
+        public void ReconnectsAfterADroppedConnection()
+        {
+            InFolder((server, sftp, dir, local) =>
+            {
+                List<string> events = new List<string>();
+                sftp.ReconnectionErrorChecking += (s, e) => events.Add("checking");
+                sftp.Reconnecting += (s, e) => events.Add("reconnecting " + e.NumberOfRetries);
+                sftp.Reconnected += (s, e) => events.Add("reconnected " + e.NumberOfRetries);
+                sftp.ReconnectionMaxRetries = 2;
+                sftp.ReconnectionFailureDelay = 0;
+                sftp.UploadFile(new MemoryStream(new byte[10]), dir + "/a.bin");
+                server.DropSessions();
+                Assert.Equal("a.bin", sftp.ListDirectory(dir).Cast<FileInfoBase>().Single().Name);
+                Assert.Equal(new[] { "checking", "reconnecting 1", "reconnected 1" }, events);
+
+                sftp.ReconnectionMaxRetries = 0;
+                server.DropSessions();
+                Assert.ThrowsAny<Exception>(() => sftp.ListDirectory(dir));
+                Assert.Equal(3, events.Count);
+                sftp.ReconnectionMaxRetries = 2;
             });
         }
     }

@@ -85,6 +85,19 @@ namespace Tests.ComponentPro
             return Run("ssh-keygen", "-lf " + HostKeyPath(type) + ".pub").Split(' ')[1];
         }
 
+        /// <summary>
+        /// Drops every open session: kills the processes sshd forked for them and theirs (by id);
+        /// the server itself keeps listening.
+        /// </summary>
+        public void DropSessions(int parent = 0)
+        {
+            foreach (string pid in Run("pgrep", "-P " + (parent == 0 ? sshd.Id : parent)).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                DropSessions(int.Parse(pid));
+                Process.GetProcessById(int.Parse(pid)).Kill();
+            }
+        }
+
         internal static string Run(string file, string arguments)
         {
             using (Process p = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))

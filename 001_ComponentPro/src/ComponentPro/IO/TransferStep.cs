@@ -73,7 +73,7 @@ namespace ComponentPro.IO
             set
             {
                 item = value;
-                filePath = null;
+                filePath = ItemInfo == null ? null : ItemInfo.FullName;
             }
         }
 
@@ -127,7 +127,7 @@ namespace ComponentPro.IO
             if (item != null && ItemInfo != null)
             {
                 FileSystem.ChangeProgressFileItemPath(item, isSourcePath, newName);
-                filePath = null;
+                filePath = ItemInfo.FullName;
             }
             else if (!fileSystem.IsPathRooted(newName))
                 filePath = fileSystem.CombinePath(fileSystem.GetDirectoryName(filePath), newName);
