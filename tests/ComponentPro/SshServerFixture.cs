@@ -86,15 +86,16 @@ namespace Tests.ComponentPro
         }
 
         /// <summary>
-        /// Drops every open session: kills the processes sshd forked for them and theirs (by id);
-        /// the server itself keeps listening.
+        /// Drops every open session: kills the processes sshd forked for them and theirs (by id),
+        /// each stopped first so that none tells the client anything; the server keeps listening.
         /// </summary>
         public void DropSessions(int parent = 0)
         {
             foreach (string pid in Run("pgrep", "-P " + (parent == 0 ? sshd.Id : parent)).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
+                Run("kill", "-STOP " + pid);
                 DropSessions(int.Parse(pid));
-                Process.GetProcessById(int.Parse(pid)).Kill();
+                Run("kill", "-KILL " + pid);
             }
         }
 
