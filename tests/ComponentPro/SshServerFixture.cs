@@ -85,6 +85,20 @@ namespace Tests.ComponentPro
             return Run("ssh-keygen", "-lf " + HostKeyPath(type) + ".pub").Split(' ')[1];
         }
 
+        /// <summary>
+        /// Drops every open session: kills the processes sshd forked for them and theirs (by id),
+        /// each stopped first so that none tells the client anything; the server keeps listening.
+        /// </summary>
+        public void DropSessions(int parent = 0)
+        {
+            foreach (string pid in Run("pgrep", "-P " + (parent == 0 ? sshd.Id : parent)).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                Run("kill", "-STOP " + pid);
+                DropSessions(int.Parse(pid));
+                Run("kill", "-KILL " + pid);
+            }
+        }
+
         internal static string Run(string file, string arguments)
         {
             using (Process p = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
