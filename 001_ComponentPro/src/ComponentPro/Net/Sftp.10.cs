@@ -116,30 +116,12 @@ namespace ComponentPro.Net
                 throw new SftpException("The connection to the server was lost.", SftpExceptionStatus.ConnectionClosed);
         }
 
+        // Like the other c_QQD forms, a proxy failure also shuts the session down.
         Exception c_QQD(ProxySocketException ex)
         {
-            ProcessException(ex);
+            Exception result = ConvertSftpProxyException(ex);
             c_XW(null, false);
-            SftpExceptionStatus status;
-            switch (ex.Status)
-            {
-                case ProxySocketExceptionStatus.ConnectionFailed:
-                    status = SftpExceptionStatus.ConnectionFailed;
-                    break;
-                case ProxySocketExceptionStatus.ConnectionClosed:
-                    status = SftpExceptionStatus.ConnectionClosed;
-                    break;
-                case ProxySocketExceptionStatus.UnknownHost:
-                    status = SftpExceptionStatus.UnknownHost;
-                    break;
-                case ProxySocketExceptionStatus.UnknownProxyHost:
-                    status = SftpExceptionStatus.UnknownProxyHost;
-                    break;
-                default:
-                    status = SftpExceptionStatus.SocketError;
-                    break;
-            }
-            return new SftpException(ex.Message, ex, status);
+            return result;
         }
 
         void CreateSymlinkSync(string newLinkPath, string existingPath, AsyncOperation asyncOp)
