@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Web.Services.Protocols;
 using System.Xml;
 using Brirero.Parcel;
 using Brirero.Parcel.RalvaZa;
@@ -43,23 +42,6 @@ namespace Tests.Parcel
             UPSWebServiceFunctions.ParseErrorXML("Track", FaultDetail("<Other xmlns=\"" + ErrNs + "\"/>"), ErrNs, null, out severity, out errors);
             Assert.Equal("", severity);
             Assert.Empty(errors);
-        }
-
-        [Fact]
-        public void HandleWSExceptionAddsTheFaultErrorsAndTheExceptionToTheLibrary()
-        {
-            var elb = new ExtensionLibBase();
-            var fault = new SoapException("Client data", SoapException.ClientFaultCode, "actor", HardFault);
-
-            UPSWebServiceFunctions.HandleWSException("FreightRate", "Rating failed", elb, fault, "T2");
-
-            Assert.Equal(2, elb.ErrorCount);
-            Assert.Equal("[9] Sub reason", elb.GetShortErrorString(0));
-            CommonError last = elb.Errors[1];
-            Assert.Equal(CommonError.CommonErrorSeverityType.CRITICAL, last.Severity);
-            Assert.Equal("Rating failed", last.Message);
-            Assert.Equal("Client data", last.Detail);
-            Assert.Equal("actor", last.Element);
         }
 
         [Fact]

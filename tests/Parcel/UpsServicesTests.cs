@@ -124,6 +124,11 @@ namespace Tests.Parcel
                 Assert.Equal("Failed to retrieve UPS Ground Freight Pricing rate.", rate.ResultString);
                 Assert.Equal(2, rate.ErrorCount);
                 Assert.Equal("[250002] Invalid Authentication Information.", rate.GetShortErrorString(0));
+                CommonError last = rate.Errors[1];
+                Assert.Equal(CommonError.CommonErrorSeverityType.CRITICAL, last.Severity);
+                Assert.Equal("Exception thrown during UPS Online Tools FreightRate request.", last.Message);
+                Assert.Equal("An exception has been raised as a result of client data.", last.Detail);
+                Assert.Equal("", last.Element); // the fault's (empty) actor, not the exception's Source
                 Assert.Equal("", rate.RateValue);
             }
         }
