@@ -7,8 +7,6 @@ namespace Brirero.Parcel.RalvaZa.Properties
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
-        private static global::System.Globalization.CultureInfo resourceCulture;
-
         internal Resources()
         {
         }
@@ -29,20 +27,11 @@ namespace Brirero.Parcel.RalvaZa.Properties
         }
 
         /// <summary>
-        /// Overrides the current thread's CurrentUICulture property for all resource lookups.
-        /// </summary>
-        internal static global::System.Globalization.CultureInfo Culture
-        {
-            get { return resourceCulture; }
-            set { resourceCulture = value; }
-        }
-
-        /// <summary>
         /// Looks up a localized string similar to BrireRo Parcel CS.
         /// </summary>
         internal static string DefaultProductSuite
         {
-            get { return ResourceManager.GetString("DefaultProductSuite", resourceCulture); }
+            get { return ResourceManager.GetString("DefaultProductSuite"); }
         }
     }
 }
