@@ -84,7 +84,6 @@ namespace Brirero.Parcel.RalvaZa.FreightRateWebReference
         public CodeDescriptionType ResponseStatus { get; set; }
         [XmlElement("Alert")]
         public CodeDescriptionType[] Alert { get; set; }
-        public TransactionReferenceType TransactionReference { get; set; }
     }
 
     [XmlType(Namespace = "http://www.ups.com/XMLSchema/XOLTWS/Common/v1.0")]

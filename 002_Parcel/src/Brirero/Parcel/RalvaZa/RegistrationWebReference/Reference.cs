@@ -85,7 +85,6 @@ namespace Brirero.Parcel.RalvaZa.RegistrationWebReference
         public CodeDescriptionType ResponseStatus { get; set; }
         [XmlElement("Alert")]
         public ResponseTypeAlert[] Alert { get; set; }
-        public TransactionReferenceType TransactionReference { get; set; }
     }
 
     [XmlType(Namespace = "http://www.ups.com/XMLSchema/XOLTWS/Common/v1.0")]
