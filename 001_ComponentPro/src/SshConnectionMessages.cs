@@ -131,11 +131,6 @@ internal class c_N8C : c_QQC
 		c_QQC.c_CHA(writer, values);
 	}
 
-	public string ChannelType
-	{
-		get { return channelType; }
-	}
-
 	public uint SenderChannel
 	{
 		get { return senderChannel; }

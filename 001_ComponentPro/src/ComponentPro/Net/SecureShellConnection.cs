@@ -177,14 +177,6 @@ namespace ComponentPro.Net
             get { return state; }
         }
 
-        /// <summary>
-        /// The exchange hash of the first key exchange.
-        /// </summary>
-        internal byte[] SessionIdentifier
-        {
-            get { return sessionId; }
-        }
-
         internal AsyncOperation CurrentAsyncOperation
         {
             get { return currentAsyncOperation; }
