@@ -1,7 +1,6 @@
 
 using System;
 using System.Globalization;
-using System.Security.Cryptography;
 using System.Text;
 using ComponentPro.Net;
 using ComponentPro.Security.Cryptography;
@@ -178,26 +177,21 @@ internal class DebugMessage
 
 internal enum SshHashType
 {
-	Sha1,
-	Sha256
+	Sha1
 }
 
 /// <summary>
-/// Makes writers that hash what is written to them.
+/// Makes writers that hash what is written to them; SHA-1 is the one type callers name.
 /// </summary>
 internal class SshHash
 {
-	private readonly SshHashType type;
-
 	public SshHash(SshHashType type)
 	{
-		this.type = type;
 	}
 
 	public SshHashWriter CreateWriter()
 	{
-		HashAlgorithm hash = type == SshHashType.Sha256 ? (HashAlgorithm)SHA256.Create() : SHA1.Create();
-		return new SshHashWriter(new c_KMB(hash, null, 0));
+		return new SshHashWriter(new c_HMB(c_MMB.c_LMB).c_UMB());
 	}
 }
 

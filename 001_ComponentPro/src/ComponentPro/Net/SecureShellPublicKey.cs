@@ -100,7 +100,7 @@ namespace ComponentPro.Net
 
             string hashName = hashAlgorithm == SignatureHashAlgorithm.SHA256 ? "SHA256" : "SHA1";
             byte[] hash;
-            using (HashAlgorithm hasher = hashAlgorithm == SignatureHashAlgorithm.SHA256 ? (HashAlgorithm)SHA256.Create() : SHA1.Create())
+            using (HashAlgorithm hasher = ComponentPro.Security.Cryptography.SecuritySettings.CreateHashAlgorithm(hashName))
             {
                 hash = hasher.ComputeHash(data);
             }
