@@ -1,10 +1,10 @@
 global using PrivateKeyInfo = c_QDA;
 
 using System.Collections.Generic;
-using System.Numerics;
 using System.Security.Cryptography;
 using ComponentPro.Security.Cryptography;
 using ComponentPro.Security.Cryptography.Pkcs;
+using BigInteger = Org.BouncyCastle.Math.BigInteger;
 
 /// <summary>
 /// PKCS #8 PrivateKeyInfo ::= SEQUENCE { version INTEGER, algorithm AlgorithmIdentifier,
@@ -76,10 +76,8 @@ internal class c_QDA : c_WGA
 	{
 		DSAParameters p = DecodeDsaDomain(algorithm.Parameters);
 		p.X = c_AEA.TrimLeadingZeros(c_AEA.Decode(privateKey.c_OMA).c_OMA);
-		BigInteger y = BigInteger.ModPow(new BigInteger(Unsigned(p.G)), new BigInteger(Unsigned(p.X)), new BigInteger(Unsigned(p.P)));
-		byte[] big = y.ToByteArray();
-		System.Array.Reverse(big);
-		p.Y = c_AEA.TrimLeadingZeros(big);
+		BigInteger y = new BigInteger(1, p.G).ModPow(new BigInteger(1, p.X), new BigInteger(1, p.P));
+		p.Y = c_AEA.TrimLeadingZeros(y.ToByteArrayUnsigned());
 		return p;
 	}
 
@@ -95,16 +93,6 @@ internal class c_QDA : c_WGA
 		c_WEA domain = new c_WEA();
 		c_MEA.c_LEA(domain, encoded);
 		return domain.c_WDA();
-	}
-
-	// Little-endian bytes of a non-negative big-endian value, with a zero on the high end so that
-	// BigInteger reads it as positive.
-	private static byte[] Unsigned(byte[] value)
-	{
-		byte[] result = new byte[value.Length + 1];
-		for (int i = 0; i < value.Length; i++)
-			result[i] = value[value.Length - 1 - i];
-		return result;
 	}
 
 	void c_WGA.c_YGA(c_XGA tag, bool constructed, int index)

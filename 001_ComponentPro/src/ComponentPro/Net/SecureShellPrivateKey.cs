@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Numerics;
 using System.Security.Cryptography;
 using System.Text;
 using ComponentPro.Security.Certificates;
@@ -11,6 +10,7 @@ using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
+using BigInteger = Org.BouncyCastle.Math.BigInteger;
 
 namespace ComponentPro.Net
 {
@@ -402,9 +402,9 @@ namespace ComponentPro.Net
                 rsa.P = privateReader.c_JHD(true);
                 rsa.Q = privateReader.c_JHD(true);
                 rsa.InverseQ = privateReader.c_JHD(true);
-                BigInteger d = ToBigInteger(rsa.D);
-                rsa.DP = FromBigInteger(d % (ToBigInteger(rsa.P) - 1));
-                rsa.DQ = FromBigInteger(d % (ToBigInteger(rsa.Q) - 1));
+                BigInteger d = new BigInteger(1, rsa.D);
+                rsa.DP = d.Mod(new BigInteger(1, rsa.P).Subtract(BigInteger.One)).ToByteArrayUnsigned();
+                rsa.DQ = d.Mod(new BigInteger(1, rsa.Q).Subtract(BigInteger.One)).ToByteArrayUnsigned();
                 SetKey(rsa);
             }
             else if (algorithm == "ssh-dss")
@@ -421,26 +421,6 @@ namespace ComponentPro.Net
             {
                 throw new CryptographicException(string.Format(CultureInfo.InvariantCulture, "Unsupported key algorithm '{0}'.", algorithm));
             }
-        }
-
-        private static BigInteger ToBigInteger(byte[] value)
-        {
-            byte[] little = new byte[value.Length + 1];
-            for (int i = 0; i < value.Length; i++)
-                little[i] = value[value.Length - 1 - i];
-            return new BigInteger(little);
-        }
-
-        private static byte[] FromBigInteger(BigInteger value)
-        {
-            byte[] little = value.ToByteArray();
-            int length = little.Length;
-            while (length > 1 && little[length - 1] == 0)
-                length--;
-            byte[] big = new byte[length];
-            for (int i = 0; i < length; i++)
-                big[i] = little[length - 1 - i];
-            return big;
         }
 
         private static byte[] FromHex(string hex)
