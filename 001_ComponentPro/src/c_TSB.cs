@@ -53,9 +53,6 @@ internal class c_TSB : c_WGA
 	}
 
 	/// <summary>
-	/// The DER encoding of this value.
-	/// </summary>
-	/// <summary>
 	/// Gives the value a new tag and content.
 	/// </summary>
 	protected void SetValue(c_XGA tag, byte[] content)
@@ -64,6 +61,9 @@ internal class c_TSB : c_WGA
 		this.content = content;
 	}
 
+	/// <summary>
+	/// The DER encoding of this value.
+	/// </summary>
 	public byte[] c_YQA()
 	{
 		return c_BHA.c_WQA(this);

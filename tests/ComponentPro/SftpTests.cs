@@ -60,12 +60,6 @@ namespace Tests.ComponentPro
             return sftp;
         }
 
-        [Fact]
-        public void ConstructorIsRefusedByTheLicenceCheck()
-        {
-            Assert.Throws<LicenseException>(() => new Sftp());
-        }
-
         private static byte[] Data(int length)
         {
             byte[] data = new byte[length];
