@@ -2,7 +2,7 @@
 global using FileOperationControl = ComponentPro.IO.TransferStep;
 global using TransferConfirmAction = ComponentPro.IO.TransferStep.Result;
 global using c_T3K = ComponentPro.IO.TransferStep;
-global using c_W2K = ComponentPro.IO.NewFileInfo;
+global using c_W2K = ComponentPro.IO.DeleteItemHandler;
 global using DeleteFileOperation = ComponentPro.IO.DeleteItemHandler;
 global using DeleteDirectoryOperation = ComponentPro.IO.DeleteEmptyDirectoryHandler;
 global using CreateDirectoryOperation = ComponentPro.IO.DirectoryOperation;
@@ -211,14 +211,13 @@ namespace ComponentPro.IO
     }
 
     /// <summary>
-    /// Creates or deletes a directory.
+    /// Creates a directory.
     /// </summary>
     internal class DirectoryOperation : TransferStep
     {
         internal enum OperationKind
         {
-            Create,
-            Delete
+            Create
         }
 
         internal enum Mode
@@ -226,79 +225,49 @@ namespace ComponentPro.IO
             Default
         }
 
-        private readonly OperationKind kind;
-
         internal DirectoryOperation(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, Mode mode)
             : this(path, isSourcePath, asyncOp, fileSystem, item, OperationKind.Create)
         {
         }
 
         internal DirectoryOperation(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, OperationKind kind)
-            : base(path, isSourcePath, asyncOp, fileSystem, item, 0,
-                kind == OperationKind.Create ? TransferState.CreatingDirectory : TransferState.DeletingDirectory,
-                kind == OperationKind.Create ? TransferState.DirectoryCreated : TransferState.DirectoryDeleted,
-                kind == OperationKind.Create ? TransferState.DirectoryCreationFailed : TransferState.DirectoryDeletionFailed,
-                kind == OperationKind.Create ? TransferConfirmReason.DirectoryCreationFailed : TransferConfirmReason.EmptyDirectoryDeletionFailed,
-                kind == OperationKind.Create ? FileSystemExceptionStatus.CannotCreateDirectory : FileSystemExceptionStatus.CannotDeleteDirectory)
+            : base(path, isSourcePath, asyncOp, fileSystem, item, 0, TransferState.CreatingDirectory, TransferState.DirectoryCreated,
+                TransferState.DirectoryCreationFailed, TransferConfirmReason.DirectoryCreationFailed, FileSystemExceptionStatus.CannotCreateDirectory)
         {
-            this.kind = kind;
         }
 
         public override Result DoTransfer()
         {
-            if (kind == OperationKind.Create)
-            {
-                if (fileSystem.DirectoryExistsSync(Path, asyncOperation))
-                    return Result.TransferCompleted;
-                fileSystem.CreateDirectorySync(Path, item, asyncOperation);
-            }
-            else
-                fileSystem.DeleteDirectorySync(Path, item, asyncOperation);
+            if (fileSystem.DirectoryExistsSync(Path, asyncOperation))
+                return Result.TransferCompleted;
+            fileSystem.CreateDirectorySync(Path, item, asyncOperation);
             return Result.Notify;
         }
 
         internal override string GetErrorMessage()
         {
-            return string.Format(kind == OperationKind.Create ? "Unable to create directory '{0}'." : "Unable to delete directory '{0}'.", Path);
+            return string.Format("Unable to create directory '{0}'.", Path);
         }
     }
 
     /// <summary>
-    /// Deletes a file, or creates an empty file or directory, on one side of a transfer.
+    /// Creates an empty file or directory on one side of a transfer.
     /// </summary>
     internal class NewFileInfo : TransferStep
     {
         internal enum TransferType
         {
-            Delete,
             CreateEmptyFileOrDirectory
         }
 
-        private readonly TransferType type;
-
-        internal NewFileInfo(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item)
-            : this(path, isSourcePath, asyncOp, fileSystem, item, TransferType.Delete)
-        {
-        }
-
         internal NewFileInfo(string path, bool isSourcePath, AsyncOperation asyncOp, FileSystem fileSystem, ProgressFileItem item, TransferType type)
-            : base(path, isSourcePath, asyncOp, fileSystem, item, 0,
-                type == TransferType.Delete ? TransferState.DeletingFile : TransferState.CreatingDirectory,
-                type == TransferType.Delete ? TransferState.FileDeleted : TransferState.DirectoryCreated,
-                type == TransferType.Delete ? TransferState.FileDeletionFailed : TransferState.DirectoryCreationFailed,
-                type == TransferType.Delete ? TransferConfirmReason.FileDeletionFailed : TransferConfirmReason.DirectoryCreationFailed,
-                type == TransferType.Delete ? FileSystemExceptionStatus.CannotDeleteFile : FileSystemExceptionStatus.CannotCreateDirectory)
+            : base(path, isSourcePath, asyncOp, fileSystem, item, 0, TransferState.CreatingDirectory, TransferState.DirectoryCreated,
+                TransferState.DirectoryCreationFailed, TransferConfirmReason.DirectoryCreationFailed, FileSystemExceptionStatus.CannotCreateDirectory)
         {
-            this.type = type;
         }
 
         public override Result DoTransfer()
         {
-            if (type == TransferType.Delete)
-            {
-                fileSystem.DeleteFileSync(Path, item, asyncOperation);
-                return Result.Notify;
-            }
             FileInfoBase info = ItemInfo;
             if (info != null && info.IsFile)
             {
@@ -313,7 +282,7 @@ namespace ComponentPro.IO
 
         internal override string GetErrorMessage()
         {
-            return string.Format(type == TransferType.Delete ? "Unable to delete file '{0}'." : "Unable to create '{0}'.", Path);
+            return string.Format("Unable to create '{0}'.", Path);
         }
     }
 }
