@@ -105,7 +105,7 @@ namespace ComponentPro.IO
                         TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel | step.extraActions,
                         exception, step.confirmReason);
 
-                    TransferConfirmEventArgs.Raise(confirmArgs);
+                    TransferConfirmEventArgs.RaiseEvent(confirmArgs);
 
                     // Retry and Rename restart the whole loop, including the abort check and the
                     // start event. A handler that always answers Retry keeps the loop running for

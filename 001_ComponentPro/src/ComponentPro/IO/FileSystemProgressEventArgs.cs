@@ -648,11 +648,6 @@ namespace ComponentPro.IO
         /// Handlers run in order: source first, then destination. The same args object is given to
         /// both, so a Skip or path set by the source handler is visible to the destination handler.
         /// </summary>
-        internal static void c_JYK(FileSystemProgressEventArgs e, FileSystem sourceFileSystem, FileSystem destinationFileSystem)
-        {
-            RaiseEvent(e, sourceFileSystem, destinationFileSystem);
-        }
-
         internal static void RaiseEvent(FileSystemProgressEventArgs e, FileSystem sourceFileSystem, FileSystem destinationFileSystem)
         {
             if (sourceFileSystem != null)

@@ -1124,7 +1124,7 @@ namespace ComponentPro.IO
 				TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, error,
 				TransferConfirmReason.DirectoryStructureRetrievalFailed);
 
-			TransferConfirmEventArgs.c_JYK(confirmArgs);
+			TransferConfirmEventArgs.RaiseEvent(confirmArgs);
 
 			if (confirmArgs.NextAction == TransferConfirmNextActions.Retry)
 			{
@@ -1488,7 +1488,7 @@ namespace ComponentPro.IO
 						: new FileSystemProgressEventArgs(asyncOp, TransferState.DirectoryStructureBuilt, this);
 
 
-					FileSystemProgressEventArgs.c_JYK(builtArgs, sourceFileSystem, destinationFileSystem);
+					FileSystemProgressEventArgs.RaiseEvent(builtArgs, sourceFileSystem, destinationFileSystem);
 					// Returns whether a handler of the final event asked to skip. When there is no
 					// root item, the event carries the whole statistics object instead.
 					return builtArgs.Skip;

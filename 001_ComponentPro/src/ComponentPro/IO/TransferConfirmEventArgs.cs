@@ -92,15 +92,5 @@ namespace ComponentPro.IO
             if (e._item != null && e._item.TransferStatistics != null)
                 e._item.TransferStatistics.OnTransferConfirm(e._sourceFileSystem, e);
         }
-
-        internal static void Raise(TransferConfirmEventArgs e)
-        {
-            RaiseEvent(e);
-        }
-
-        internal static void c_JYK(TransferConfirmEventArgs e)
-        {
-            RaiseEvent(e);
-        }
     }
 }
