@@ -105,9 +105,11 @@ namespace ComponentPro.IO
             {
                 foreach (TransferThreadInfo threadInfo in Snapshot())
                 {
-                    // A thread that ended while a resume marked it running is started again.
-                    if (threadInfo.Thread != null && !threadInfo.Thread.IsAlive && threadInfo.State != TransferThreadState.Stopped)
-                        threadInfo.State = TransferThreadState.Stopped;
+                    // A thread that ended while a resume marked it running is started again. Under the
+                    // lock Resume holds, so a thread another resume is just starting is left alone.
+                    lock (threadInfo)
+                        if (threadInfo.Thread != null && !threadInfo.Thread.IsAlive && threadInfo.State != TransferThreadState.Stopped)
+                            threadInfo.State = TransferThreadState.Stopped;
                     threadInfo.Resume();
                 }
             }
@@ -220,13 +222,15 @@ namespace ComponentPro.IO
             c_LCM.c_VPK.WaitAll(waitForCompletion);
         }
 
-        // A thread that found no work goes idle; the workers stop once nothing is left to do.
+        // A thread that found no work goes idle; the workers stop once nothing is left to do. Only
+        // the browser (thread id 0), which adds the items of listed directories, can tell that: a
+        // worker's stop could land after the browser's resume for a new item and lose it.
         internal virtual void c_EQM(TransferThreadInfo threadInfo)
         {
             threadInfo.State = TransferThreadState.Idle;
             if (c_LCM.c_U9K.FileList.c_CGM() == false && HasPendingItems())
                 c_LCM.c_VPK.ResumeAll();
-            else if (c_WBM(TransferThreadState.Stopped | TransferThreadState.Idle, null))
+            else if (threadInfo.c_BLK == 0 && c_WBM(TransferThreadState.Stopped | TransferThreadState.Idle, null))
                 c_LCM.c_VPK.StopAll();
             threadInfo.c_CUM.WaitOne(100);
         }
