@@ -132,5 +132,8 @@ public class FileSystemTests : IDisposable
         Assert.True(done.WaitOne(5000));
         Assert.Equal("token", state);
         Assert.Equal(new[] { "x.txt" }, Names(result));
+        var created = fs.CreateDirectoryAsync(Path.Combine(dir, "made"), null);
+        Assert.True(created.AsyncWaitHandle.WaitOne(5000));
+        Assert.Equal(Path.Combine(dir, "made"), created.Result);
     }
 }

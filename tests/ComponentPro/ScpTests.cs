@@ -140,6 +140,7 @@ namespace Tests.ComponentPro
                 Assert.Equal("top", File.ReadAllText(Local("down/tree/top.txt")));
                 Assert.Equal("inner", File.ReadAllText(Local("down/tree/sub dir/inner.txt")));
                 Assert.Equal(5, statistics.FileList.Count);
+                Assert.Equal(3, statistics.FilesProcessed);
             }
         }
 

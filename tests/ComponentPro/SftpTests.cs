@@ -276,14 +276,17 @@ namespace Tests.ComponentPro
                     return e;
                 };
                 sftp.HostKeyVerifying += (s, e) => e.Accept = true;
-                sftp.ConnectCompleted += (s, e) => done.Add(e);
+                ExtendedAsyncResult connecting = null;
+                bool completedBeforeEvent = false;
+                sftp.ConnectCompleted += (s, e) => { lock (done) completedBeforeEvent = connecting.IsCompleted; done.Add(e); };
                 sftp.AuthenticateCompleted += (s, e) => done.Add(e);
                 sftp.UploadFileCompleted += (s, e) => done.Add(e);
                 sftp.DownloadFileCompleted += (s, e) => done.Add(e);
                 sftp.ListDirectoryCompleted += (s, e) => done.Add(e);
 
-                sftp.ConnectAsync(server.Host, server.Port);
+                lock (done) connecting = sftp.ConnectAsync(server.Host, server.Port);
                 next();
+                Assert.True(completedBeforeEvent);
                 Assert.True(sftp.IsConnected);
                 sftp.AuthenticateAsync(User, Password);
                 next();

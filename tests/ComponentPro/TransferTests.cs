@@ -109,6 +109,12 @@ public class TransferTests : IDisposable
         disk.Progress += (s, e) => { if (e.BytesTransferred > 0) disk.Cancel(); };
         Assert.ThrowsAny<FileSystemException>(() => disk.CopyTo(D("src", "big.bin"), mem, "/big.bin"));
         Assert.Throws<FileNotFoundException>(() => disk.CopyTo(D("src", "none.txt"), mem, "/x.txt"));
+
+        // A cancel when the first file is copied stops the tree copy before the next file.
+        DiskFileSystem tree = new DiskFileSystem();
+        tree.Progress += (s, e) => { if (e.State == TransferState.FileDownloaded) tree.Cancel(); };
+        Assert.Throws<FileSystemOperationCanceledException>(() => FileSystem.TransferFiles(tree, D("src"), mem, "/cancelled", new TransferOptions()));
+        Assert.Single(mem.Search("/cancelled", true, SearchConditionFileTypes.File, new NameSearchCondition("*")).Cast<FileInfoBase>());
     }
 
     [Fact]

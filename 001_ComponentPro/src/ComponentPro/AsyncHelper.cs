@@ -76,9 +76,9 @@ namespace ComponentPro
                     error = ex;
                 }
                 result.SetResult(value, error);
+                result.Complete();
                 if (marshal)
                 {
-                    result.Complete();
                     asyncOp.PostOperationCompleted(delegate { completed(value, error); }, null);
                     return;
                 }
@@ -89,7 +89,6 @@ namespace ComponentPro
                 finally
                 {
                     asyncOp.OperationCompleted();
-                    result.Complete();
                 }
             });
         }

@@ -34,8 +34,7 @@ namespace ComponentPro.IO
             case AsyncMethod.None:
                 return null;
             case AsyncMethod.CreateDirectory:
-                fileSystem.CreateDirectorySync((string)args[0], null, asyncOperation);
-                return null;
+                return fileSystem.CreateDirectorySync((string)args[0], null, asyncOperation);
             case AsyncMethod.Rename:
                 fileSystem.RenameSync((string)args[0], (string)args[1], null, asyncOperation);
                 return null;

@@ -220,6 +220,7 @@ namespace ComponentPro.IO
         internal void c_P6K(TransferEvents events, FileSystemTransferStatistics statistics, AsyncOperation asyncOp)
         {
             ReleaseFileSystem(events, statistics, asyncOp);
+            ReleaseAborting();
         }
 
         internal bool c_EZK()

@@ -33,10 +33,10 @@ namespace ComponentPro.IO
             UnregisterFileSystemTransferOperation(context);
         }
 
-        // Called on each file system when its part in a transfer ends.
+        // Called on each file system when its part in a transfer ends; a Cancel() still counts
+        // until the transfer's end releases the aborting state.
         internal virtual void EndTransfer(TransferTask task, FileSystemTransferStatistics statistics, AsyncOperation asyncOp)
         {
-            ReleaseAborting();
         }
 
         internal static bool ConnectIfRequired(FileSystem fileSystem, object[] connectionParameters, object[] authenticationParameters)

@@ -1796,6 +1796,8 @@ namespace ComponentPro.Net
                                                     message.Length);
 
                                         channel.ReceiveFile(asyncOp, ref remoteFilePath, message, stream, fileItem);
+                                        // the file counts as processed; its bytes were counted as they arrived
+                                        statistics.c_J8K(0);
 
                                         // inform a file copy completion
                                         FileSystemProgressEventArgs.RaiseEvent(
