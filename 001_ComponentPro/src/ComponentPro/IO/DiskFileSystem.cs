@@ -639,6 +639,27 @@ namespace ComponentPro.IO
 			}
 		}
 
+		private static byte[] HashStream( HashAlgorithm algorithm, Stream input, long count )
+		{
+			if( count < 0L )
+			{
+				return algorithm.ComputeHash( input );
+			}
+			byte[] buffer = new byte[ 4096 ];
+			while( count > 0L )
+			{
+				int bytesRead = input.Read( buffer, 0, (int)Math.Min( count, buffer.Length ) );
+				if( bytesRead == 0 )
+				{
+					break;
+				}
+				algorithm.TransformBlock( buffer, 0, bytesRead, null, 0 );
+				count -= bytesRead;
+			}
+			algorithm.TransformFinalBlock( buffer, 0, 0 );
+			return algorithm.Hash;
+		}
+
 		private static string ComputeChecksum( FileChecksumType type, Stream input, long count )
 		{
 			switch( type )
@@ -691,9 +712,9 @@ namespace ComponentPro.IO
 			case FileChecksumType.SHA1:
 				using( SHA1Managed sha = new SHA1Managed() )
 				{
-					// SHA-1 and MD5 always hash to the end of the stream; the count limit applies
-					// only to CRC.
-					byte[] hashBytes = sha.ComputeHash( input );
+					// SHA-1 and MD5 hash up to the count limit, or to the end of the stream when
+					// the count is -1.
+					byte[] hashBytes = HashStream( sha, input, count );
 					StringBuilder hashCode = new StringBuilder( 2 * hashBytes.Length );
 					for( int index = 0; index < hashBytes.Length; index++ )
 					{
@@ -704,7 +725,7 @@ namespace ComponentPro.IO
 			case FileChecksumType.MD5:
 				using( MD5 md5 = MD5.Create() )
 				{
-					byte[] hash = md5.ComputeHash( input );
+					byte[] hash = HashStream( md5, input, count );
 					StringBuilder sb = new StringBuilder( 2 * hash.Length );
 					for( int i = 0; i < hash.Length; i++ )
 					{
