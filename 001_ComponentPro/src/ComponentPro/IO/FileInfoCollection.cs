@@ -133,8 +133,8 @@ System.Threading.Monitor.Exit(lockCol);
 }
 
 /// <summary>
-/// The AddRange overloads append to the list only and never update the name index, so entries added
-/// this way cannot be found by name or removed by name.
+/// The AddRange overloads append to the list and index each entry whose name is not yet in the name
+/// index, as Add does.
 /// </summary>
 public override void AddRange(FileInfoCollection c) 
 {
@@ -145,7 +145,12 @@ try
 if (c == null) 
 throw new ArgumentNullException("c");
 for (int i = 0; i < c.Count; i++) 
-itemList.Add(c.GetItem(i));
+{
+FileInfoBase item = c.GetItem(i);
+itemList.Add(item);
+if (item != null && !itemsByName.Contains(item.Name)) 
+itemsByName.Add(item.Name, item);
+}
 }
 finally 
 {
@@ -162,7 +167,11 @@ try
 if (c == null) 
 throw new ArgumentNullException("c");
 foreach (FileInfoBase fileInfoBase in c) 
+{
 itemList.Add(fileInfoBase);
+if (fileInfoBase != null && !itemsByName.Contains(fileInfoBase.Name)) 
+itemsByName.Add(fileInfoBase.Name, fileInfoBase);
+}
 }
 finally 
 {
@@ -179,7 +188,11 @@ try
 if (c == null) 
 throw new ArgumentNullException("c");
 foreach (TFileInfo file in c) 
+{
 itemList.Add(file);
+if (file != null && !itemsByName.Contains(file.Name)) 
+itemsByName.Add(file.Name, file);
+}
 }
 finally 
 {
@@ -267,7 +280,7 @@ return itemList.Count;
 
 /// <summary>
 /// A name that is already indexed is rejected, even when it belongs to the entry being replaced.
-/// The old entry's name also stays in the index.
+/// The old entry's name is removed from the index when it maps to the replaced entry.
 /// </summary>
 internal override void SetItem(int index, FileInfoBase value) 
 {
@@ -276,6 +289,9 @@ throw new ArgumentNullException("value");
 string name = value.Name;
 if (itemsByName.ContainsKey(name)) 
 throw new ArgumentException(string.Format("FileInfoCollection already contains file '{0}'.", name));
+FileInfoBase old = (FileInfoBase) itemList[index];
+if (old != null && itemsByName[old.Name] == (object) old) 
+itemsByName.Remove(old.Name);
 itemList[index] = value;
 itemsByName[name] = value;
 }
