@@ -728,9 +728,9 @@ namespace ComponentPro.IO
         public ExtendedAsyncResult<FileSystemTransferStatistics> DeleteDirectoryAsync(string directoryPath, bool recursive, ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics> callback, object userState)
         {
             ValidatePathCanBeEmpty(directoryPath, "directoryPath");
-            // A fixed argument set is passed here: the path as the base, the folder included, and
-            // recursive set to true. The recursive argument of this method is not passed on.
-            return DeleteAsync(directoryPath, true, null, false, true, true, null, callback, userState);
+            // A fixed argument set is passed here: the path as the base and the folder included.
+            // The recursive argument of this method is passed on.
+            return DeleteAsync(directoryPath, true, null, false, recursive, true, null, callback, userState);
         }
 
         /// <summary>
