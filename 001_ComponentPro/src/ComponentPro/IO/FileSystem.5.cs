@@ -646,7 +646,7 @@ namespace ComponentPro.IO
 
 			// Writing starts at the destination's current size, or 0 when the item does not exist,
 			// e.g. a 100-byte file with a 250-byte stream receives bytes 100 to 249.
-			return CopyFrom(source, 0, destFileSystem, fi, destFilePath, destSize, -1, asyncOp);
+			return CopyFrom(source, destSize, destFileSystem, fi, destFilePath, destSize, -1, asyncOp);
 		}
 		#endregion
 
