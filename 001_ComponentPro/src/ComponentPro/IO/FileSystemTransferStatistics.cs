@@ -943,7 +943,7 @@ namespace ComponentPro.IO
 
 						sourceFileSystem.OnTransferConfirm(confirmArgs);
 
-						if ((object)sourceFileSystem != (object)destinationFileSystem)
+						if ((object)sourceFileSystem != (object)destinationFileSystem && destinationFileSystem != null)
 							destinationFileSystem.OnTransferConfirm(confirmArgs);
 
 						// Retry loops back to resolve again. Skip drops the item. Cancel rethrows
@@ -1001,7 +1001,7 @@ namespace ComponentPro.IO
 
 							sourceFileSystem.OnTransferConfirm(confirmArgs);
 
-							if ((object)sourceFileSystem != (object)destinationFileSystem)
+							if ((object)sourceFileSystem != (object)destinationFileSystem && destinationFileSystem != null)
 								destinationFileSystem.OnTransferConfirm(confirmArgs);
 
 							if (confirmArgs.NextAction == TransferConfirmNextActions.Skip)
