@@ -41,9 +41,9 @@ FileComparisonResult[] comparerResult = comparer.Compare(masterFile, targetFiles
 for (int i = 0; i < result.Length; i++)
 {
 FileComparisonResult comparison = comparerResult[i];
-// Only Equal becomes NotEqual. Every other result, Resumable included, becomes Equal, so Resumable
-// is treated here as "not equal" before being inverted.
-if (comparison == FileComparisonResult.Equal) 
+// Equal and Resumable become NotEqual. Every other result becomes Equal, so Resumable
+// is treated here as "equal" before being inverted.
+if (comparison == FileComparisonResult.Equal || comparison == FileComparisonResult.Resumable) 
 result[i] = FileComparisonResult.NotEqual;
 else 
 result[i] = FileComparisonResult.Equal;
