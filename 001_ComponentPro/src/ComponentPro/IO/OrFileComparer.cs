@@ -32,9 +32,10 @@ this.comparers = comparers;
 ///<returns>Array of comparison results for the corresponding files.</returns>
 public override FileComparisonResult[] Compare(FileInfoBase masterFile, FileInfoBase[] targetFiles)
 {
-// Entries start at the enum's default value and are raised only when a comparer reports Equal or
-// Resumable.
+// Entries start at NotEqual and are raised only when a comparer reports Equal or Resumable.
 FileComparisonResult[] result = new FileComparisonResult[targetFiles.Length];
+for (int j = 0; j < result.Length; j++)
+result[j] = FileComparisonResult.NotEqual;
 for (int i = 0; i < comparers.Length; i++)
 {
 FileComparer comparer = comparers[i];
@@ -43,12 +44,13 @@ for (int j = 0; j < result.Length; j++)
 {
 switch (comparerResults[j])
 {
-// The last comparer that reports Equal or Resumable wins, so a later Resumable overwrites an
+// Equal from any comparer wins, so a later Resumable never overwrites an
 // earlier Equal. NotEqual from a comparer never changes the entry.
 case FileComparisonResult.Equal:
 result[j] = FileComparisonResult.Equal;
 break;
 case FileComparisonResult.Resumable:
+if (result[j] != FileComparisonResult.Equal)
 result[j] = FileComparisonResult.Resumable; break;
 }
 }
