@@ -389,8 +389,8 @@ namespace ComponentPro.IO
                                 return OptionValue.Yes;
                             }
                             // A file directly in basePath is matched as the empty relative path
-                            // "", not as basePath itself.
-                            matchDir = "";
+                            // "", unless the mask is rooted, which is matched against the absolute directory.
+                            matchDir = file.FileSystem.IsPathRooted(directoryMask) ? fileDirectory : "";
                         }
                         else
                         {
