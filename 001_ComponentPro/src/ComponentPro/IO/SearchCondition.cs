@@ -815,9 +815,6 @@ namespace ComponentPro.IO
             else
             {
                 nameCondition = new NameSearchCondition(pattern, fileTypes);
-                // The exclude condition is also stored on the current instance, which changes this
-                // object as well as the returned one.
-                excludeNameCondition = nameCondition;
                 SearchCondition result=AndNot(nameCondition);
                 result.includeNameCondition = includeNameCondition;
                 result.excludeNameCondition = nameCondition;
