@@ -192,6 +192,7 @@ namespace ComponentPro.IO.Synchronization
 						operation, operation.syncOptions, theItems, masterItemIndex, lastSyncDateUtc,
 						syncActions, syncReasons, comparisonResults,
 						out asyncCancel, out retry);
+					if (retry) masterItemIndex = operation.syncAnalysisArgs.MasterFileIndex;
 				}
 				while (noItemsAsync == false && retry != false);
 
@@ -519,6 +520,10 @@ namespace ComponentPro.IO.Synchronization
 						masterItemIndex = -1;
 						manualMasterItemSelection = true;
 					}
+					else if (i < masterItemIndex)
+					{
+						masterItemIndex--;
+					}
 				}
 
 				i--;
@@ -626,6 +631,10 @@ namespace ComponentPro.IO.Synchronization
 								{
 									masterItemIndex = -1;
 									manualMasterItemSelection = true;
+								}
+								else if (i < masterItemIndex)
+								{
+									masterItemIndex--;
 								}
 								RemoveItem(i, items, irrelevantItemIndexes);
 							}
@@ -1209,12 +1218,15 @@ namespace ComponentPro.IO.Synchronization
 			SyncFolderFiles(operation, options, masterItemIndex, metaDataItem, searchCondition, folders, currentItems, irrelevantItemIndexes,
 				folderIndex, folder, files.ToArray(), folderItem, fileItems, processedItems, out abort);
 
-			// The abort flag from a subfolder overwrites the one from the files, and only the last
-			// value reaches the caller.
+			if (abort) return;
+
+			// An abort from the files or from any subfolder stops the walk and reaches the caller.
 			for (int i = 0; i < subFolders.Count; i++)
 			{
 				SyncFolderTree(operation, options, masterItemIndex, metaDataItem, searchCondition, folders, currentItems, irrelevantItemIndexes,
 					subFolders[i], subFolderItems[i], folderIndex, processedItems, out abort);
+
+				if (abort) return;
 			}
 		}
 
@@ -1409,6 +1421,7 @@ namespace ComponentPro.IO.Synchronization
 							irrelevantItemIndexes, searchCondition, false, false, false);
 						operation.RaiseFolderSynchronizationProgression();
 						abort = progressionArgs.Abort;
+						if (abort) return;
 
 						currentItems.Clear();
 						currentItems.AddRange(progressionArgs.Items);
