@@ -458,10 +458,10 @@ namespace ComponentPro.IO
                 if (currentBrowsingItem != null)
                     Monitor.Exit(currentBrowsingItem.c_KFM);
                 c_FQM(browsingThread);
-                if (browsingThread.State == TransferThreadState.Stopping)
-                    throw new FileSystemOperationCanceledException("The operation was canceled.", item);
                 if (currentBrowsingItem != null)
                     Monitor.Enter(currentBrowsingItem.c_KFM);
+                if (browsingThread.State == TransferThreadState.Stopping)
+                    throw new FileSystemOperationCanceledException("The operation was canceled.", item);
             }
         }
 
@@ -625,6 +625,7 @@ namespace ComponentPro.IO
                 {
                     Thread cleanupThread = new Thread(
                         new ThreadStart(CloseIdleConnections));
+                    cleanupThread.IsBackground = true;
                     cleanupThread.Start();
                     cleanupStarted = true;
                 }
