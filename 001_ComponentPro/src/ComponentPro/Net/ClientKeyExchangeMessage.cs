@@ -34,7 +34,7 @@ namespace ComponentPro.Net
          base(c_H6C.c_QBD)
       {
          exchangeKeys = new byte[length - 4];
-         Array.Copy(buffer, 4, exchangeKeys, 0, length - 4);
+         Array.Copy(buffer, offset + 4, exchangeKeys, 0, length - 4);
       }
 
       /// <summary>
@@ -53,7 +53,7 @@ namespace ComponentPro.Net
       public override void c_FEA(byte[] buffer, int offset)
       {
          base.c_FEA(buffer, offset);
-         exchangeKeys.CopyTo(buffer, 4);
+         exchangeKeys.CopyTo(buffer, offset + 4);
       }
 
       /// <summary>
@@ -61,8 +61,8 @@ namespace ComponentPro.Net
       /// </summary>
       public void Encrypt(int protocolVersion, c_KDA key)
       {
-         byte[] data = GetExchangeKeys(protocolVersion);
-         this.preMasterSecret = key.c_CEA(data);
+         byte[] data = key.c_GEA(this.preMasterSecret);
+         SetExchangeKeys(protocolVersion, data);
       }
 
       /// <summary>
@@ -70,8 +70,8 @@ namespace ComponentPro.Net
       /// </summary>
       public void Encrypt(int protocolVersion, c_G6 key)
       {
-         byte[] data = GetExchangeKeys(protocolVersion);
-         this.preMasterSecret = key.c_CEA(data, true);
+         byte[] data = key.c_CEA(this.preMasterSecret, true);
+         SetExchangeKeys(protocolVersion, data);
       }
 
       /// <summary>
@@ -79,8 +79,8 @@ namespace ComponentPro.Net
       /// </summary>
       public void Decrypt(int protocolVersion, c_KDA key)
       {
-         byte[] keys = key.c_GEA(this.preMasterSecret);
-         SetExchangeKeys(protocolVersion, keys);
+         byte[] keys = GetExchangeKeys(protocolVersion);
+         this.preMasterSecret = key.c_CEA(keys);
       }
 
       /// <summary>
