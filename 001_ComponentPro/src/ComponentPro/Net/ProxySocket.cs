@@ -210,6 +210,17 @@ namespace ComponentPro.Net
             ProxySocket pSocket = new ProxySocket(m_pSocketProxy,
                 m_pSocket);
 
+            switch (m_pSocketProxy.ProxyType)
+            {
+                case ProxyType.Socks4:
+                case ProxyType.Socks4A:
+                case ProxyType.Socks5:
+                    {
+                        m_pSock = null;
+                        break;
+                    }
+            }
+
             m_pSocket = InternalProxySocket.CreateProxySocket(
                 m_pSocketProxy,
                 m_iTimeout,
