@@ -673,9 +673,21 @@ namespace ComponentPro.Net
                 return DownloadDataCore(forComparison, currentProgressFileItem, outputStream, asyncOp);
             }
 
+            long position;
             long count;
             while (true)
             {
+                // The output position is recorded before each attempt so that a retry writes
+                // from the same point again.
+                if (outputStream != null && outputStream.CanSeek)
+                {
+                    position = outputStream.Position;
+                }
+                else
+                {
+                    position = -1;
+                }
+
                 try
                 {
                     // try
@@ -694,6 +706,10 @@ namespace ComponentPro.Net
                     // retry
                     Reconnect(ex, asyncOp);
                     // start from the last chunk
+                    if (position != -1)
+                    {
+                        outputStream.Position = position;
+                    }
                     currentProgressFileItem.TransferStatistics.TotalBytesTransferred -= currentProgressFileItem.BytesTransferred;
                     currentProgressFileItem.BytesTransferred = 0;
                 }
@@ -1777,11 +1793,13 @@ namespace ComponentPro.Net
 
                                     FileSystemProgressEventArgs startArgs = new FileSystemProgressEventArgs(asyncOp, TransferState.StartCopyingFile, fileItem);
                                     FileSystemProgressEventArgs.RaiseEvent(startArgs);
-                                    // A skipped file has already been acknowledged, and nothing
-                                    // here reads its data. The next ReadResponse therefore starts
-                                    // where the server is.
+                                    // A skipped file has already been acknowledged. Its data is
+                                    // read and discarded, so the next ReadResponse starts where
+                                    // the server is.
                                     if (startArgs.Skip)
                                     {
+                                        channel.ReceiveFile(asyncOp, ref remoteFilePath, message, Stream.Null, fileItem);
+                                        fileItem.TransferStatistics.TotalBytesTransferred -= fileItem.BytesTransferred;
                                         FileSystemProgressEventArgs.RaiseEvent(new FileSystemProgressEventArgs(asyncOp, TransferState.ItemSkipped, 0, 0, fileItem));
                                         break;
                                     }
@@ -3019,12 +3037,14 @@ namespace ComponentPro.Net
                 }
                 catch (SocketException ex)
                 {
-                    // Socket and SSH exceptions here are logged and rethrown without closing the
-                    // partially set up connection.
+                    // Socket and SSH exceptions here close the partially set up connection
+                    // before they are logged and rethrown.
+                    CloseConnection(false, asyncOp);
                     throw ProcessException(ex);
                 }
                 catch (SecureShellException ex)
                 {
+                    CloseConnection(false, asyncOp);
                     throw ProcessException(ex);
                 }
                 catch (Exception ex)
@@ -3174,9 +3194,9 @@ namespace ComponentPro.Net
                 passphrase = parameters[3] as string;
                 kheader = parameters[3] as KeyboardInteractiveAuthenticationEventHandler;
 
-                // For 4 entries with a key in the third slot, this is the stored layout of user,
-                // password, key, handler.
-                if (key != null)
+                // For 4 entries with a key in the third slot or a handler in the fourth, this is
+                // the stored layout of user, password, key, handler.
+                if (key != null || kheader != null)
                 {
                     AuthenticateCore(userName, str1, key, kheader, null);
                     return;
