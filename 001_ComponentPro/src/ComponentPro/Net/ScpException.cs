@@ -46,9 +46,9 @@ namespace ComponentPro.Net
             this.Status = exception.Status;
             this.Transferred = exception.Transferred;
 
-            // The Status setter has already set base.Status through UpdateBaseStatus; this cast
-            // then overwrites it with the raw numeric value.
-            base.Status = (NetworkExceptionStatus)exception.Status;
+            // The Status setter has already set base.Status through UpdateBaseStatus; this keeps
+            // it at the mapped value.
+            UpdateBaseStatus();
         }
 
         /// <summary>
