@@ -1052,14 +1052,14 @@ namespace ComponentPro.Net
                     return;
                 // The loop ends only after the queue is found empty under the lock. An event
                 // queued after that point sees a count of 1 and schedules a new worker.
+                lock (Channel.extendedDataReceivedEvents)
+                {
+                    if (Channel.extendedDataReceivedEvents.Count == 0)
+                        return;
+                    args = Channel.extendedDataReceivedEvents.Peek();
+                }
                 while (true)
                 {
-                    lock (Channel.extendedDataReceivedEvents)
-                    {
-                        if (Channel.extendedDataReceivedEvents.Count == 0)
-                            break;
-                        args = Channel.extendedDataReceivedEvents.Dequeue();
-                    }
                     // A throwing handler is traced and skipped, so the events still queued behind
                     // it are delivered.
                     try
@@ -1069,6 +1069,13 @@ namespace ComponentPro.Net
                     catch (Exception e)
                     {
                         Channel.session.Trace(TraceEventType.Error, TraceCategory.Ssh, "Error in ExtendedDataReceived error handler: {0}", e);
+                    }
+                    lock (Channel.extendedDataReceivedEvents)
+                    {
+                        Channel.extendedDataReceivedEvents.Dequeue();
+                        if (Channel.extendedDataReceivedEvents.Count == 0)
+                            break;
+                        args = Channel.extendedDataReceivedEvents.Peek();
                     }
                 }
             }
