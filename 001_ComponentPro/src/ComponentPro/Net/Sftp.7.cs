@@ -764,7 +764,7 @@ namespace ComponentPro.Net
 			}
 			else
 			{
-				e.Accept = true;
+				e.Accept = false;
 			}
 		}
 
