@@ -682,12 +682,23 @@ namespace ComponentPro.Net
           {
               downloaded = 0L;
               Stream input = null;
-              bool ownsClient;
-              // Finish runs even when connecting fails. This lets the completion count reach the
-              // worker total and the completed event fire.
-              if (Connect(out ownsClient))
+              bool ownsClient = false;
+              // Finish runs even when connecting or downloading fails. This lets the completion
+              // count reach the worker total and the completed event fire.
+              try
               {
-                  Download(ref input);
+                  if (Connect(out ownsClient))
+                  {
+                      Download(ref input);
+                  }
+              }
+              catch (Exception ex)
+              {
+                  if (error == null)
+                  {
+                      error = ex;
+                  }
+                  state.failed = true;
               }
               Finish(input, ownsClient);
           }
