@@ -452,10 +452,19 @@ namespace ComponentPro.Net
             get {
                 if (_nameStart != -1)
                 {
-                    return _fullName.Substring(_nameStart + 1);
+                    return TrimTrailingSeparator(_fullName.Substring(_nameStart + 1));
                 }
-                return _fullName;
+                return TrimTrailingSeparator(_fullName);
             }
+        }
+
+        private string TrimTrailingSeparator(string name)
+        {
+            if (name.Length > 1 && FileSystemPath.c_EVK(name[name.Length - 1], _fileSystem.DirectorySeparators))
+            {
+                return name.Substring(0, name.Length - 1);
+            }
+            return name;
         }
         
         /// <include file='ComponentPro.Net.SftpFileInfo.XML' path='Docs/class[@name="SftpFileInfo"]/prop[@name="Raw listing"]/*' />
