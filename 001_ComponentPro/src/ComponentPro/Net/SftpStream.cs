@@ -166,7 +166,7 @@ namespace ComponentPro.Net
 
 		    if (position < 0)
 		    {
-                new IOException("An attempt was made to move the position before the beginning of the stream.");
+                throw new IOException("An attempt was made to move the position before the beginning of the stream.");
 		    }
 
 		    _position = position;
