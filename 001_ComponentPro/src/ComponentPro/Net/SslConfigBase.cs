@@ -162,10 +162,10 @@ namespace ComponentPro.Net
             set
             {
                 ValidateSetter();
-                // A null validator becomes the Empty validator, not the Default one that the field
-                // starts with.
+                // A null validator falls back to the Default validator that the field starts
+                // with.
                 if(value == null)
-                    value = TlsCertificateValidators.Empty;
+                    value = TlsCertificateValidators.Default;
 
                 m_CertificateValidator = value;
             }
