@@ -74,7 +74,7 @@ namespace ComponentPro.Net
                     case TlsSslProtocol.TLS12:
                         // Moves data and MAC up one block to make room for the IV written just
                         // after the header.
-                        Array.Copy( buffer, 5, buffer, 5 + blockSize, dataLength + result.Length );
+                        Array.Copy( buffer, 5, buffer, 5 + blockSize, dataLength - 5 + result.Length );
                         dataLength += blockSize;
                         length += blockSize;
 
