@@ -41,7 +41,19 @@ namespace ComponentPro.Security.Certificates
             }
 
             // Only the first match is offered.
-            e.Certificates = new X509Certificate2Collection(new X509Certificate2(filters[0].GetBytes()));
+            X509Certificate2 found = new X509Certificate2(filters[0].GetBytes());
+            X509Store x509Store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            X509Certificate2Collection matches;
+            try
+            {
+                x509Store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+                matches = x509Store.Certificates.Find(X509FindType.FindByThumbprint, found.Thumbprint, false);
+            }
+            finally
+            {
+                x509Store.Close();
+            }
+            e.Certificates = matches.Count > 0 ? new X509Certificate2Collection(matches[0]) : new X509Certificate2Collection(found);
         }
     }
 }
