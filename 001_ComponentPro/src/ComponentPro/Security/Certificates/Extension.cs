@@ -52,8 +52,9 @@ namespace ComponentPro.Security.Certificates {
 		
 		/// <summary>
 		/// Packs the flags into a key-usage bit string. n comes from the last check that matches,
-		/// so a later flag overrides an earlier one. For example, KeyCertSign alone gives n = 3,
-		/// one byte and 5. DecipherOnly gives n = 9, two bytes with the low byte first, and 7. No
+		/// so a later flag overrides an earlier one. For one byte, n is then raised while a set bit
+		/// would fall among the unused bits, so KeyCertSign alone starts at n = 3 and is raised as
+		/// needed. DecipherOnly gives n = 9, two bytes with the low byte first, and 7. No
 		/// flag gives n = 0, one byte and 8.
 		/// </summary>
 		private static DerKeyUsage ToKeyUsage(KeyUsages k) {
@@ -85,6 +86,9 @@ namespace ComponentPro.Security.Certificates {
 			}
 			if ((k & KeyUsages.DecipherOnly) != 0) {
 				n = 9;
+			}
+			while (n < 8 && (usage & (0xFF >> n)) != 0) {
+				n++;
 			}
 			if (n > 8) {
 				return new DerKeyUsage(new byte [] {(byte)(usage & 0xFF), (byte)(usage >> 8 & 0xFF)}, 16 - n);
