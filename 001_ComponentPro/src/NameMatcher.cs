@@ -155,6 +155,8 @@ internal static class NameMatcher
               ++patternIndex;
               continue;
             }
+            if (patternIndex >= pattern.Length - 1)
+              continue;
             currentSeparators = separators;
             ch = pattern[++patternIndex];
             if (FileSystemPath.IsSeparator(ch, currentSeparators))
