@@ -30,7 +30,7 @@ namespace Org.ValsaNor.CryptoLib.Pkcs
 		internal DesiredCertificationRequestInfo()
 		{
 			// A decoded version replaces this default.
-			m_Version = new DerInteger(1);
+			m_Version = new DerInteger(0);
 		}
 
 		void IAsn1.c_YGA(Asn1Tag tag, bool isConstructed, int index)
