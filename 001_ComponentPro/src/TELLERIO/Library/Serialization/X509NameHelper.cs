@@ -41,7 +41,7 @@ namespace TELLERIO.Library.Serialization
 
             // The whole value is wrapped in quotes when it holds a quote, comma or backslash, so
             // a,b becomes "a,b". Other characters such as '+' or '=' never cause quoting.
-            return mustQuoteForEscaping ? ("\"" + value + "\"") : value;
+            return mustQuoteForEscaping ? ("\"" + value.Replace("\"", "\"\"") + "\"") : value;
         }
 
         /// <summary>
