@@ -477,6 +477,7 @@ internal class c_CPA : PkcsCore, c_WGA
             if (!used)
             {
                 digestAlgorithms.c_XQB(i);
+                digests.RemoveAt(i);
                 i--;
             }
         }
