@@ -344,12 +344,12 @@ internal class c_Q1B : PkcsCore, c_WGA
 	void c_WGA.c_FHA(c_BHA encoder)
 	{
 		Int32 value;
-		// Version is 3 whenever recipients require it. It is 2 only with unprotected attributes,
-		// c_F3B false and a recipient whose c_AB is not 0. Otherwise it is 0.
+		// Version is 3 whenever recipients require it. It is 0 only with no unprotected attributes,
+		// c_F3B true and every recipient's c_AB 0. Otherwise it is 2.
 		if( recipients.c_E3B ) {
 			value = 3;
 		}
-		else if( !originator.c_F3B && unprotectedAttributes.Count != 0 ) {
+		else if( originator.c_F3B && unprotectedAttributes.Count == 0 ) {
 			value = 0;
 			foreach( c_U1B recipient in recipients ) {
 				if( recipient.c_AB != 0 ) {
@@ -359,7 +359,7 @@ internal class c_Q1B : PkcsCore, c_WGA
 			}
 		}
 		else {
-			value = 0;
+			value = 2;
 		}
 		if( !encrypted ) {
 			// Decrypted state is kept in the version's sign, for example 0 becomes -1 and 2
