@@ -182,8 +182,8 @@ internal class ScpMessage
                 return "E";
 
             case ScpCommand.SetTime:
-                // E.g. "T1000 0 1000 0 ": each time is followed by a zero microseconds field.
-                return "T" + _modificationTime + " 0 " + _accessTime + " 0 ";
+                // E.g. "T1000 0 1000 0": each time is followed by a zero microseconds field.
+                return "T" + _modificationTime + " 0 " + _accessTime + " 0";
         }
     }
 
