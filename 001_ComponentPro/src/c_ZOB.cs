@@ -146,19 +146,19 @@ internal class c_ZOB : DeriveBytes
         {
             byte[] block = this.ComputeBlock();
             remaining = cb - written;
-            // Each block contributes 20 bytes, with the rest of a final partial block buffered as
-            // in the other generator.
-            if (remaining > 20)
+            // Each block contributes its full hash length, with the rest of a final partial block
+            // buffered as in the other generator.
+            if (remaining > block.Length)
             {
-                Array.Copy(block, 0, array, written, 20);
-                written += 20;
+                Array.Copy(block, 0, array, written, block.Length);
+                written += block.Length;
             }
             else
             {
                 Array.Copy(block, 0, array, written, remaining);
                 written += remaining;
-                Array.Copy(block, remaining, this.buffer, this.bufferStart, 20 - remaining);
-                this.bufferEnd = this.bufferEnd + 20 - remaining;
+                Array.Copy(block, remaining, this.buffer, this.bufferStart, block.Length - remaining);
+                this.bufferEnd = this.bufferEnd + block.Length - remaining;
                 return array;
             }
         }
