@@ -538,7 +538,7 @@ namespace Brirero.Parcel.RalvaZa
             shipperAcctType.AccountName = _AccountName;
             shipperAcctType.AccountNumber = _CustomerShipperNumber;
             shipperAcctType.PostalCode = _CustomerPostalCode;
-            shipperAcctType.CountryCode = "US";
+            shipperAcctType.CountryCode = _CustomerCountry;
 
             //Transaction Reference
             TransactionReferenceType transRef = new TransactionReferenceType();
