@@ -692,7 +692,7 @@ namespace Brirero.Parcel.RalvaZa
                 _HasError = true;
                 return string.Empty;
             }
-            if (ActivityIndex < 0 || ActivityIndex > (TrackingResponse.Shipment[0].Package[PackageIndex].Activity.Count() - 1))
+            if (TrackingResponse.Shipment[0].Package[PackageIndex].Activity == null || ActivityIndex < 0 || ActivityIndex > (TrackingResponse.Shipment[0].Package[PackageIndex].Activity.Count() - 1))
             {
                 _ErrorString = "An internal error has occured in RalvaZa.UPSTrackService.GetActivityDetails: Requested ActivityIndex is out of bounds. ";
                 _HasError = true;
@@ -977,7 +977,7 @@ namespace Brirero.Parcel.RalvaZa
                     // Only the first message is shown, and "None" appears when the package carries
                     // no messages.
                     result.AppendFormat("<tr onClick=\"javascript:gotoPackageDetails({0})\"><td><a href=\"#package{0}\">Package {0}</a></td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
-                        i, WebUtility.HtmlEncode(package.TrackingNumber), package.Message == null ? "None" : WebUtility.HtmlEncode(package.Message[0].Description), WebUtility.HtmlEncode(package.Activity[0].Status.Description));
+                        i, WebUtility.HtmlEncode(package.TrackingNumber), package.Message == null ? "None" : WebUtility.HtmlEncode(package.Message[0].Description), package.Activity == null ? "None" : WebUtility.HtmlEncode(package.Activity[0].Status.Description));
                     i++;
                 }
                 result.AppendLine("</tbody></table>");
@@ -991,7 +991,7 @@ namespace Brirero.Parcel.RalvaZa
                 {
                     result.AppendFormat("<!-- PACKAGE {0} SECTION ---------------->\n", i);
                     result.AppendFormat("<table class=\"packageHeader\" id=\"package{0}\"><thead><tr><th><span style=\"float:left;\"><input id=\"pkgToggle{0}\" type=\"checkbox\" class=\"expander\" onChange=\"toggleDetails({0})\" checked><label class=\"checkbox\" for=\"pkgToggle{0}\">Package {0} of {1} ({2})</label></span><span style=\"float:right;\">Latest Activity: <span style=\"font-weight:normal;\">{3}</span></span></th></tr></thead>\n", 
-                        i, PkgCount, WebUtility.HtmlEncode(package.TrackingNumber), WebUtility.HtmlEncode(package.Activity[0].Status.Description));
+                        i, PkgCount, WebUtility.HtmlEncode(package.TrackingNumber), package.Activity == null ? "None" : WebUtility.HtmlEncode(package.Activity[0].Status.Description));
                     if (package.ReferenceNumber == null)
                     {
                         result.AppendFormat("<tbody id=\"packagedetails{0}\"><td>Tracking #: {1}<br>Weight: {2} {3}</td></tr></tbody></tr></table>\n", 
@@ -1005,7 +1005,7 @@ namespace Brirero.Parcel.RalvaZa
 
                     result.AppendFormat("<table class=\"trackingEvents\" id=\"trackingevents{0}\"><thead><tr><th style=\"width:200px\">Date/Time</th><th style=\"width:350px\">Activity</th><th style=\"width:350px\">Location</th></tr></thead>", i);
                     result.AppendLine("<tbody class=\"hide\">");
-                    foreach (ActivityType Activity in package.Activity)
+                    foreach (ActivityType Activity in package.Activity ?? new ActivityType[0])
                     {
                         tempDeliveryTime = DateTime.MinValue;
                         questDate = DateTime.MinValue;
