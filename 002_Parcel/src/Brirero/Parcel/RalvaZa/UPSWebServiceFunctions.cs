@@ -37,8 +37,9 @@ namespace Brirero.Parcel.RalvaZa
             {
                 var exc = (SoapException)ex;
                 string UPSSeverity;
-                List<CommonError> UPSErrors;
-                UPSWebServiceFunctions.ParseErrorXML(service, exc.Detail, "http://www.ups.com/XMLSchema/XOLTWS/Error/v1.1", transactionid, out UPSSeverity, out UPSErrors);
+                List<CommonError> UPSErrors = new List<CommonError>();
+                if (exc.Detail != null)
+                    UPSWebServiceFunctions.ParseErrorXML(service, exc.Detail, "http://www.ups.com/XMLSchema/XOLTWS/Error/v1.1", transactionid, out UPSSeverity, out UPSErrors);
                 // The exception itself is appended as a critical entry after the parsed fault
                 // errors, and the whole list is set at once. Actor is preferred over Source.
                 UPSErrors.Add(new CommonError(exc.HResult.ToString(), message, CommonError.CommonErrorSeverityType.CRITICAL, exc?.Message, extlibclass.GetType().Name + ":" + membername, exc.Actor ?? exc?.Source, transactionid));
