@@ -82,7 +82,7 @@ namespace ComponentPro.Net
 					string passphrase = parameters[3] as string;
 					key = parameters[2] as SecureShellPrivateKey;
 					ki = parameters[3] as KeyboardInteractiveAuthenticationEventHandler;
-					if (key != null)
+					if (key != null || ki != null)
 					{
 						AuthenticateCore(userName, password, key, ki, null);
 						return;
