@@ -637,7 +637,7 @@ namespace Brirero.Parcel.RalvaZa
                         }
                     }
                 }
-                else
+                else if (err.Detail != null)
                 {
                     // When no message list could be parsed, the raw text of the fault detail's
                     // last child is logged instead.

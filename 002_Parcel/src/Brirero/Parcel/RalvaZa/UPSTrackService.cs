@@ -347,7 +347,7 @@ namespace Brirero.Parcel.RalvaZa
                         }
                     }
                 }
-                else
+                else if (e.Detail != null)
                 {
                     // With no parsed error strings, the raw text of the last detail node is logged
                     // instead.
