@@ -49,6 +49,8 @@ public class FileSystemTests : IDisposable
         Assert.Equal(new[] { "b.dat", "sub" }, Names(fs.ListDirectory(root)));
         Assert.True(fs.DirectoryExists(sub));
         Assert.Equal(5, fs.GetFileLength(fs.CombinePath(sub, "a.txt")));
+        Assert.Equal(BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("ell"))).Replace("-", ""),
+            fs.GetFileChecksum(FileChecksumType.MD5, fs.CombinePath(sub, "a.txt"), 1, 3), StringComparer.OrdinalIgnoreCase);
         Assert.Equal("hello", Read(fs, fs.CombinePath(sub, "a.txt")));
 
         fs.Rename(fs.CombinePath(sub, "a.txt"), fs.CombinePath(sub, "c.txt"));
@@ -107,6 +109,10 @@ public class FileSystemTests : IDisposable
         Assert.Equal(new[] { "a.txt" }, Find(SearchCondition.ModifiedBefore(new DateTime(2010, 1, 1))));
         Assert.Equal(new[] { "a.txt", "ccc.log" }, Find(new NameSearchCondition("*.log") | SearchCondition.SizeEqualTo(1)));
         Assert.Equal(new[] { "a.txt", "ccc.log", "dddd.txt" }, Find(new NotSearchCondition(new NameSearchCondition("*.txt") & SearchCondition.SizeInRange(2, 2))));
+        SearchCondition small = SearchCondition.SizeInRange(1, 3);
+        SearchCondition withoutB = small.ExcludeMasks("bb.txt");
+        Assert.Equal(new[] { "bb.txt", "ccc.log" }, Find(small.ExcludeMasks("a.txt")));
+        Assert.Equal(new[] { "a.txt", "ccc.log" }, Find(withoutB));
 
         FileInfoCollection list = fs.ListDirectory(root);
         list.Sort(new FileInfoComparer(FileInfoComparisonMethod.Name));
@@ -135,5 +141,9 @@ public class FileSystemTests : IDisposable
         var created = fs.CreateDirectoryAsync(Path.Combine(dir, "made"), null);
         Assert.True(created.AsyncWaitHandle.WaitOne(5000));
         Assert.Equal(Path.Combine(dir, "made"), created.Result);
+        fs.CreateDirectory(Path.Combine(dir, "made", "inner"));
+        Write(fs, Path.Combine(dir, "made", "inner", "kept.txt"), "k");
+        Assert.True(fs.DeleteDirectoryAsync(Path.Combine(dir, "made"), false, null, null).AsyncWaitHandle.WaitOne(5000));
+        Assert.True(File.Exists(Path.Combine(dir, "made", "inner", "kept.txt")));
     }
 }

@@ -205,6 +205,8 @@ public class ProxyTests : IClassFixture<ProxyFixture>
         {
             peer.Connect(bound);
             ISocket accepted = listener.Accept();
+            // The accepted connection outlives the listener.
+            listener.Close();
             // The accepted data comes through the proxy's connection.
             Assert.Equal(_f.DantePort, ((IPEndPoint)accepted.RemoteEndPoint).Port);
             peer.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);

@@ -141,16 +141,30 @@ namespace Tests.ComponentPro
                 Assert.Equal("inner", File.ReadAllText(Local("down/tree/sub dir/inner.txt")));
                 Assert.Equal(5, statistics.FileList.Count);
                 Assert.Equal(3, statistics.FilesProcessed);
+
+                // A file skipped by the progress handler is passed over, and the rest still arrive.
+                scp.Progress += (s, e) => e.Skip = e.State == TransferState.StartDownloadingFile && e.CurrentProgressFileItem.SourceFileInfo.Name == "top.txt";
+                scp.Download(f.Remote + "/up/tree", Local("skipped"));
+                Assert.False(File.Exists(Local("skipped/tree/top.txt")));
+                Assert.Equal("inner", File.ReadAllText(Local("skipped/tree/sub dir/inner.txt")));
             }
         }
 
         /// <summary>
         /// The remote scp's refusal comes back with its text; KeepAlive, Disconnect and a new
-        /// Connect on the same object follow.
+        /// Connect on the same object follow, as they do after a connect whose host key nobody accepted.
         /// </summary>
         [Fact]
         public void MissingFileKeepAliveAndReconnect()
         {
+            using (Scp scp = new Scp())
+            {
+                Assert.ThrowsAny<Exception>(() => scp.Connect(f.Server.Host, f.Server.Port));
+                Assert.Equal(RemoteFileSystemState.Disconnected, scp.State);
+                scp.HostKeyVerifying += (s, e) => e.Accept = true;
+                scp.Connect(f.Server.Host, f.Server.Port);
+                Assert.Equal(RemoteFileSystemState.Connected, scp.State);
+            }
             using (Scp scp = LogIn())
             {
                 ScpException error = Assert.Throws<ScpException>(() => scp.DownloadFile(f.Remote + "/missing.txt", new MemoryStream()));

@@ -94,7 +94,7 @@ namespace Tests.ComponentPro
 
         /// <summary>
         /// Host key check by the HostKeyVerifying event, logins by password, key and
-        /// keyboard-interactive; a refused host key stops the connect; sshd refuses a password
+        /// keyboard-interactive; a refused host key, or one that nobody checks, stops the connect; sshd refuses a password
         /// change, after which the password login works; KeepAlive and Disconnect.
         /// </summary>
         [Fact]
@@ -132,6 +132,7 @@ namespace Tests.ComponentPro
                 Assert.False(refusing.IsConnected);
                 Assert.StartsWith("ssh-", seen.HostKeyAlgorithm);
                 Assert.NotNull(seen.Fingerprint);
+                Assert.ThrowsAny<Exception>(() => NewSftp().Connect(server.Host, server.Port));
             }
         }
 
@@ -233,6 +234,9 @@ namespace Tests.ComponentPro
                 Assert.Equal(data.Length, size);
                 Assert.Equal(data, File.ReadAllBytes(part));
                 Assert.Equal(data, File.ReadAllBytes(dir + "/up.bin"));
+                sftp.UploadFile(new MemoryStream(data, 0, 30000), dir + "/stream.bin");
+                Assert.Equal(40000, sftp.ResumeUploadFile(new MemoryStream(data), dir + "/stream.bin"));
+                Assert.Equal(data, File.ReadAllBytes(dir + "/stream.bin"));
 
                 sftp.TransferType = FileTransferType.Ascii;
                 sftp.UploadFile(new MemoryStream(Encoding.ASCII.GetBytes("a\r\nb\nc")), dir + "/text.txt");
@@ -361,6 +365,13 @@ namespace Tests.ComponentPro
                 Assert.Null(result.Errors[0]);
                 Assert.Same(error.Exception, result.Errors[1]);
                 Assert.True(sftp.IsAuthenticated);
+
+                // A progress handler that throws ends its part with that error instead of the process.
+                EventHandler<FileSystemProgressEventArgs> failing = (s, e) => { if (e.State == TransferState.Downloading) throw new IOException("handler"); };
+                sftp.Progress += failing;
+                result = sftp.MultiPartDownload(dir + "/big.bin", Path.Combine(local, "three.bin"), 2, null, null);
+                sftp.Progress -= failing;
+                Assert.Equal("handler", result.Errors.First(e => e != null).Message);
             });
         }
 

@@ -70,6 +70,15 @@ public class SyncTests : IDisposable
         Assert.False(File.Exists(D("b", "gone.txt")));
         Assert.Equal("two", File.ReadAllText(D("b", "sub", "two.txt")));
         Assert.True((r & SyncResult.SomeItemsDeleted) != 0);
+
+        // An abort from the progression handler stops the whole walk, subfolders included.
+        W("new", T0, "a", "new.txt");
+        Directory.CreateDirectory(D("a", "later"));
+        sync.FolderSynchronizationProgression += (s, e) => e.Abort = true;
+        r = sync.Synchronize(options, 0, null, folders, null, null, null);
+        Assert.True((r & SyncResult.Canceled) != 0);
+        Assert.False(File.Exists(D("b", "new.txt")));
+        Assert.False(Directory.Exists(D("b", "later")));
     }
 
     [Fact]
@@ -120,6 +129,16 @@ public class SyncTests : IDisposable
         Assert.True(async.AsyncWaitHandle.WaitOne(10000));
         Assert.Equal(SyncResult.ItemsSynchronized | SyncResult.FileSynchronization, async.Result);
         Assert.Equal("newer", File.ReadAllText(D("b", "c.txt")));
+
+        // A master chosen by the analysis handler is taken.
+        W("chosen", T0, "b", "c.txt");
+        Synchronizer chooser = new Synchronizer();
+        chooser.Analysis += (s, e) => e.MasterFileIndex = 1;
+        SyncOptions options = new SyncOptions();
+        options.AutoConflictResolution = true;
+        var chosen = System.Threading.Tasks.Task.Run(() => chooser.Synchronize(options, 0, null, new[] { disk.GetItemInfo(D("a", "c.txt")), disk.GetItemInfo(D("b", "c.txt")) }, null, null, null));
+        Assert.True(chosen.Wait(10000));
+        Assert.Equal("chosen", File.ReadAllText(D("a", "c.txt")));
     }
 
     [Theory]

@@ -42,6 +42,11 @@ namespace Tests.Parcel
             UPSWebServiceFunctions.ParseErrorXML("Track", FaultDetail("<Other xmlns=\"" + ErrNs + "\"/>"), ErrNs, null, out severity, out errors);
             Assert.Equal("", severity);
             Assert.Empty(errors);
+
+            // A fault without a detail is recorded as the exception alone.
+            var track = new ExtensionLibBase();
+            UPSWebServiceFunctions.HandleWSException("Track", "failed", track, new System.Web.Services.Protocols.SoapException("no detail", System.Web.Services.Protocols.SoapException.ClientFaultCode));
+            Assert.Equal("failed", Assert.Single(track.Errors).Message);
         }
 
         [Fact]
