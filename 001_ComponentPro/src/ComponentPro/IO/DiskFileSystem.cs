@@ -283,7 +283,7 @@ namespace ComponentPro.IO
 			if( path != null )
 			{
 				// "\", "C:" and "C:\" are treated as roots; longer paths are never roots here.
-				if( ( path.Length == 1 ) && FileSystemPath.c_EVK( path[ 0 ], DirectorySeparators ) )
+				if( ( path.Length == 1 ) && FileSystemPath.IsSeparator( path[ 0 ], DirectorySeparators ) )
 				{
 					return true;
 				}
@@ -291,7 +291,7 @@ namespace ComponentPro.IO
 				{
 					return true;
 				}
-				else if( ( path.Length == 3 ) && ( path[ 1 ] == ':' ) && FileSystemPath.c_EVK( path[ 2 ], DirectorySeparators ) )
+				else if( ( path.Length == 3 ) && ( path[ 1 ] == ':' ) && FileSystemPath.IsSeparator( path[ 2 ], DirectorySeparators ) )
 				{
 					return true;
 				}

@@ -118,7 +118,7 @@ namespace ComponentPro.IO
       {
         string fullParentPath;
         string parentName;
-        FileSystemPath.GetPathParts(FullName, FileSystem.DirectorySeparators, out fullParentPath, out parentName);
+        FileSystemPath.SplitPath(FullName, FileSystem.DirectorySeparators, out fullParentPath, out parentName);
         // No parent is returned at the root, where splitting the path gives an empty parent or the
         // path itself.
         if (fullParentPath.Length == 0 || fullParentPath == FullName)

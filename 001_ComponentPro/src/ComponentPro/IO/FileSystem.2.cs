@@ -896,7 +896,7 @@ namespace ComponentPro.IO
             // gives "c". The code assumes path starts with path2 and that path2 is not empty.
             int charsSkip = path2.Length;
 
-            if (!FileSystemPath.IsSeparatorChar(path2[path2.Length - 1], this.DirectorySeparators))
+            if (!FileSystemPath.IsSeparator(path2[path2.Length - 1], this.DirectorySeparators))
                 charsSkip += 1;
 
             return path.Substring(charsSkip);
@@ -908,7 +908,7 @@ namespace ComponentPro.IO
             // Single-character paths and root paths keep their trailing separator. For example,
             // "/" stays "/", while "/a/" becomes "/a".
             if (path != null && path.Length > 1 && 
-                FileSystemPath.IsSeparatorChar(path[path.Length - 1], this.DirectorySeparators) && 
+                FileSystemPath.IsSeparator(path[path.Length - 1], this.DirectorySeparators) && 
                 !this.IsRootPath(path))
             {
                 path = path.Substring(0, path.Length - 1);
@@ -939,7 +939,7 @@ namespace ComponentPro.IO
 
             // Split path into a directory path and a single mask.
             string directoryPath, mask;
-            FileSystemPath.Split(sourcePath, fileSystem.DirectorySeparators, out directoryPath, out mask);
+            FileSystemPath.SplitPath(sourcePath, fileSystem.DirectorySeparators, out directoryPath, out mask);
 
             if (!string.IsNullOrEmpty(mask))
             {

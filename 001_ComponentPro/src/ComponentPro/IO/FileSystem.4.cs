@@ -157,7 +157,7 @@ namespace ComponentPro.IO {
 			int i = directoryPath.Length - 1;
 			while(i >= 0) {
 				int j;
-				for(j = i - 1; j >= 0 && !FileSystemPath.AreDirectoryChars(directoryPath[j], this.DirectorySeparators); j--);
+				for(j = i - 1; j >= 0 && !FileSystemPath.IsSeparator(directoryPath[j], this.DirectorySeparators); j--);
 				// A separator at index 0 (a rooted path) or no separator at all ends the walk, so
 				// the root and a bare first segment are never probed or created here.
 				if(j <= 0)
@@ -772,7 +772,7 @@ namespace ComponentPro.IO {
 					// When oldPath has no trailing separator, one more character is skipped.
 					// Example: old "/a" and item "/a/b/c" leave "b/c", which is combined onto the
 					// new base.
-					if(!FileSystemPath.AreDirectoryChars(oldPath[oldPathLength - 1], oldFileSystem.DirectorySeparators))
+					if(!FileSystemPath.IsSeparator(oldPath[oldPathLength - 1], oldFileSystem.DirectorySeparators))
 						oldPathLength++;
 					curFileInfo.UpdateFullName(oldFileSystem.CombinePath(fileInfo.FullName, curFileInfo.FullName.Substring(oldPathLength)));
 				}

@@ -950,7 +950,7 @@ namespace ComponentPro.IO {
                     int index = basePath.Length;
                     // Leading separators are skipped so that the remainder is relative; otherwise
                     // CombinePath could treat it as a rooted path and drop the destination root.
-                    while (index < directoryName.Length && FileSystemPath.c_EVK(directoryName[index], c_LCM.c_O9K.DirectorySeparators))
+                    while (index < directoryName.Length && FileSystemPath.IsSeparator(directoryName[index], c_LCM.c_O9K.DirectorySeparators))
                         index++;
 
                     string relativeDirectory = directoryName.Substring(index);

@@ -179,7 +179,7 @@ namespace ComponentPro.IO
 			// Only a path that is exactly one separator character counts as root. For example, "/"
 			// is root, but "//" or a drive-style path is not, unless a derived class overrides
 			// this.
-			return path != null && path.Length == 1 && FileSystemPath.IsDirectorySeparator(path[0], DirectorySeparators);
+			return path != null && path.Length == 1 && FileSystemPath.IsSeparator(path[0], DirectorySeparators);
 		}
 
 		/// <summary>

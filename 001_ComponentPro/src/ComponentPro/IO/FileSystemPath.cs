@@ -172,17 +172,5 @@ namespace ComponentPro.IO
             string pattern = "^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
             return new Regex(pattern, caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
         }
-
-        // The other names the code uses for the methods above.
-        internal static bool c_EVK(char ch, char[] separators) { return IsSeparator(ch, separators); }
-        internal static bool IsDirectorySeparator(char ch, char[] separators) { return IsSeparator(ch, separators); }
-        internal static bool IsSeparatorChar(char ch, char[] separators) { return IsSeparator(ch, separators); }
-        internal static bool AreDirectoryChars(char ch, char[] separators) { return IsSeparator(ch, separators); }
-        internal static bool IsFullPath(string path, char[] separators) { return IsPathRooted(path, separators); }
-        internal static string c_MZK(string path1, string path2, char[] separators) { return Combine(path1, path2, separators); }
-        internal static void Split(string path, char[] separators, out string directoryPath, out string fileName) { SplitPath(path, separators, out directoryPath, out fileName); }
-        internal static void GetPathParts(string path, char[] separators, out string directoryPath, out string fileName) { SplitPath(path, separators, out directoryPath, out fileName); }
-        internal static string GetStandardPath(string path, char[] separators, bool normalizeSpecialDirs, OptionValue persistLeadingSeparator, OptionValue persistEndSeparator) { return NormalizePath(path, separators, normalizeSpecialDirs, persistLeadingSeparator, persistEndSeparator); }
-        internal static string c_SAM(string path, char[] separators, bool normalizeSpecialDirs, OptionValue persistLeadingSeparator, OptionValue persistEndSeparator) { return NormalizePath(path, separators, normalizeSpecialDirs, persistLeadingSeparator, persistEndSeparator); }
     }
 }

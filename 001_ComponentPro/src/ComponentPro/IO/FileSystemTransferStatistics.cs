@@ -1329,7 +1329,7 @@ namespace ComponentPro.IO
 						}
 						if (!sourceFileSystem.IsPathRooted(itemInfo.FullName))
 						{
-							itemInfo.UpdateFullName(FileSystemPath.c_MZK(sourceBasePath, itemInfo.OriginalPath, sourceFileSystem.DirectorySeparators));
+							itemInfo.UpdateFullName(FileSystemPath.Combine(sourceBasePath, itemInfo.OriginalPath, sourceFileSystem.DirectorySeparators));
 						}
 					}
 					else
@@ -1344,7 +1344,7 @@ namespace ComponentPro.IO
 						// lookup.
 						if (!sourceFileSystem.IsPathRooted(path))
 						{
-							path = FileSystemPath.c_MZK(sourceBasePath, path, sourceFileSystem.DirectorySeparators);
+							path = FileSystemPath.Combine(sourceBasePath, path, sourceFileSystem.DirectorySeparators);
 						}
 						itemInfo = sourceFileSystem.GetItemInfoSync(path, sourceFileSystem.FileInfoPartsToGetBeforeTransferring, asyncOp);
 						if (itemInfo == null)
@@ -1382,7 +1382,7 @@ namespace ComponentPro.IO
 					{
 						baseLength = sourceBasePath.Length;
 
-						if (baseLength > 0 && FileSystemPath.c_EVK(sourceBasePath[baseLength - 1], sourceFileSystem.DirectorySeparators))
+						if (baseLength > 0 && FileSystemPath.IsSeparator(sourceBasePath[baseLength - 1], sourceFileSystem.DirectorySeparators))
 						{
 							trimmedBasePath = sourceBasePath.Substring(0, baseLength - 1);
 						} 
@@ -1444,7 +1444,7 @@ namespace ComponentPro.IO
 										// directory "C:\src\a\b" and destination "D:\out" gives
 										// "D:\out\a\b". A directory outside the base maps straight
 										// to the destination path.
-										while (position < directoryName.Length && FileSystemPath.c_EVK(directoryName[position], sourceFileSystem.DirectorySeparators))
+										while (position < directoryName.Length && FileSystemPath.IsSeparator(directoryName[position], sourceFileSystem.DirectorySeparators))
 										{
 											position++;
 										}

@@ -145,7 +145,7 @@ namespace ComponentPro.IO
     {
       if (!IsPathRooted(path))
         path = CombinePath(m_CurrentDirectory, path);
-      return FileSystemPath.GetStandardPath(path, DirectorySeparators, true, OptionValue.Auto, OptionValue.Auto);
+      return FileSystemPath.NormalizePath(path, DirectorySeparators, true, OptionValue.Auto, OptionValue.Auto);
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]

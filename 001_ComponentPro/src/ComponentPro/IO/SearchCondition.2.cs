@@ -245,7 +245,7 @@ namespace ComponentPro.IO
             // A trailing separator means the whole pattern is a directory mask; _fileMasks stays
             // null, so every file under a matching directory passes. For example "logs\" gives
             // directory mask "logs".
-            if (FileSystemPath.IsDirectorySeparator(pattern[pattern.Length - 1], FileSystemPath.WindowsDirectorySeparators))
+            if (FileSystemPath.IsSeparator(pattern[pattern.Length - 1], FileSystemPath.WindowsDirectorySeparators))
             {
                 directoryMasks = pattern.Substring(0, pattern.Length - 1);
             }
@@ -384,7 +384,7 @@ namespace ComponentPro.IO
                             // If the file's directory is same as the base path.
                             // Remember, we don't need to handle the wild mask, because it is handled
                             // by IsMatchWithPath().
-                            if (directoryMask.Length == 1 && FileSystemPath.IsDirectorySeparator(directoryMask[0], file.FileSystem.DirectorySeparators))
+                            if (directoryMask.Length == 1 && FileSystemPath.IsSeparator(directoryMask[0], file.FileSystem.DirectorySeparators))
                             {
                                 return OptionValue.Yes;
                             }

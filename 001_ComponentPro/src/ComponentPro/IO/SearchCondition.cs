@@ -747,7 +747,7 @@ namespace ComponentPro.IO
             NameSearchCondition nameCondition = includeNameCondition;
             // A pattern ending in a separator is treated entirely as a directory path mask,
             // without its last character.
-            bool isDirectoryPattern = FileSystemPath.c_EVK(pattern[pattern.Length - 1], FileSystemPath.WindowsDirectorySeparators);
+            bool isDirectoryPattern = FileSystemPath.IsSeparator(pattern[pattern.Length - 1], FileSystemPath.WindowsDirectorySeparators);
             // Masks are merged into the existing name condition only when its file types cover
             // every requested type; otherwise a new And-combined condition is built.
             if (nameCondition!=null && (nameCondition.FileTypes & fileTypes) == fileTypes)
@@ -795,7 +795,7 @@ namespace ComponentPro.IO
             NameSearchCondition nameCondition = excludeNameCondition;
             // Directory-only patterns never merge into the exclude condition; they always build a
             // new AndNot.
-            if (nameCondition != null && (nameCondition.FileTypes & fileTypes) == fileTypes && !FileSystemPath.c_EVK(pattern[pattern.Length - 1], FileSystemPath.WindowsDirectorySeparators))
+            if (nameCondition != null && (nameCondition.FileTypes & fileTypes) == fileTypes && !FileSystemPath.IsSeparator(pattern[pattern.Length - 1], FileSystemPath.WindowsDirectorySeparators))
             {
                 string directoryPath;
                 string fileName;

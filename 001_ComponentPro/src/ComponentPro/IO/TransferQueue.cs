@@ -94,7 +94,7 @@ namespace ComponentPro.IO
         /// Gives an item a destination by walking up to the nearest ancestor that has one, stopping
         /// at an ancestor whose c_V1K is -2 or at the root; if none is found the item keeps no
         /// destination. Example: a.txt under sub, whose parent's destination is /out, gives /out, a
-        /// separator, then sub, source separator, a.txt, before FileSystemPath.c_SAM is applied.
+        /// separator, then sub, source separator, a.txt, before FileSystemPath.NormalizePath is applied.
         /// </summary>
         internal override void c_MCM(ProgressFileItem item, TransferThreadInfo threadInfo)
         {
@@ -111,7 +111,7 @@ namespace ComponentPro.IO
                     // c_L6K.c_DCM for this source and destination pair.
                     char[] separators = c_L6K.c_DCM(sourceFileSystem, destFileSystem);
                     relativePath.Insert(0, parent.DestinationFileInfo.FullName + separators[0]);
-                    string destPath = FileSystemPath.c_SAM(relativePath.ToString(), separators, false, OptionValue.Auto, OptionValue.Auto);
+                    string destPath = FileSystemPath.NormalizePath(relativePath.ToString(), separators, false, OptionValue.Auto, OptionValue.Auto);
                     FileInfoBase destFileInfo = destFileSystem.CreateFileInfo(destPath, item.SourceFileInfo.IsFile);
                     item.DestinationFileInfo = destFileInfo;
                     break;

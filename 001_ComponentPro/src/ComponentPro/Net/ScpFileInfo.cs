@@ -83,7 +83,7 @@ namespace ComponentPro.Net
             if (m_NameOffset == fullName.Length - 1)
             {
                 m_NameOffset--;
-                while (m_NameOffset >= 0 && !FileSystemPath.IsDirectorySeparator(fullName[m_NameOffset], m_FileSystem.DirectorySeparators))
+                while (m_NameOffset >= 0 && !FileSystemPath.IsSeparator(fullName[m_NameOffset], m_FileSystem.DirectorySeparators))
                 {
                     m_NameOffset--;
                 }

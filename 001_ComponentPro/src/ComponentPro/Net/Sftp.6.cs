@@ -732,7 +732,7 @@ namespace ComponentPro.Net
         internal string c_RAM(string path, string relative, bool fixSlashes)
         {
             // A relative path is resolved against the stored current directory.
-            if (!FileSystemPath.IsFullPath(path, this.DirectorySeparators))
+            if (!FileSystemPath.IsPathRooted(path, this.DirectorySeparators))
                 path = c_VUW;
             return this.GetFullPathSync(path, relative, fixSlashes);
         }

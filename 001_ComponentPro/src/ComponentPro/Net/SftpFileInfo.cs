@@ -364,7 +364,7 @@ namespace ComponentPro.Net
             if (_nameStart == _fullName.Length - 1)
             {
                 _nameStart -= 1;
-                while (_nameStart >= 0 && !FileSystemPath.c_EVK(_fullName[_nameStart], _fileSystem.DirectorySeparators))
+                while (_nameStart >= 0 && !FileSystemPath.IsSeparator(_fullName[_nameStart], _fileSystem.DirectorySeparators))
                 {
                     _nameStart -= 1;
                 }
@@ -460,7 +460,7 @@ namespace ComponentPro.Net
 
         private string TrimTrailingSeparator(string name)
         {
-            if (name.Length > 1 && FileSystemPath.c_EVK(name[name.Length - 1], _fileSystem.DirectorySeparators))
+            if (name.Length > 1 && FileSystemPath.IsSeparator(name[name.Length - 1], _fileSystem.DirectorySeparators))
             {
                 return name.Substring(0, name.Length - 1);
             }
