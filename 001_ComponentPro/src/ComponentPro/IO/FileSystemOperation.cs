@@ -1,4 +1,4 @@
-// FileSystem.4 keeps its registered operations as a list of AsyncOperationEntry.
+// FileSystem.Operations.cs keeps its registered operations as a list of AsyncOperationEntry.
 global using AsyncOperationEntry = ComponentPro.IO.FileSystemOperation;
 using System.ComponentModel;
 
