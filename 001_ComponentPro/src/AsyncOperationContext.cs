@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 internal sealed class AsyncOperationContext
 {
-	public c_FWK Handler;
+	public AsyncMethodInvoker Handler;
 	public AsyncOperation Operation;
 	/// <summary>
 	/// Null when no operation is attached.

@@ -1,25 +1,3 @@
-// The code starts its asynchronous operations under many names; they are all this one helper.
-global using AsyncOperationHelper = ComponentPro.AsyncHelper;
-global using AsyncOperationRunner = ComponentPro.AsyncHelper;
-global using AsyncDispatcher = ComponentPro.AsyncHelper;
-global using CommandAsyncHelper = ComponentPro.AsyncHelper;
-global using CPlusPlusHelper = ComponentPro.AsyncHelper;
-global using AsyncProcessManager = ComponentPro.AsyncHelper;
-global using AsyncOperationManager = ComponentPro.AsyncHelper;
-global using c_B = ComponentPro.AsyncHelper;
-global using Helpers = ComponentPro.AsyncHelper;
-global using Util = ComponentPro.AsyncHelper;
-// The dispatch callback of every starter is the AsyncMethodInvoker delegate.
-global using AsyncWorkHandler = AsyncMethodInvoker;
-global using AsyncMethodHandler = AsyncMethodInvoker;
-global using AsyncMethodDispatcher = AsyncMethodInvoker;
-global using c_FWK = AsyncMethodInvoker;
-// Hosts of asynchronous operations tell through IAsyncInvoker whether events go to the calling thread.
-global using IAsyncOperationHost = IAsyncInvoker;
-global using IAsyncOperationOwner = IAsyncInvoker;
-global using IAsyncMethodHost = IAsyncInvoker;
-global using IAsyncComponent = IAsyncInvoker;
-global using c_D = IAsyncInvoker;
 using System;
 using System.ComponentModel;
 using System.Threading;
@@ -126,25 +104,7 @@ namespace ComponentPro
                 handler(sender, e);
         }
 
-        // The other names the code uses for the two methods above.
-        public static ExtendedAsyncResult StartAsync(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> StartAsync<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult BeginOperation(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> BeginOperation<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult Call(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> Call<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult c_SA(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> c_SA<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult StartAsyncOperation(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> StartAsyncOperation<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult StartOperation(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> ExecuteAsync<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> StartAsyncOp<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> BeginCoreOperation<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
-        public static ExtendedAsyncResult<T> Async<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, int methodId, params object[] args) { return Start<T>(owner, callback, userState, method, methodId, args); }
         public static ExtendedAsyncResult BeginExecute(object owner, AsyncCompletedEventHandler callback, object userState, AsyncMethodInvoker method, CommandType command, params object[] args) { return Start(owner, callback, userState, method, (int)command, args); }
         public static ExtendedAsyncResult<T> BeginExecute<T>(object owner, ExtendedAsyncCompletedEventHandler<T> callback, object userState, AsyncMethodInvoker method, CommandType command, params object[] args) { return Start<T>(owner, callback, userState, method, (int)command, args); }
-        public static void Raise<T>(EventHandler<T> handler, object sender, T e) where T : EventArgs { RaiseEvent(handler, sender, e); }
-        public static void RaiseEventHandler<T>(EventHandler<T> handler, object sender, T e) where T : EventArgs { RaiseEvent(handler, sender, e); }
     }
 }

@@ -71,7 +71,7 @@ namespace ComponentPro.Diagnostics
     }
 
     /// <summary>
-    /// Ids of the Sftp commands run through CommandAsyncHelper; their names also serve as trace
+    /// Ids of the Sftp commands run through AsyncHelper.BeginExecute; their names also serve as trace
     /// categories.
     /// </summary>
     internal enum CommandType

@@ -685,7 +685,7 @@ namespace ComponentPro.IO
 
 		protected internal virtual void OnTransferConfirm(TransferConfirmEventArgs e)
 		{
-			Util.RaiseEvent(co, this, e);
+			AsyncHelper.RaiseEvent(co, this, e);
 		}
 
 		//--------------------------------
@@ -861,7 +861,7 @@ namespace ComponentPro.IO
 				}
 			}
 
-			Util.RaiseEvent(cp, this, e);
+			AsyncHelper.RaiseEvent(cp, this, e);
 		}
 		#endregion
 
@@ -888,7 +888,7 @@ namespace ComponentPro.IO
 		protected internal virtual void OnThreadStateChanged(TransferThreadStateChangedEventArgs e)
 		{
 			// Unlike the other events, this one is invoked directly from the field rather than
-			// through Util.RaiseEvent.
+			// through AsyncHelper.RaiseEvent.
 			if (cq != null)
 			{
 				cq(this, e);

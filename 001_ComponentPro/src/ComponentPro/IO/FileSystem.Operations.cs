@@ -11,7 +11,7 @@ using System.Collections;
 using SF = ComponentPro.IO.StreamItem;
 
 namespace ComponentPro.IO {
-	public abstract partial class FileSystem : Component, IAsyncMethodHost, IFileSystem, ITraceSource {
+	public abstract partial class FileSystem : Component, IAsyncInvoker, IFileSystem, ITraceSource {
 		#region DeleteAsync
 		public ExtendedAsyncResult<FileSystemTransferStatistics> DeleteAsync(string baseDirectoryPath, bool recursive, bool deleteEmptyDirectory, object userState) {
 			return this.DeleteAsync(baseDirectoryPath, recursive, deleteEmptyDirectory, new ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics>(OnDeleteCompleted), userState);
@@ -70,7 +70,7 @@ namespace ComponentPro.IO {
 			ValidateMultiFileOperationArguments(baseDirectoryPath, filesToDelete, options);
 			// The value 9 selects the delete operation inside ExecuteAsyncMethod, and the order of
 			// the object array must match how that method unpacks it.
-			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, new AsyncMethodHandler(ExecuteAsyncMethod), 9, new object[] { baseDirectoryPath, includeBaseDirectory, filesToDelete, deleteEmptyDirectory, options });
+			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 9, new object[] { baseDirectoryPath, includeBaseDirectory, filesToDelete, deleteEmptyDirectory, options });
 		}
 		public ExtendedAsyncResult<FileSystemTransferStatistics> DeleteAsync(string baseDirectoryPath, bool includeBaseDirectory, IEnumerable filesToDelete, bool deleteEmptyDirectory, MultiFileOperationOptions options, object userState) {
 			return this.DeleteAsync(baseDirectoryPath, includeBaseDirectory, filesToDelete, deleteEmptyDirectory, options, new ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics>(OnDeleteCompleted), userState);

@@ -12,7 +12,7 @@ namespace ComponentPro.IO
     /// <summary>
     /// Represents the abstract base class for all file systems.
     /// </summary>
-    public abstract partial class FileSystem : Component, IAsyncComponent, IFileSystem, ITraceSource
+    public abstract partial class FileSystem : Component, IAsyncInvoker, IFileSystem, ITraceSource
     {
 
         /// <summary>

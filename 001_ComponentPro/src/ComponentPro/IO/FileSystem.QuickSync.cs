@@ -30,7 +30,7 @@ namespace ComponentPro.IO {
     /// </list>
     /// </para>
     /// </remarks>
-    public abstract partial class FileSystem : Component, c_D, IFileSystem, ITraceSource {
+    public abstract partial class FileSystem : Component, IAsyncInvoker, IFileSystem, ITraceSource {
 
         #region Retrieving Information
 
@@ -188,7 +188,7 @@ namespace ComponentPro.IO {
 
             // Arguments are passed as an object array whose order has to match what the handler
             // for this method id reads.
-            return c_B.c_SA(this, callback, userState, c_AA, (int)AsyncMethod.Rename, new object[] { path, newPath });
+            return AsyncHelper.Start(this, callback, userState, c_AA, (int)AsyncMethod.Rename, new object[] { path, newPath });
         }
 
         /// <summary>Starts an asynchronous rename operation and specifies an object that provides application specific info.</summary>
@@ -280,7 +280,7 @@ namespace ComponentPro.IO {
             ValidatePath(path, "path");
 
             // The order path, then time, has to match what the handler for this method id reads.
-            return c_B.c_SA(this, callback, userState, c_AA, (int)AsyncMethod.SetLastWriteTime, new object[] { path, newDateTime });
+            return AsyncHelper.Start(this, callback, userState, c_AA, (int)AsyncMethod.SetLastWriteTime, new object[] { path, newDateTime });
         }
 
         /// <remarks><p>This is an overloaded version of the <a href="M_ComponentPro_IO_FileSystem_SetLastWriteTimeAsync.htm">FileSystem.SetLastWriteTimeAsync</a> method.</p>
@@ -380,7 +380,7 @@ namespace ComponentPro.IO {
             // Offset and length are checked together before the operation is queued, so bad ranges
             // fail on the calling thread instead of inside the async work.
             c_DY.c_JY(offset, "offset", length, "count");
-            return c_B.c_SA<string>(this, callback, userState, c_AA, (int)AsyncMethod.GetFileChecksum, new object[] { type, path, offset, length });
+            return AsyncHelper.Start<string>(this, callback, userState, c_AA, (int)AsyncMethod.GetFileChecksum, new object[] { type, path, offset, length });
         }
 
         /// <remarks><p>This is an overloaded version of the <a href="M_ComponentPro_IO_FileSystem_GetFileChecksumAsync.htm">FileSystem.GetFileChecksumAsync</a> method.</p>

@@ -262,8 +262,8 @@ namespace ComponentPro.IO
 
             // The integer passed to BeginOperation selects which DoWork branch runs. It must match
             // the order and types of the argument array, here path, recursive flag and condition.
-            return AsyncHelper.BeginOperation<long>(this, callback, userState, 
-                new AsyncWorkHandler(DoWork), 20, 
+            return AsyncHelper.Start<long>(this, callback, userState, 
+                new AsyncMethodInvoker(DoWork), 20, 
                 new object[] { directoryPath, recursive, searchConditions });
         }
 
@@ -728,7 +728,7 @@ namespace ComponentPro.IO
         /// Arguments are checked in order: the two file systems, then the two paths, then the
         /// options. A null options is reported only after the paths have passed.
         /// </summary>
-        static ExtendedAsyncResult QuickSynchronizeAsyncInternal(IAsyncOperationHost invoker, FileSystem source, 
+        static ExtendedAsyncResult QuickSynchronizeAsyncInternal(IAsyncInvoker invoker, FileSystem source, 
             FileSystem destination, string sourceDirectory, string destDirectory, bool sourceIsMaster, 
             QuickSyncOptions options, AsyncCompletedEventHandler callback, object userToken)
         {
@@ -746,7 +746,7 @@ namespace ComponentPro.IO
                 throw new ArgumentNullException("options");
 
             // Call the BeginOperation method.
-            return AsyncHelper.BeginOperation(invoker, callback, userToken, new AsyncWorkHandler(DoWork),
+            return AsyncHelper.Start(invoker, callback, userToken, new AsyncMethodInvoker(DoWork),
                 18, new object[] { source, destination, sourceDirectory, destDirectory, sourceIsMaster, options });
         }
 
@@ -822,8 +822,8 @@ namespace ComponentPro.IO
             this.ValidatePathCanBeEmpty(directoryPath, "directoryPath");
 
             // Call the BeginOperation method.
-            return AsyncHelper.BeginOperation<FileInfoCollection>(this, callback, userState,
-                new AsyncWorkHandler(DoWork), 19, new object[] { directoryPath, 
+            return AsyncHelper.Start<FileInfoCollection>(this, callback, userState,
+                new AsyncMethodInvoker(DoWork), 19, new object[] { directoryPath, 
                 recursive, itemTypes, searchCondition, fileFound });
         }
 

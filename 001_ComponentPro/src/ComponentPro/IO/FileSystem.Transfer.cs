@@ -397,7 +397,7 @@ namespace ComponentPro.IO
             // fields. The operation code 0 picks the transfer handler inside
             // ExecuteAsyncOperation, and the array order has to match what that handler reads.
             ValidateTransferFiles(sourceFileSystem, sourceBaseDirectoryPath, sourceFilesToTransfer, destinationFileSystem, destinationDirectoryPath, options, 0);
-            return AsyncOperationRunner.StartAsyncOp<FileSystemTransferStatistics>(null, callback, userState, ExecuteAsyncOperation, 0,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(null, callback, userState, ExecuteAsyncOperation, 0,
                 new object[] { sourceFileSystem, sourceBaseDirectoryPath, includeBaseDirectory, sourceFilesToTransfer, destinationFileSystem, destinationDirectoryPath, options });
         }
 
@@ -593,7 +593,7 @@ namespace ComponentPro.IO
             bool sourcePathIncludesBaseDirectoryName = IsBaseDirectoryNameMissing(ref sourcePath);
             ValidateMoveFiles(sourcePath, itemsToMove, destinationPath, options, 0);
             options.MoveFiles = true;
-            return AsyncOperationRunner.StartAsyncOp<FileSystemTransferStatistics>(this, callback, userState, ExecuteAsyncOperation, 0,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, ExecuteAsyncOperation, 0,
                 new object[] { this, sourcePath, sourcePathIncludesBaseDirectoryName, itemsToMove, this, destinationPath, options, 0, false });
         }
 
@@ -768,7 +768,7 @@ namespace ComponentPro.IO
             ValidatePath(path, "path");
             // Operation code 10 picks the empty-directory delete handler inside
             // ExecuteAsyncOperation. Unlike the overloads above, this path must not be empty.
-            return AsyncOperationRunner.StartAsyncOp<FileSystemTransferStatistics>(this, callback, userState, ExecuteAsyncOperation, 10, new object[] { path });
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, ExecuteAsyncOperation, 10, new object[] { path });
         }
 
         /// <summary>

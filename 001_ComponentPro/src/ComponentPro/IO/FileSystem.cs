@@ -23,7 +23,7 @@ namespace ComponentPro.IO
 	/// Serves as a base class for concrete physical file system classes.
 	/// </summary>
 	[ToolboxItem(false)]
-	public abstract partial class FileSystem : Component, IAsyncOperationOwner, IFileSystem, ITraceSource
+	public abstract partial class FileSystem : Component, IAsyncInvoker, IFileSystem, ITraceSource
 	{
 		#region Abstract members
 
@@ -256,10 +256,10 @@ namespace ComponentPro.IO
 		{
 			// The public static overload passes no owner. Completion is reported only through the
 			// supplied callback, and no instance event is raised.
-			return CopyToAsync((IAsyncOperationOwner)null, sourceFile, destinationFile, callback, userState);
+			return CopyToAsync((IAsyncInvoker)null, sourceFile, destinationFile, callback, userState);
 		}
 		
-		internal static ExtendedAsyncResult<long> CopyToAsync(IAsyncOperationOwner owner, FileInfoBase sourceFile, FileInfoBase destinationFile, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
+		internal static ExtendedAsyncResult<long> CopyToAsync(IAsyncInvoker owner, FileInfoBase sourceFile, FileInfoBase destinationFile, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
 		{
 			if(sourceFile == null)
 				throw new ArgumentNullException("sourceFile");
@@ -269,7 +269,7 @@ namespace ComponentPro.IO
 			// Each operation code selects the branch in InvokeAsyncMethod that unpacks the
 			// argument array. Changing a code or the array order here requires the same change
 			// there.
-			return AsyncOperationHelper.StartAsync<long>(owner, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 23, new object[] { sourceFile, destinationFile });
+			return AsyncHelper.Start<long>(owner, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 23, new object[] { sourceFile, destinationFile });
 		}
 
 		/// <summary>
@@ -293,7 +293,7 @@ namespace ComponentPro.IO
 			// this instance's rules.
 			destinationFileSystem.ValidatePath(destinationFileName, "destinationFileName");
 
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 24, new object[] { sourceFile, destinationFileSystem, destinationFileName });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 24, new object[] { sourceFile, destinationFileSystem, destinationFileName });
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace ComponentPro.IO
 			// the destination file system's rules.
 			destinationFileSystem.ValidatePath(destinationFilePath, "destinationFilePath");
 
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 25, new object[] { sourceFilePath, destinationFileSystem, destinationFilePath });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 25, new object[] { sourceFilePath, destinationFileSystem, destinationFilePath });
 		}
 
 		/// <summary>
@@ -407,7 +407,7 @@ namespace ComponentPro.IO
 			// reach position 150. The source offset only needs to be zero or more.
 			MathUtil.ValidateIntegerRange(destinationOffset, "destinationOffset", length, "length");
 			
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 26, new object[] { sourceFile, length, destinationFile, sourceOffset, destinationOffset });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 26, new object[] { sourceFile, length, destinationFile, sourceOffset, destinationOffset });
 		}
 
 		/// <summary>
@@ -470,7 +470,7 @@ namespace ComponentPro.IO
 				throw new ArgumentOutOfRangeException("sourceOffset", "Argument is out of range of valid values.");
 			MathUtil.ValidateIntegerRange(destinationOffset, "destinationOffset", length, "length");
 			
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 27, new object[] { sourceFile, length, destinationFileSystem, destinationFilePath, sourceOffset, destinationOffset });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 27, new object[] { sourceFile, length, destinationFileSystem, destinationFilePath, sourceOffset, destinationOffset });
 		}
 
 		/// <summary>
@@ -532,7 +532,7 @@ namespace ComponentPro.IO
 				throw new ArgumentOutOfRangeException("sourceOffset", "Argument is out of range of valid values.");
 			MathUtil.ValidateIntegerRange(destinationOffset, "destinationOffset", length, "length");
 			
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 28, new object[] { sourceFilePath, length, destinationFileSystem, destinationFilePath, sourceOffset, destinationOffset });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 28, new object[] { sourceFilePath, length, destinationFileSystem, destinationFilePath, sourceOffset, destinationOffset });
 		}
 
 		/// <summary>
@@ -593,7 +593,7 @@ namespace ComponentPro.IO
 				throw new ArgumentOutOfRangeException("sourceOffset", "Argument is out of range of valid values.");
 			MathUtil.ValidateIntegerRange(destinationOffset, "destinationOffset", length, "length");
 			
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 29, new object[] { sourceFile, length, destStream, sourceOffset, destinationOffset });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 29, new object[] { sourceFile, length, destStream, sourceOffset, destinationOffset });
 		}
 
 		/// <summary>
@@ -652,7 +652,7 @@ namespace ComponentPro.IO
 				throw new ArgumentOutOfRangeException("sourceOffset", "Argument is out of range of valid values.");
 			MathUtil.ValidateIntegerRange(destinationOffset, "destinationOffset", length, "length");
 			
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 30, new object[] { sourceFilePath, length, destStream, sourceOffset, destinationOffset });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 30, new object[] { sourceFilePath, length, destStream, sourceOffset, destinationOffset });
 		}
 
 		/// <summary>
@@ -743,7 +743,7 @@ namespace ComponentPro.IO
 										 
 			// The destination file system comes from destinationFile, not from this instance. The
 			// stream therefore lands in whatever file system owns the file object.
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, 0L, destinationFile.FileSystem, destinationFile, null, 0L, -1L });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, 0L, destinationFile.FileSystem, destinationFile, null, 0L, -1L });
 		}
 
 		/// <summary>
@@ -801,7 +801,7 @@ namespace ComponentPro.IO
 			// rejected.
 			MathUtil.ValidateIntegerRange(sourceOffset, "sourceOffset", length, "length");
 			
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, sourceOffset, destinationFile.FileSystem, destinationFile, null, destinationOffset, length });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, sourceOffset, destinationFile.FileSystem, destinationFile, null, destinationOffset, length });
 		}
 
 		/// <summary>
@@ -855,7 +855,7 @@ namespace ComponentPro.IO
 			
 			// This is the same operation code as the file-object overload. Here the file slot is
 			// null and the path slot is filled, and this instance is the destination file system.
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, 0L, this, null, destFilePath, 0L, -1L });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, 0L, this, null, destFilePath, 0L, -1L });
 		}
 
 		/// <summary>
@@ -910,7 +910,7 @@ namespace ComponentPro.IO
 			
 			// The path-based ranged copy keeps the same slot layout as the file-based one. Only
 			// the file and path slots swap which one is null.
-			return AsyncOperationHelper.StartAsync<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, sourceOffset, this, null, destFilePath, destinationOffset, length });
+			return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(InvokeAsyncMethod), 22, new object[] { source, sourceOffset, this, null, destFilePath, destinationOffset, length });
 		}
 
 		/// <summary>

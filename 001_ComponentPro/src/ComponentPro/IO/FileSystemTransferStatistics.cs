@@ -71,7 +71,7 @@ namespace ComponentPro.IO
 				
 		internal void OnProgress(object sender, FileSystemProgressEventArgs e)
 		{
-			Helpers.RaiseEvent(_progressHandler, sender, e);
+			AsyncHelper.RaiseEvent(_progressHandler, sender, e);
 
 			// Events bubble up through every parent after local handlers have run, so subscribers
 			// on the top-level statistics see child activity as well.
@@ -81,7 +81,7 @@ namespace ComponentPro.IO
 
 		internal void OnTransferConfirm(object sender, TransferConfirmEventArgs e)
 		{
-			Helpers.RaiseEvent(_transferConfirmHandler, sender, e);
+			AsyncHelper.RaiseEvent(_transferConfirmHandler, sender, e);
 
 			if (ParentStatistics != null)
 				ParentStatistics.OnTransferConfirm(sender, e);

@@ -13,7 +13,7 @@ namespace ComponentPro.Net
     /// </summary>
     [Description("Provides client connections for TCP network services through HTTP, SOCKS v4, SOCKS v4A and SOCKS v5 proxy servers.")]
     [DefaultEvent("ConnectCompleted")]
-    public class ProxyClient : Component, IAsyncOperationHost
+    public class ProxyClient : Component, IAsyncInvoker
     {
         /// <summary>
         /// Joins the designer container and uses IPv4 with no proxy; a null container throws before
@@ -453,7 +453,7 @@ namespace ComponentPro.Net
         {
             // The arguments are not checked here; bad values surface as errors from Connect
             // through the completion callback.
-            return AsyncOperationManager.StartOperation(this, callback, userState, OperationExecute, (int)OperationId.Connect2, address, port);
+            return AsyncHelper.Start(this, callback, userState, OperationExecute, (int)OperationId.Connect2, address, port);
         }
 
         /// <summary>
@@ -500,7 +500,7 @@ namespace ComponentPro.Net
         /// <returns>An ExtendedAsyncResult that references the asynchronous request.</returns>
         public ExtendedAsyncResult ConnectAsync(string host, int port, AsyncCompletedEventHandler callback, object userState)
         {
-            return AsyncOperationManager.StartOperation(this, callback, userState, OperationExecute, (int)OperationId.Connect1, host, port);
+            return AsyncHelper.Start(this, callback, userState, OperationExecute, (int)OperationId.Connect1, host, port);
         }
 
         /// <summary>
@@ -543,7 +543,7 @@ namespace ComponentPro.Net
         /// <returns>An ExtendedAsyncResult that references the asynchronous request.</returns>
         public ExtendedAsyncResult ConnectAsync(IPEndPoint remoteEndPoint, AsyncCompletedEventHandler callback, object userState)
         {
-            return AsyncOperationManager.StartOperation(this, callback, userState, OperationExecute, (int)OperationId.Connect3, remoteEndPoint);
+            return AsyncHelper.Start(this, callback, userState, OperationExecute, (int)OperationId.Connect3, remoteEndPoint);
         }
 
         /// <summary>

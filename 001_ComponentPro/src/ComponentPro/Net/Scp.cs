@@ -184,7 +184,7 @@ namespace ComponentPro.Net
 
         public ExtendedAsyncResult KeepAliveAsync(AsyncCompletedEventHandler callback, object userState)
         {
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.KeepAlive);
         }
         public ExtendedAsyncResult KeepAliveAsync(object userState)
@@ -878,7 +878,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateUploadArguments(remotePath, localPath, remoteOffset, localOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.UploadFile, remotePath, localPath, remoteOffset, localOffset, length);
         }
 
@@ -886,7 +886,7 @@ namespace ComponentPro.Net
             long remoteOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
         {
             ValidateUploadArguments(remotePath, sourceStream, remoteOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.UploadStream, remotePath, sourceStream, remoteOffset, length);
         }
 
@@ -1017,7 +1017,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateDownloadArguments(remotePath, localPath, remoteOffset, localOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.DownloadFile, remotePath, localPath, remoteOffset, localOffset, length);
         }
         private ExtendedAsyncResult<long> DownloadFileAsyncCore(string remotePath, Stream outputStream,
@@ -1025,7 +1025,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateDownloadArguments(remotePath, outputStream, remoteOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.DownloadStream, remotePath, outputStream, remoteOffset, length);
         }
 
@@ -1404,7 +1404,7 @@ namespace ComponentPro.Net
         {
             FileSystem sys = new DiskFileSystem();
             ValidateUploadTransferArguments(sys, localPath, "localPath", localFilesToTransfer, remotePath, options, 0);
-            return AsyncHelper.StartAsync<FileSystemTransferStatistics>(this, callback,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback,
                 userState, FileSystem.ExecuteAsyncMethod, 0,
                 sys, localPath, includeBaseDirectory, localFilesToTransfer, this,
                 remotePath, options);
@@ -1546,7 +1546,7 @@ namespace ComponentPro.Net
             callback, object userState)
         {
             ValidateUploadTransferArguments(sourceFileSystem, sourcePath, "sourcePath", sourceFilesToTransfer, remotePath, options, 0);
-            return AsyncHelper.StartAsync<FileSystemTransferStatistics>(this, callback,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback,
                 userState, FileSystem.ExecuteAsyncMethod, 0,
                 sourceFileSystem, sourcePath, includeBaseDirectory, sourceFilesToTransfer, this,
                 remotePath, options);
@@ -1620,7 +1620,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateDownloadDirectoryArguments(remoteDirectoryPath, localDirectoryPath);
-            return AsyncHelper.StartAsync<FileSystemTransferStatistics>(this, callback,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback,
                 userState, ExecuteAsyncMethod, (int)AsyncMethod.DownloadDirectory, remoteDirectoryPath, localDirectoryPath);
         }
 
@@ -4083,7 +4083,7 @@ namespace ComponentPro.Net
         public ExtendedAsyncResult<SecureShellChangePasswordResult> ChangePasswordAsync(string userName, string oldPassword,
             string newPassword, ExtendedAsyncCompletedEventHandler<SecureShellChangePasswordResult> callback, object userState)
         {
-            return AsyncHelper.StartAsync<SecureShellChangePasswordResult>(this, callback, userState,
+            return AsyncHelper.Start<SecureShellChangePasswordResult>(this, callback, userState,
                 ExecuteAsyncMethod, (int)AsyncMethod.ChangePassword, userName, oldPassword, newPassword);
         }
 
@@ -4131,7 +4131,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("credentials");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.AuthenticateGssApi, credentials);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.AuthenticateGssApi, credentials);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(SecureShellGssApiCredentials credentials, object userState)
@@ -4162,7 +4162,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("keyboardInteractiveAuthenticationHandler");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, keyboardInteractiveAuthenticationHandler);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, keyboardInteractiveAuthenticationHandler);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, string password, KeyboardInteractiveAuthenticationEventHandler keyboardInteractiveAuthenticationHandler,
@@ -4213,7 +4213,7 @@ namespace ComponentPro.Net
                 throw new ArgumentException("Either private key or password must be specified.");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, privateKey, null);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, privateKey, null);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, string password, SecureShellPrivateKey privateKey,
@@ -4237,7 +4237,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("privateKey");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, null, privateKey, null);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, null, privateKey, null);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, SecureShellPrivateKey privateKey, object userState)
@@ -4330,7 +4330,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("password");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, null);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, null);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, string password, object userState)
@@ -4370,7 +4370,7 @@ namespace ComponentPro.Net
             callback, object userState)
         {
             ValidateServerArguments(ref serverName, serverPort);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Connect, serverName, serverPort);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Connect, serverName, serverPort);
         }
 
         public ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, object userState)
@@ -4407,7 +4407,7 @@ namespace ComponentPro.Net
         public ExtendedAsyncResult DisconnectAsync(AsyncCompletedEventHandler callback,
             object userState)
         {
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Disconnect);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Disconnect);
         }
 
         public ExtendedAsyncResult DisconnectAsync(object userState)
@@ -4449,7 +4449,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("connection");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.ReuseConnection, connection);
         }
 

@@ -859,7 +859,7 @@ namespace ComponentPro.Net
 		/// <param name="e">Event arguments.</param>
 		protected virtual void OnCommandResponse(CommandResponseEventArgs e)
 		{
-			AsyncHelper.Raise(ky, this, e);
+			AsyncHelper.RaiseEvent(ky, this, e);
 		}
 
 		#endregion
@@ -881,7 +881,7 @@ namespace ComponentPro.Net
 		/// event argument.</remarks>
 		public ExtendedAsyncResult<SecureShellChangePasswordResult> ChangePasswordAsync(string userName, string oldPassword, string newPassword, ExtendedAsyncCompletedEventHandler<SecureShellChangePasswordResult> callback, object userState)
 		{
-            return AsyncHelper.Call<SecureShellChangePasswordResult>(this, callback, userState, 
+            return AsyncHelper.Start<SecureShellChangePasswordResult>(this, callback, userState, 
                   m_DISPATCHER, 5, userName, oldPassword, newPassword);
 		}
 
@@ -936,7 +936,7 @@ namespace ComponentPro.Net
 				throw new ArgumentNullException("credentials");
 			}
 
-			return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 7, credentials);
+			return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 7, credentials);
 		}
 
 		/// <summary>
@@ -999,7 +999,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("keyboardInteractiveAuthenticationHandler");
             }
 
-            return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 6, userName, password, null, keyboardInteractiveAuthenticationHandler);
+            return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 6, userName, password, null, keyboardInteractiveAuthenticationHandler);
         }
 
 		/// <summary>
@@ -1115,7 +1115,7 @@ namespace ComponentPro.Net
             {
                 throw new ArgumentException("Either private key or password must be specified.");
             }
-            return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 6, userName, password, privateKey, null);
+            return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 6, userName, password, privateKey, null);
         }
 
 		/// <summary>
@@ -1169,7 +1169,7 @@ namespace ComponentPro.Net
             {
                 throw new ArgumentNullException("privateKey");
             }
-            return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 6, userName, null, privateKey, null);
+            return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 6, userName, null, privateKey, null);
         }
 
 		/// <summary>
@@ -1356,7 +1356,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("password");
             }
 
-            return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 6, userName, password, null, null);
+            return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 6, userName, password, null, null);
         }
 
 		/// <summary>
@@ -1406,7 +1406,7 @@ namespace ComponentPro.Net
 		{
 			ValidateServerArgument(ref serverName, serverPort);
 
-			return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 8, serverName, serverPort);
+			return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 8, serverName, serverPort);
 		}
 
 		/// <summary>
@@ -1452,7 +1452,7 @@ namespace ComponentPro.Net
 		/// of its event argument.</remarks>
 		public ExtendedAsyncResult DisconnectAsync(AsyncCompletedEventHandler callback, object userState)
 		{
-			return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 9);
+			return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 9);
 		}
 
 		/// <summary>
@@ -1500,7 +1500,7 @@ namespace ComponentPro.Net
 				throw new ArgumentNullException("connection");
 			}
 
-			return AsyncHelper.Call(this, callback, userState, m_DISPATCHER, 10, connection);
+			return AsyncHelper.Start(this, callback, userState, m_DISPATCHER, 10, connection);
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ namespace ComponentPro.Net
 			// include-base flag, item list, destination file system, destination path, options.
 			// For an upload this instance goes in the destination slot; the download overloads put
 			// it in the source slot. Keep the order in step with the download calls.
-			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
+			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
 			{
 				sourceFileSystem,
 				sourcePath,
@@ -249,7 +249,7 @@ namespace ComponentPro.Net
 			ValidateTransferParameters(remotePath, remoteFilesToTransfer, localFileSystem, localPath, "localPath", options, 0);
 			// Same positional layout as the upload array, with this instance in the source slot
 			// and the disk file system as destination.
-			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
+			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
 			{
 				this,
 				remotePath,
@@ -451,7 +451,7 @@ namespace ComponentPro.Net
 			// Unlike the disk overloads, the caller owns the destination file system, and its
 			// argument name is reported as "destinationDirectoryPath" on validation failure.
 			ValidateTransferParameters(remotePath, remoteFilesToTransfer, destinationFileSystem, destinationDirectoryPath, "destinationDirectoryPath", options, 0);
-			return c_B.c_SA<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
+			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, FileSystem.c_AA, 0, new object[]
 			{
 				this,
 				remotePath,

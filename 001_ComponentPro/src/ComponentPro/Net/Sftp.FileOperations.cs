@@ -41,7 +41,7 @@ namespace ComponentPro.Net
 		{
 			// The event is raised through a helper, not by calling the delegate directly as the
 			// Completed handlers do.
-			CPlusPlusHelper.RaiseEvent( kz, this, e );
+			AsyncHelper.RaiseEvent( kz, this, e );
 		}
 
 		#endregion
@@ -135,7 +135,7 @@ namespace ComponentPro.Net
 
 		/// <summary>
 		/// Runs on the background thread for every Async method: the method id selects the
-		/// operation and args holds the values in the exact order the matching StartAsyncOperation
+		/// operation and args holds the values in the exact order the matching AsyncHelper.Start
 		/// call passed them, so the two sides must change together.
 		/// </summary>
 		private static object DispatchAsyncMethod( object connection, AsyncOperation asyncOp, int method, params object[] args )
@@ -338,7 +338,7 @@ namespace ComponentPro.Net
 			ValidatePath( newLinkPath, "newLinkPath" );
 			ValidatePath( existingPath, "existingPath" );
 
-			return CPlusPlusHelper.StartAsyncOperation( this, callback, userState, new AsyncMethodDispatcher( DispatchAsyncMethod ), ( int )AsyncMethodID.CreateSymlink, newLinkPath, existingPath );
+			return AsyncHelper.Start( this, callback, userState, new AsyncMethodInvoker( DispatchAsyncMethod ), ( int )AsyncMethodID.CreateSymlink, newLinkPath, existingPath );
 		}
 
 		/// <summary>
@@ -412,11 +412,11 @@ namespace ComponentPro.Net
 			bool appendMode;
 			EnsureFileOpenMode( remotePath, mode, access, out openModes, out appendMode );
 
-			return CPlusPlusHelper.StartAsyncOperation<Stream>(
+			return AsyncHelper.Start<Stream>(
 				this,
 				callback,
 				userState,
-				new AsyncMethodDispatcher( DispatchAsyncMethod ),
+				new AsyncMethodInvoker( DispatchAsyncMethod ),
 				( int )AsyncMethodID.GetStream,
 				remotePath,
 				openModes,
@@ -535,7 +535,7 @@ namespace ComponentPro.Net
 			if( attributes == null )
 				throw new ArgumentNullException( "attributes" );
 
-			return CPlusPlusHelper.StartAsyncOperation( this, callback, userState, new AsyncMethodDispatcher( DispatchAsyncMethod ), ( int )AsyncMethodID.SetFileAttributes, remotePath, attributes );
+			return AsyncHelper.Start( this, callback, userState, new AsyncMethodInvoker( DispatchAsyncMethod ), ( int )AsyncMethodID.SetFileAttributes, remotePath, attributes );
 		}
 
 		/// <summary>
@@ -601,7 +601,7 @@ namespace ComponentPro.Net
 		{
 			ValidatePath( remotePath, "remotePath" );
 
-			return CPlusPlusHelper.StartAsyncOperation<string>( this, callback, userState, new AsyncMethodDispatcher( DispatchAsyncMethod ), ( int )AsyncMethodID.GetSymlinkPath, remotePath );
+			return AsyncHelper.Start<string>( this, callback, userState, new AsyncMethodInvoker( DispatchAsyncMethod ), ( int )AsyncMethodID.GetSymlinkPath, remotePath );
 		}
 
 		/// <summary>
@@ -648,7 +648,7 @@ namespace ComponentPro.Net
 		/// <exclude />
 		protected virtual void OnListItemReceived( SftpListItemReceivedEventArgs e )
 		{
-			CPlusPlusHelper.RaiseEvent( le, this, e );
+			AsyncHelper.RaiseEvent( le, this, e );
 		}
 
 		#endregion

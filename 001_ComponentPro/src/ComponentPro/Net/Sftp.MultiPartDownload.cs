@@ -477,7 +477,7 @@ namespace ComponentPro.Net
           CheckSetMultipleFilesAttributesParameters(remotePath, filesToSet, attributes);
           // The argument array order must match what the async worker callback unpacks: path,
           // files, attributes, buildTree, recursive, condition, resolve action.
-          return AsyncProcessManager.BeginCoreOperation<FileSystemTransferStatistics>(this, callback, userState, m_DISPATCHER,
+          return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, m_DISPATCHER,
               (int)TransferControl.SetMultipleFileAttributes,
               new object[] { remotePath, filesToSet, attributes, buildTree, recursive, 
                   searchCondition, SymlinksResolveAction.Skip });

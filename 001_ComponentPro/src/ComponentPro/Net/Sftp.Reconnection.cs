@@ -830,7 +830,7 @@ namespace ComponentPro.Net
             // The number selects the operation that runs in the background, and the argument array
             // must keep the order that operation expects for it. Arguments are checked here, so
             // bad input throws at once instead of surfacing in the completion event.
-            return c_B.c_SA<long>(this, callback, userToken, c_AA, 2, new object[] { sourceStream, remotePath });
+            return AsyncHelper.Start<long>(this, callback, userToken, c_AA, 2, new object[] { sourceStream, remotePath });
         }
 
         public ExtendedAsyncResult<long> ResumeUploadFileAsync(Stream sourceStream, string remotePath, object userToken)
@@ -848,7 +848,7 @@ namespace ComponentPro.Net
             ValidatePath(remotePath, "remotePath");
             FileSystemPath.ValidateLocalPath(localPath, "localPath");
             // Both paths are checked before the operation is queued.
-            return c_B.c_SA<long>(this, callback, userToken, c_AA, 1, new object[] { localPath, remotePath });
+            return AsyncHelper.Start<long>(this, callback, userToken, c_AA, 1, new object[] { localPath, remotePath });
         }
 
         public ExtendedAsyncResult<long> ResumeUploadFileAsync(string localPath, string remotePath, object userToken)
@@ -891,7 +891,7 @@ namespace ComponentPro.Net
             FileSystemPath.ValidateLocalPath(localPath, "localPath");
 
             // The array order, remote path first, must match what operation 3 reads.
-            return c_B.c_SA<long>(this, callback, userToken, c_AA, 3, new object[] { remotePath, localPath });
+            return AsyncHelper.Start<long>(this, callback, userToken, c_AA, 3, new object[] { remotePath, localPath });
         }
 
         public ExtendedAsyncResult<long> ResumeDownloadFileAsync(string localPath, string remotePath, object userToken)
@@ -1182,14 +1182,14 @@ namespace ComponentPro.Net
         private ExtendedAsyncResult<long> c_JZM(string remotePath, string localPath, long remoteOffset, long localOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
         {
             c_CZM(remotePath, localPath, remoteOffset, localOffset, length);
-            return c_B.c_SA<long>(this, callback, userState, c_AA, 15, new object[] { remotePath, localPath, remoteOffset, localOffset, length });
+            return AsyncHelper.Start<long>(this, callback, userState, c_AA, 15, new object[] { remotePath, localPath, remoteOffset, localOffset, length });
         }
 
         private ExtendedAsyncResult<long> c_JZM(string remotePath, Stream sourceStream, long remoteOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
         {
             c_CZM(remotePath, sourceStream, remoteOffset, length);
             // Operation 16 takes the stream form of the arguments, in this order.
-            return c_B.c_SA<long>(this, callback, userState, c_AA, 16, new object[] { remotePath, sourceStream, remoteOffset, length });
+            return AsyncHelper.Start<long>(this, callback, userState, c_AA, 16, new object[] { remotePath, sourceStream, remoteOffset, length });
         }
 
         public ExtendedAsyncResult<long> UploadFileAsync(Stream sourceStream, string remotePath, ExtendedAsyncCompletedEventHandler<long> callback, object userState)

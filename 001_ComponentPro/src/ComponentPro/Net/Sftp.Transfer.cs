@@ -89,7 +89,7 @@ namespace ComponentPro.Net
         #region Members
 
         /// <summary>
-        /// Both download cores validate first and then queue the work through AsyncOperationHelper;
+        /// Both download cores validate first and then queue the work through AsyncHelper;
         /// the returned result is the only handle the caller gets before completion.
         /// </summary>
         private ExtendedAsyncResult<long> DownloadFileAsyncCore(string remotePath, string localPath, long remoteOffset, long localOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
@@ -99,7 +99,7 @@ namespace ComponentPro.Net
             // and nothing is queued. The argument array order (remote path, local path, remote
             // offset, local offset, length) differs from the public signature only in naming, not
             // in position.
-            return AsyncOperationHelper.ExecuteAsync<long>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 17, new object[] { remotePath, localPath, remoteOffset, localOffset, length });
+            return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 17, new object[] { remotePath, localPath, remoteOffset, localOffset, length });
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace ComponentPro.Net
             c_MWM(remotePath, outputStream, remoteOffset, length);
             // The stream variant carries no local offset, so its array holds four values; keep it
             // in step with the code passed alongside it, which differs from the file-path variant.
-            return AsyncOperationHelper.ExecuteAsync<long>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 18, new object[] { remotePath, outputStream, remoteOffset, length });
+            return AsyncHelper.Start<long>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 18, new object[] { remotePath, outputStream, remoteOffset, length });
         }
 
         /// <summary>
@@ -1117,7 +1117,7 @@ namespace ComponentPro.Net
             // class's own, and this instance rides in the argument array as the destination, after
             // the source system, source path, base-directory flag and file set. Threads are always
             // validated as 0 here, so this path takes no thread count.
-            return AsyncOperationHelper.ExecuteAsync<FileSystemTransferStatistics>(this, callback, userState, new AsyncMethodInvoker(ComponentPro.IO.FileSystem.ExecuteAsyncMethod), 0, new object[] { sourceFileSystem, localPath, includeBaseDirectory, localFilesToTransfer, this, remotePath, options });
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, new AsyncMethodInvoker(ComponentPro.IO.FileSystem.ExecuteAsyncMethod), 0, new object[] { sourceFileSystem, localPath, includeBaseDirectory, localFilesToTransfer, this, remotePath, options });
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace ComponentPro.Net
 
         public ExtendedAsyncResult KeepAliveAsync(AsyncCompletedEventHandler callback, object userState)
         {
-            return CommandAsyncHelper.BeginExecute(this, callback, userState, OnAsyncComplete, 
+            return AsyncHelper.BeginExecute(this, callback, userState, OnAsyncComplete, 
                     CommandType.SystemCommand);
 
         }
@@ -207,7 +207,7 @@ namespace ComponentPro.Net
 
         public ExtendedAsyncResult<TimeSpan> GetServerTimeDifferenceAsync(ExtendedAsyncCompletedEventHandler<TimeSpan> callback, object userToken)
         {
-            return CommandAsyncHelper.BeginExecute<TimeSpan>(this, callback, userToken, OnAsyncComplete, 
+            return AsyncHelper.BeginExecute<TimeSpan>(this, callback, userToken, OnAsyncComplete, 
                 CommandType.SpecialCommand);
         }
 
@@ -241,7 +241,7 @@ namespace ComponentPro.Net
             ValidatePath(remotePath, "remotePath");
             StreamUtil.CheckArguments(origin, offset, "offset");
 
-            return CommandAsyncHelper.BeginExecute<Stream>(this, callback, userState, OnAsyncComplete, 
+            return AsyncHelper.BeginExecute<Stream>(this, callback, userState, OnAsyncComplete, 
                 CommandType.Download, remotePath, origin, offset);
         }
 
@@ -288,7 +288,7 @@ namespace ComponentPro.Net
         {//validate parameter
             ValidatePath(remotePath, "remotePath");
 
-            return CommandAsyncHelper.BeginExecute<Stream>(this, callback, userState, OnAsyncComplete,
+            return AsyncHelper.BeginExecute<Stream>(this, callback, userState, OnAsyncComplete,
                 CommandType.Upload, remotePath, origin, offset);
         }
 
@@ -411,7 +411,7 @@ namespace ComponentPro.Net
 
         public ExtendedAsyncResult<string[]> ListRawNameAsync(string path, SearchCondition searchCondition, ExtendedAsyncCompletedEventHandler<string[]> callback, object userState)
         {
-            return CommandAsyncHelper.BeginExecute<string[]>(this, callback, userState, OnAsyncComplete, 
+            return AsyncHelper.BeginExecute<string[]>(this, callback, userState, OnAsyncComplete, 
                 CommandType.List, path, searchCondition);
         }
 
@@ -743,7 +743,7 @@ namespace ComponentPro.Net
 
         protected internal virtual void OnReconnectionErrorChecking(ReconnectionErrorCheckingEventArgs e)
         {
-            CommandAsyncHelper.RaiseEventHandler(reconnectionErrorChecking, this, e);
+            AsyncHelper.RaiseEvent(reconnectionErrorChecking, this, e);
         }
 
         [Description("Occurs when the file system has encountered an error and trying to reconnect to the server.")]
@@ -752,7 +752,7 @@ namespace ComponentPro.Net
 
         protected internal virtual void OnReconnecting(ReconnectingEventArgs e)
         {
-            CommandAsyncHelper.RaiseEventHandler(reconnecting, this, e);
+            AsyncHelper.RaiseEvent(reconnecting, this, e);
         }
 
         [Description("Occurs when the file system encountered an error and reconnected to the server successfully.")]
@@ -761,7 +761,7 @@ namespace ComponentPro.Net
 
         protected internal virtual void OnReconnected(ReconnectedEventArgs e)
         {
-            CommandAsyncHelper.RaiseEventHandler(reconnected, this, e);
+            AsyncHelper.RaiseEvent(reconnected, this, e);
         }
 
         public bool IsFatalError(Exception ex)

@@ -13,7 +13,7 @@ namespace ComponentPro.IO.Synchronization
 	/// <summary>
 	/// Provides methods to synchronize differing file system items.
 	/// </summary>
-	public class Synchronizer : ITraceSource, IAsyncOperationOwner
+	public class Synchronizer : ITraceSource, IAsyncInvoker
 	{
 		#region internal classes
 
@@ -1999,7 +1999,7 @@ namespace ComponentPro.IO.Synchronization
 			IList irrelevantItemIndexes, SearchCondition searchCondition,
 			ExtendedAsyncCompletedEventHandler<SyncResult> callback, object userState)
 		{
-			return AsyncDispatcher.Async<SyncResult>(
+			return AsyncHelper.Start<SyncResult>(
 				this, callback, userState, AsyncDispatchSync,
 				(int) SyncMethod.Synchronize,
 				options, masterItemIndex, metaDataItem, items, irrelevantItemIndexes, searchCondition);
@@ -2094,7 +2094,7 @@ namespace ComponentPro.IO.Synchronization
 		public ExtendedAsyncResult<SyncResult> SynchronizeAsync(FileInfoBase masterItem, SyncOptions options, SearchCondition searchCondition,
 			FileInfoBase[] items, ExtendedAsyncCompletedEventHandler<SyncResult> callback, object userState)
 		{
-			return AsyncDispatcher.Async<SyncResult>(
+			return AsyncHelper.Start<SyncResult>(
 				this, callback, userState, AsyncDispatchSync,
 				(int) SyncMethod.SynchronizeWithMaster,
 				masterItem, options, searchCondition, items);
