@@ -184,7 +184,7 @@ namespace ComponentPro.Net
 
         public ExtendedAsyncResult KeepAliveAsync(AsyncCompletedEventHandler callback, object userState)
         {
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.KeepAlive);
         }
         public ExtendedAsyncResult KeepAliveAsync(object userState)
@@ -673,9 +673,21 @@ namespace ComponentPro.Net
                 return DownloadDataCore(forComparison, currentProgressFileItem, outputStream, asyncOp);
             }
 
+            long position;
             long count;
             while (true)
             {
+                // The output position is recorded before each attempt so that a retry writes
+                // from the same point again.
+                if (outputStream != null && outputStream.CanSeek)
+                {
+                    position = outputStream.Position;
+                }
+                else
+                {
+                    position = -1;
+                }
+
                 try
                 {
                     // try
@@ -694,6 +706,10 @@ namespace ComponentPro.Net
                     // retry
                     Reconnect(ex, asyncOp);
                     // start from the last chunk
+                    if (position != -1)
+                    {
+                        outputStream.Position = position;
+                    }
                     currentProgressFileItem.TransferStatistics.TotalBytesTransferred -= currentProgressFileItem.BytesTransferred;
                     currentProgressFileItem.BytesTransferred = 0;
                 }
@@ -862,7 +878,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateUploadArguments(remotePath, localPath, remoteOffset, localOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.UploadFile, remotePath, localPath, remoteOffset, localOffset, length);
         }
 
@@ -870,7 +886,7 @@ namespace ComponentPro.Net
             long remoteOffset, long length, ExtendedAsyncCompletedEventHandler<long> callback, object userState)
         {
             ValidateUploadArguments(remotePath, sourceStream, remoteOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.UploadStream, remotePath, sourceStream, remoteOffset, length);
         }
 
@@ -1001,7 +1017,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateDownloadArguments(remotePath, localPath, remoteOffset, localOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.DownloadFile, remotePath, localPath, remoteOffset, localOffset, length);
         }
         private ExtendedAsyncResult<long> DownloadFileAsyncCore(string remotePath, Stream outputStream,
@@ -1009,7 +1025,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateDownloadArguments(remotePath, outputStream, remoteOffset, length);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.DownloadStream, remotePath, outputStream, remoteOffset, length);
         }
 
@@ -1388,7 +1404,7 @@ namespace ComponentPro.Net
         {
             FileSystem sys = new DiskFileSystem();
             ValidateUploadTransferArguments(sys, localPath, "localPath", localFilesToTransfer, remotePath, options, 0);
-            return AsyncHelper.StartAsync<FileSystemTransferStatistics>(this, callback,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback,
                 userState, FileSystem.ExecuteAsyncMethod, 0,
                 sys, localPath, includeBaseDirectory, localFilesToTransfer, this,
                 remotePath, options);
@@ -1530,7 +1546,7 @@ namespace ComponentPro.Net
             callback, object userState)
         {
             ValidateUploadTransferArguments(sourceFileSystem, sourcePath, "sourcePath", sourceFilesToTransfer, remotePath, options, 0);
-            return AsyncHelper.StartAsync<FileSystemTransferStatistics>(this, callback,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback,
                 userState, FileSystem.ExecuteAsyncMethod, 0,
                 sourceFileSystem, sourcePath, includeBaseDirectory, sourceFilesToTransfer, this,
                 remotePath, options);
@@ -1604,7 +1620,7 @@ namespace ComponentPro.Net
             object userState)
         {
             ValidateDownloadDirectoryArguments(remoteDirectoryPath, localDirectoryPath);
-            return AsyncHelper.StartAsync<FileSystemTransferStatistics>(this, callback,
+            return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback,
                 userState, ExecuteAsyncMethod, (int)AsyncMethod.DownloadDirectory, remoteDirectoryPath, localDirectoryPath);
         }
 
@@ -1777,11 +1793,13 @@ namespace ComponentPro.Net
 
                                     FileSystemProgressEventArgs startArgs = new FileSystemProgressEventArgs(asyncOp, TransferState.StartCopyingFile, fileItem);
                                     FileSystemProgressEventArgs.RaiseEvent(startArgs);
-                                    // A skipped file has already been acknowledged, and nothing
-                                    // here reads its data. The next ReadResponse therefore starts
-                                    // where the server is.
+                                    // A skipped file has already been acknowledged. Its data is
+                                    // read and discarded, so the next ReadResponse starts where
+                                    // the server is.
                                     if (startArgs.Skip)
                                     {
+                                        channel.ReceiveFile(asyncOp, ref remoteFilePath, message, Stream.Null, fileItem);
+                                        fileItem.TransferStatistics.TotalBytesTransferred -= fileItem.BytesTransferred;
                                         FileSystemProgressEventArgs.RaiseEvent(new FileSystemProgressEventArgs(asyncOp, TransferState.ItemSkipped, 0, 0, fileItem));
                                         break;
                                     }
@@ -3019,12 +3037,14 @@ namespace ComponentPro.Net
                 }
                 catch (SocketException ex)
                 {
-                    // Socket and SSH exceptions here are logged and rethrown without closing the
-                    // partially set up connection.
+                    // Socket and SSH exceptions here close the partially set up connection
+                    // before they are logged and rethrown.
+                    CloseConnection(false, asyncOp);
                     throw ProcessException(ex);
                 }
                 catch (SecureShellException ex)
                 {
+                    CloseConnection(false, asyncOp);
                     throw ProcessException(ex);
                 }
                 catch (Exception ex)
@@ -3174,9 +3194,9 @@ namespace ComponentPro.Net
                 passphrase = parameters[3] as string;
                 kheader = parameters[3] as KeyboardInteractiveAuthenticationEventHandler;
 
-                // For 4 entries with a key in the third slot, this is the stored layout of user,
-                // password, key, handler.
-                if (key != null)
+                // For 4 entries with a key in the third slot or a handler in the fourth, this is
+                // the stored layout of user, password, key, handler.
+                if (key != null || kheader != null)
                 {
                     AuthenticateCore(userName, str1, key, kheader, null);
                     return;
@@ -4063,7 +4083,7 @@ namespace ComponentPro.Net
         public ExtendedAsyncResult<SecureShellChangePasswordResult> ChangePasswordAsync(string userName, string oldPassword,
             string newPassword, ExtendedAsyncCompletedEventHandler<SecureShellChangePasswordResult> callback, object userState)
         {
-            return AsyncHelper.StartAsync<SecureShellChangePasswordResult>(this, callback, userState,
+            return AsyncHelper.Start<SecureShellChangePasswordResult>(this, callback, userState,
                 ExecuteAsyncMethod, (int)AsyncMethod.ChangePassword, userName, oldPassword, newPassword);
         }
 
@@ -4111,7 +4131,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("credentials");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.AuthenticateGssApi, credentials);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.AuthenticateGssApi, credentials);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(SecureShellGssApiCredentials credentials, object userState)
@@ -4142,7 +4162,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("keyboardInteractiveAuthenticationHandler");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, keyboardInteractiveAuthenticationHandler);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, keyboardInteractiveAuthenticationHandler);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, string password, KeyboardInteractiveAuthenticationEventHandler keyboardInteractiveAuthenticationHandler,
@@ -4193,7 +4213,7 @@ namespace ComponentPro.Net
                 throw new ArgumentException("Either private key or password must be specified.");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, privateKey, null);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, privateKey, null);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, string password, SecureShellPrivateKey privateKey,
@@ -4217,7 +4237,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("privateKey");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, null, privateKey, null);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, null, privateKey, null);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, SecureShellPrivateKey privateKey, object userState)
@@ -4310,7 +4330,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("password");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, null);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Authenticate, userName, password, null, null);
         }
 
         public ExtendedAsyncResult AuthenticateAsync(string userName, string password, object userState)
@@ -4350,7 +4370,7 @@ namespace ComponentPro.Net
             callback, object userState)
         {
             ValidateServerArguments(ref serverName, serverPort);
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Connect, serverName, serverPort);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Connect, serverName, serverPort);
         }
 
         public ExtendedAsyncResult ConnectAsync(string serverName, int serverPort, object userState)
@@ -4387,7 +4407,7 @@ namespace ComponentPro.Net
         public ExtendedAsyncResult DisconnectAsync(AsyncCompletedEventHandler callback,
             object userState)
         {
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Disconnect);
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod, (int)AsyncMethod.Disconnect);
         }
 
         public ExtendedAsyncResult DisconnectAsync(object userState)
@@ -4429,7 +4449,7 @@ namespace ComponentPro.Net
                 throw new ArgumentNullException("connection");
             }
 
-            return AsyncHelper.StartAsync(this, callback, userState, ExecuteAsyncMethod,
+            return AsyncHelper.Start(this, callback, userState, ExecuteAsyncMethod,
                 (int)AsyncMethod.ReuseConnection, connection);
         }
 

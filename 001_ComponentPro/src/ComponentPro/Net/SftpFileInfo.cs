@@ -364,7 +364,7 @@ namespace ComponentPro.Net
             if (_nameStart == _fullName.Length - 1)
             {
                 _nameStart -= 1;
-                while (_nameStart >= 0 && !FileSystemPath.c_EVK(_fullName[_nameStart], _fileSystem.DirectorySeparators))
+                while (_nameStart >= 0 && !FileSystemPath.IsSeparator(_fullName[_nameStart], _fileSystem.DirectorySeparators))
                 {
                     _nameStart -= 1;
                 }
@@ -452,10 +452,19 @@ namespace ComponentPro.Net
             get {
                 if (_nameStart != -1)
                 {
-                    return _fullName.Substring(_nameStart + 1);
+                    return TrimTrailingSeparator(_fullName.Substring(_nameStart + 1));
                 }
-                return _fullName;
+                return TrimTrailingSeparator(_fullName);
             }
+        }
+
+        private string TrimTrailingSeparator(string name)
+        {
+            if (name.Length > 1 && FileSystemPath.IsSeparator(name[name.Length - 1], _fileSystem.DirectorySeparators))
+            {
+                return name.Substring(0, name.Length - 1);
+            }
+            return name;
         }
         
         /// <include file='ComponentPro.Net.SftpFileInfo.XML' path='Docs/class[@name="SftpFileInfo"]/prop[@name="Raw listing"]/*' />

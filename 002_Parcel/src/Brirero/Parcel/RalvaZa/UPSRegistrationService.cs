@@ -538,7 +538,7 @@ namespace Brirero.Parcel.RalvaZa
             shipperAcctType.AccountName = _AccountName;
             shipperAcctType.AccountNumber = _CustomerShipperNumber;
             shipperAcctType.PostalCode = _CustomerPostalCode;
-            shipperAcctType.CountryCode = "US";
+            shipperAcctType.CountryCode = _CustomerCountry;
 
             //Transaction Reference
             TransactionReferenceType transRef = new TransactionReferenceType();
@@ -637,7 +637,7 @@ namespace Brirero.Parcel.RalvaZa
                         }
                     }
                 }
-                else
+                else if (err.Detail != null)
                 {
                     // When no message list could be parsed, the raw text of the fault detail's
                     // last child is logged instead.

@@ -646,7 +646,7 @@ namespace ComponentPro.IO
 
 			// Writing starts at the destination's current size, or 0 when the item does not exist,
 			// e.g. a 100-byte file with a 250-byte stream receives bytes 100 to 249.
-			return CopyFrom(source, 0, destFileSystem, fi, destFilePath, destSize, -1, asyncOp);
+			return CopyFrom(source, destSize, destFileSystem, fi, destFilePath, destSize, -1, asyncOp);
 		}
 		#endregion
 
@@ -685,7 +685,7 @@ namespace ComponentPro.IO
 
 		protected internal virtual void OnTransferConfirm(TransferConfirmEventArgs e)
 		{
-			Util.RaiseEvent(co, this, e);
+			AsyncHelper.RaiseEvent(co, this, e);
 		}
 
 		//--------------------------------
@@ -861,7 +861,7 @@ namespace ComponentPro.IO
 				}
 			}
 
-			Util.RaiseEvent(cp, this, e);
+			AsyncHelper.RaiseEvent(cp, this, e);
 		}
 		#endregion
 
@@ -888,7 +888,7 @@ namespace ComponentPro.IO
 		protected internal virtual void OnThreadStateChanged(TransferThreadStateChangedEventArgs e)
 		{
 			// Unlike the other events, this one is invoked directly from the field rather than
-			// through Util.RaiseEvent.
+			// through AsyncHelper.RaiseEvent.
 			if (cq != null)
 			{
 				cq(this, e);

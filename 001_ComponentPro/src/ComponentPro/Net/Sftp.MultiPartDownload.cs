@@ -477,7 +477,7 @@ namespace ComponentPro.Net
           CheckSetMultipleFilesAttributesParameters(remotePath, filesToSet, attributes);
           // The argument array order must match what the async worker callback unpacks: path,
           // files, attributes, buildTree, recursive, condition, resolve action.
-          return AsyncProcessManager.BeginCoreOperation<FileSystemTransferStatistics>(this, callback, userState, m_DISPATCHER,
+          return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, m_DISPATCHER,
               (int)TransferControl.SetMultipleFileAttributes,
               new object[] { remotePath, filesToSet, attributes, buildTree, recursive, 
                   searchCondition, SymlinksResolveAction.Skip });
@@ -682,12 +682,23 @@ namespace ComponentPro.Net
           {
               downloaded = 0L;
               Stream input = null;
-              bool ownsClient;
-              // Finish runs even when connecting fails. This lets the completion count reach the
-              // worker total and the completed event fire.
-              if (Connect(out ownsClient))
+              bool ownsClient = false;
+              // Finish runs even when connecting or downloading fails. This lets the completion
+              // count reach the worker total and the completed event fire.
+              try
               {
-                  Download(ref input);
+                  if (Connect(out ownsClient))
+                  {
+                      Download(ref input);
+                  }
+              }
+              catch (Exception ex)
+              {
+                  if (error == null)
+                  {
+                      error = ex;
+                  }
+                  state.failed = true;
               }
               Finish(input, ownsClient);
           }

@@ -262,8 +262,8 @@ namespace ComponentPro.IO
 
             // The integer passed to BeginOperation selects which DoWork branch runs. It must match
             // the order and types of the argument array, here path, recursive flag and condition.
-            return AsyncHelper.BeginOperation<long>(this, callback, userState, 
-                new AsyncWorkHandler(DoWork), 20, 
+            return AsyncHelper.Start<long>(this, callback, userState, 
+                new AsyncMethodInvoker(DoWork), 20, 
                 new object[] { directoryPath, recursive, searchConditions });
         }
 
@@ -728,7 +728,7 @@ namespace ComponentPro.IO
         /// Arguments are checked in order: the two file systems, then the two paths, then the
         /// options. A null options is reported only after the paths have passed.
         /// </summary>
-        static ExtendedAsyncResult QuickSynchronizeAsyncInternal(IAsyncOperationHost invoker, FileSystem source, 
+        static ExtendedAsyncResult QuickSynchronizeAsyncInternal(IAsyncInvoker invoker, FileSystem source, 
             FileSystem destination, string sourceDirectory, string destDirectory, bool sourceIsMaster, 
             QuickSyncOptions options, AsyncCompletedEventHandler callback, object userToken)
         {
@@ -746,7 +746,7 @@ namespace ComponentPro.IO
                 throw new ArgumentNullException("options");
 
             // Call the BeginOperation method.
-            return AsyncHelper.BeginOperation(invoker, callback, userToken, new AsyncWorkHandler(DoWork),
+            return AsyncHelper.Start(invoker, callback, userToken, new AsyncMethodInvoker(DoWork),
                 18, new object[] { source, destination, sourceDirectory, destDirectory, sourceIsMaster, options });
         }
 
@@ -822,8 +822,8 @@ namespace ComponentPro.IO
             this.ValidatePathCanBeEmpty(directoryPath, "directoryPath");
 
             // Call the BeginOperation method.
-            return AsyncHelper.BeginOperation<FileInfoCollection>(this, callback, userState,
-                new AsyncWorkHandler(DoWork), 19, new object[] { directoryPath, 
+            return AsyncHelper.Start<FileInfoCollection>(this, callback, userState,
+                new AsyncMethodInvoker(DoWork), 19, new object[] { directoryPath, 
                 recursive, itemTypes, searchCondition, fileFound });
         }
 
@@ -896,7 +896,7 @@ namespace ComponentPro.IO
             // gives "c". The code assumes path starts with path2 and that path2 is not empty.
             int charsSkip = path2.Length;
 
-            if (!FileSystemPath.IsSeparatorChar(path2[path2.Length - 1], this.DirectorySeparators))
+            if (!FileSystemPath.IsSeparator(path2[path2.Length - 1], this.DirectorySeparators))
                 charsSkip += 1;
 
             return path.Substring(charsSkip);
@@ -908,7 +908,7 @@ namespace ComponentPro.IO
             // Single-character paths and root paths keep their trailing separator. For example,
             // "/" stays "/", while "/a/" becomes "/a".
             if (path != null && path.Length > 1 && 
-                FileSystemPath.IsSeparatorChar(path[path.Length - 1], this.DirectorySeparators) && 
+                FileSystemPath.IsSeparator(path[path.Length - 1], this.DirectorySeparators) && 
                 !this.IsRootPath(path))
             {
                 path = path.Substring(0, path.Length - 1);
@@ -939,7 +939,7 @@ namespace ComponentPro.IO
 
             // Split path into a directory path and a single mask.
             string directoryPath, mask;
-            FileSystemPath.Split(sourcePath, fileSystem.DirectorySeparators, out directoryPath, out mask);
+            FileSystemPath.SplitPath(sourcePath, fileSystem.DirectorySeparators, out directoryPath, out mask);
 
             if (!string.IsNullOrEmpty(mask))
             {

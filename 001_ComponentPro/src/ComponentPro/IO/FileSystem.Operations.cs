@@ -11,7 +11,7 @@ using System.Collections;
 using SF = ComponentPro.IO.StreamItem;
 
 namespace ComponentPro.IO {
-	public abstract partial class FileSystem : Component, IAsyncMethodHost, IFileSystem, ITraceSource {
+	public abstract partial class FileSystem : Component, IAsyncInvoker, IFileSystem, ITraceSource {
 		#region DeleteAsync
 		public ExtendedAsyncResult<FileSystemTransferStatistics> DeleteAsync(string baseDirectoryPath, bool recursive, bool deleteEmptyDirectory, object userState) {
 			return this.DeleteAsync(baseDirectoryPath, recursive, deleteEmptyDirectory, new ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics>(OnDeleteCompleted), userState);
@@ -70,7 +70,7 @@ namespace ComponentPro.IO {
 			ValidateMultiFileOperationArguments(baseDirectoryPath, filesToDelete, options);
 			// The value 9 selects the delete operation inside ExecuteAsyncMethod, and the order of
 			// the object array must match how that method unpacks it.
-			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, new AsyncMethodHandler(ExecuteAsyncMethod), 9, new object[] { baseDirectoryPath, includeBaseDirectory, filesToDelete, deleteEmptyDirectory, options });
+			return AsyncHelper.Start<FileSystemTransferStatistics>(this, callback, userState, new AsyncMethodInvoker(ExecuteAsyncMethod), 9, new object[] { baseDirectoryPath, includeBaseDirectory, filesToDelete, deleteEmptyDirectory, options });
 		}
 		public ExtendedAsyncResult<FileSystemTransferStatistics> DeleteAsync(string baseDirectoryPath, bool includeBaseDirectory, IEnumerable filesToDelete, bool deleteEmptyDirectory, MultiFileOperationOptions options, object userState) {
 			return this.DeleteAsync(baseDirectoryPath, includeBaseDirectory, filesToDelete, deleteEmptyDirectory, options, new ExtendedAsyncCompletedEventHandler<FileSystemTransferStatistics>(OnDeleteCompleted), userState);
@@ -157,7 +157,7 @@ namespace ComponentPro.IO {
 			int i = directoryPath.Length - 1;
 			while(i >= 0) {
 				int j;
-				for(j = i - 1; j >= 0 && !FileSystemPath.AreDirectoryChars(directoryPath[j], this.DirectorySeparators); j--);
+				for(j = i - 1; j >= 0 && !FileSystemPath.IsSeparator(directoryPath[j], this.DirectorySeparators); j--);
 				// A separator at index 0 (a rooted path) or no separator at all ends the walk, so
 				// the root and a bare first segment are never probed or created here.
 				if(j <= 0)
@@ -772,7 +772,7 @@ namespace ComponentPro.IO {
 					// When oldPath has no trailing separator, one more character is skipped.
 					// Example: old "/a" and item "/a/b/c" leave "b/c", which is combined onto the
 					// new base.
-					if(!FileSystemPath.AreDirectoryChars(oldPath[oldPathLength - 1], oldFileSystem.DirectorySeparators))
+					if(!FileSystemPath.IsSeparator(oldPath[oldPathLength - 1], oldFileSystem.DirectorySeparators))
 						oldPathLength++;
 					curFileInfo.UpdateFullName(oldFileSystem.CombinePath(fileInfo.FullName, curFileInfo.FullName.Substring(oldPathLength)));
 				}
