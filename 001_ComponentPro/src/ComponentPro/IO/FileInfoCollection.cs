@@ -133,6 +133,15 @@ System.Threading.Monitor.Exit(lockCol);
 }
 
 /// <summary>
+/// Indexes a non-null entry under its name unless that name is already indexed.
+/// </summary>
+private void IndexByName(FileInfoBase item) 
+{
+if (item != null && !itemsByName.Contains(item.Name)) 
+itemsByName.Add(item.Name, item);
+}
+
+/// <summary>
 /// The AddRange overloads append to the list and index each entry whose name is not yet in the name
 /// index, as Add does.
 /// </summary>
@@ -148,8 +157,7 @@ for (int i = 0; i < c.Count; i++)
 {
 FileInfoBase item = c.GetItem(i);
 itemList.Add(item);
-if (item != null && !itemsByName.Contains(item.Name)) 
-itemsByName.Add(item.Name, item);
+IndexByName(item);
 }
 }
 finally 
@@ -169,8 +177,7 @@ throw new ArgumentNullException("c");
 foreach (FileInfoBase fileInfoBase in c) 
 {
 itemList.Add(fileInfoBase);
-if (fileInfoBase != null && !itemsByName.Contains(fileInfoBase.Name)) 
-itemsByName.Add(fileInfoBase.Name, fileInfoBase);
+IndexByName(fileInfoBase);
 }
 }
 finally 
@@ -190,8 +197,7 @@ throw new ArgumentNullException("c");
 foreach (TFileInfo file in c) 
 {
 itemList.Add(file);
-if (file != null && !itemsByName.Contains(file.Name)) 
-itemsByName.Add(file.Name, file);
+IndexByName(file);
 }
 }
 finally 
