@@ -71,6 +71,13 @@ public class FileSystemTests : IDisposable
         Assert.False(fs.DirectoryExists(fs.CombinePath(root, "tree")));
         Assert.Equal(1, deleted.FilesProcessed);
         Assert.Equal(new[] { "b.dat" }, Names(fs.ListDirectory(root)));
+
+        // A clone, as a transfer queue's worker takes, sees a folder renamed on the original.
+        FileSystem clone = fs.Clone();
+        fs.CreateDirectory(fs.CombinePath(root, "old"));
+        Write(fs, fs.CombinePath(root, "old", "y.txt"), "y");
+        fs.Rename(fs.CombinePath(root, "old"), fs.CombinePath(root, "new"));
+        Assert.True(clone.FileExists(fs.CombinePath(root, "new", "y.txt")));
     }
 
     [Fact]

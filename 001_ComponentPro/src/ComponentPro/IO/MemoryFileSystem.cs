@@ -95,9 +95,11 @@ namespace ComponentPro.IO
             }
             newFiles[newKey] = kvp.Value;
           }
-          // The field is swapped for the new dictionary while the lock is still held on the old
-          // one. Callers that lock Files afterwards lock the new instance.
-          m_Files = newFiles;
+          // The rekeyed entries go back into the same dictionary, so clones that share it and
+          // threads waiting on its lock see the change.
+          Files.Clear();
+          foreach (KeyValuePair<string, MemoryFileInfo> kvp in newFiles)
+            Files.Add(kvp.Key, kvp.Value);
         }
       }
     }
