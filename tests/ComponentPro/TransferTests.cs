@@ -115,6 +115,15 @@ public class TransferTests : IDisposable
         tree.Progress += (s, e) => { if (e.State == TransferState.FileDownloaded) tree.Cancel(); };
         Assert.Throws<FileSystemOperationCanceledException>(() => FileSystem.TransferFiles(tree, D("src"), mem, "/cancelled", new TransferOptions()));
         Assert.Single(mem.Search("/cancelled", true, SearchConditionFileTypes.File, new NameSearchCondition("*")).Cast<FileInfoBase>());
+
+        // A copy retried after an attempt failed midway writes the whole file.
+        MemoryFileSystem failing = new MemoryFileSystem();
+        FileSystemTests.Write(failing, "/r.txt", new string('r', 100000));
+        int confirms = 0;
+        failing.Progress += (s, e) => { if (confirms == 0 && e.BytesTransferred > 0) throw new IOException("dropped"); };
+        failing.TransferConfirm += (s, e) => e.NextAction = confirms++ == 0 ? TransferConfirmNextActions.Retry : TransferConfirmNextActions.Cancel;
+        Assert.Equal(100000, failing.CopyTo("/r.txt", new DiskFileSystem(), D("r.txt")));
+        Assert.Equal(100000, new FileInfo(D("r.txt")).Length);
     }
 
     [Fact]

@@ -114,9 +114,11 @@ namespace ComponentPro.IO
 			while (true)
 			{
 				// Without this reset a retried attempt would add its bytes on top of the failed
-				// attempt's partial count and overstate progress.
+				// attempt's partial count and overstate progress. A failed attempt's destination
+				// stream is closed, so a retry opens its own.
 				currentProgressFileItem.BytesTransferred = initialBytesTransferred;
 				currentProgressFileItem.TransferStatistics.TotalBytesTransferred = initTotalBytesTransferred;
+				srcStream = null;
 
 				int i = 0;
 				int changePathResult = 0;
@@ -204,9 +206,8 @@ namespace ComponentPro.IO
 							else if (dest.CanGetStreamForWriting == CanGetStreamResult.NotSupported ||
 								(dest.CanGetStreamForWriting == CanGetStreamResult.TargetFirst && i == 1))
 							{
-								// The writable stream is wrapped in a lazy cache and kept across
-								// retries, so it is opened only when first written and reused if
-								// the loop runs again.
+								// The writable stream is wrapped in a lazy cache, so it is opened
+								// only when first written.
 								if (srcStream == null)
 								{
 									srcStream = new CachedObject<Stream>(delegate
