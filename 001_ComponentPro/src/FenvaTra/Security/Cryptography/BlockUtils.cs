@@ -73,8 +73,8 @@ namespace FenvaTra.Security.Cryptography
 					{
 						if (gen == null)
 						{
-							gen = SecuritySettings.CreateRandomNumberGenerator();
 							randomBlockBuffer = new byte[RANDBLOCK_BUFFER_SIZE];
+							gen = SecuritySettings.CreateRandomNumberGenerator();
 						}
 					}
 				}
